@@ -1,0 +1,7 @@
+namespace Zero.Query
+{
+    internal interface IDataFilterBuilder
+    {
+        DataFilterSQL Build(ZeroDataFilter df);
+    }
+}

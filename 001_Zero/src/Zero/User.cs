@@ -1,0 +1,35 @@
+using Newtonsoft.Json;
+
+namespace zero
+{
+	/// <summary>
+	/// The field names follow Google's userinfo v2 JSON, and the JsonProperty names must match them
+	/// exactly.
+	/// </summary>
+	[JsonObject]
+	public class User
+	{
+		[JsonProperty("id")]
+		public string Id { get; set; }
+		[JsonProperty("email")]
+		public string Email { get; set; }
+		/// <summary>
+		/// This comes from Google, and the code can check it before accepting an email from
+		/// coreDomain.
+		/// </summary>
+		[JsonProperty("verified_email")]
+		public bool VerifiedEmail { get; set; }
+		[JsonProperty("name")]
+		public string Name { get; set; }
+		[JsonProperty("given_name")]
+		public string GivenName { get; set; }
+		[JsonProperty("family_name")]
+		public string FamilyName { get; set; }
+		[JsonProperty("link")]
+		public string Link { get; set; }
+		[JsonProperty("picture")]
+		public string Picture { get; set; }
+		[JsonProperty("gender")]
+		public string Gender { get; set; }
+	}
+}

@@ -1,0 +1,7 @@
+namespace Zero.Games.Engine.Components {
+    public interface IController {
+        void Init();
+        void Active();
+        void UnActive();
+    }
+}

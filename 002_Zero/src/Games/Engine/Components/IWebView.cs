@@ -1,0 +1,37 @@
+#pragma warning disable
+
+namespace Zero.Games.Engine.Components {
+    using System;
+    using Android.Content;
+    using Java.Lang.Reflect;
+    using Java.Net;
+    using Java.Util.Logging;
+
+    public interface IWebView {
+        string Title {
+            get;
+        }
+
+        string Url {
+            get;
+        }
+
+        void Load(string url, bool loadBackground = false);
+
+        /// <summary>
+        /// The action runs with this view once the page has loaded.
+        /// </summary>
+        void Load(string url, Action<IWebView> action, bool loadBackground = false);
+
+        void Hide();
+
+        bool Showing {
+            get;
+        }
+
+        string UserAgent {
+            get;
+        }
+    }
+}
+#pragma warning restore

@@ -1,0 +1,5 @@
+namespace Zero.Games.Engine {
+    public enum SystemSetting {
+        Wifi,
+    }
+}
