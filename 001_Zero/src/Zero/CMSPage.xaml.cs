@@ -146,7 +146,7 @@ namespace zero
 			Navigation.PushModalAsync (new NavigationPage (new CMSNewReviewPage(null, co)));
 
 		}
-		async Task ToolbarItem_Clicked (object sender, EventArgs e){
+		async void ToolbarItem_Clicked (object sender, EventArgs e){
             // The indicator is shown only while the reload is awaited.
             activity.IsVisible = true;
             await readcmsdb();

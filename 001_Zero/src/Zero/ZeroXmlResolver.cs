@@ -83,7 +83,7 @@ namespace Zero
         public static string RemoveXmlInvalidCharacters(string xmlContent)
         {
             return
-                Regex.Replace(xmlContent, "", "");
+                Regex.Replace(xmlContent, @"[\x00-\x08\x0B\x0C\x0E-\x1F\uFFFE\uFFFF]", "");
         }
 
         public static string RemoveNamespacePrefix(string xmlContent, Encoding encoding = null)

@@ -38,10 +38,9 @@ namespace Zero.Extension {
                 throw new ZeroException("Timezone UTC offset is invalid, allow range [-12,12]");
 
             // Picks the first system zone with that base offset, ignoring daylight saving; First
-            // throws when no zone matches. Its standard name is used as the id, which matches only
-            // where the two are the same.
+            // throws when no zone matches.
             var tz = TimeZoneInfo.GetSystemTimeZones().First(c => c.BaseUtcOffset == TimeSpan.FromHours(offset));
-            return dateTime.GetDateTimeBySystemTimeZoneId(tz.StandardName);
+            return dateTime.GetDateTimeBySystemTimeZoneId(tz.Id);
         }
 
         public static DateTime ToVietnam(this DateTime dateTime) => dateTime.ToUTC(7);

@@ -267,7 +267,7 @@ namespace Zero.Extension
         /// <returns></returns>
         public static TReturn MapPublicTo<TReturn>(this TReturn target, object source)
         {
-            return MapTo<TReturn>(target, ObjMapOption.Public);
+            return MapTo<TReturn>(source, ObjMapOption.Public);
         }
 
         /// <summary>

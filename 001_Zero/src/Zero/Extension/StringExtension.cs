@@ -29,9 +29,8 @@ namespace Zero.Extension{
             return sources.Any(str => string.Equals(str, value.Trim(), StringComparison.OrdinalIgnoreCase));
         }
         public static string RemainNumeric(this string source){
-            // The unescaped '.' matches any character, so the fraction part may follow a non-dot
-            // separator; returns an empty string when no digit is found.
-            return Regex.Match(source.Trim(), @"\-?[0-9]+(.[0-9]+)?").Value;
+            // Returns an empty string when no digit is found.
+            return Regex.Match(source.Trim(), @"\-?[0-9]+(\.[0-9]+)?").Value;
         }
         /// <summary>
         /// Cuts into fixed-size chunks; the last chunk holds the remainder, e.g. 10 chars with
@@ -156,6 +155,15 @@ namespace Zero.Extension{
             // Convert.ToInt32 and throws.
             if (numsAry.Any()) return Convert.ToInt32(new string(numsAry.ToArray()));
             return null;
+        }
+        public static string CleanString(this string source, StringCleanerOption option = StringCleanerOption.RemoveMoreEmpty | StringCleanerOption.RemoveNewLine | StringCleanerOption.RemoveEmptyBeforePunctuation | StringCleanerOption.RemoveTab){
+            if (string.IsNullOrEmpty(source)) return string.Empty;
+            var value = source;
+            if (option.HasFlag(StringCleanerOption.RemoveTab)) value = value.Replace('\t', ' ');
+            if (option.HasFlag(StringCleanerOption.RemoveNewLine)) value = Regex.Replace(value, @"\r\n|\r|\n", " ");
+            if (option.HasFlag(StringCleanerOption.RemoveMoreEmpty)) value = Regex.Replace(value, @" {2,}", " ").Trim();
+            if (option.HasFlag(StringCleanerOption.RemoveEmptyBeforePunctuation)) value = Regex.Replace(value, @" +([,.;:!?])", "$1");
+            return value;
         }
         public static string[] SplitByWorld(this string sentence, int lineMaxLength){
             var re = new List<string>();

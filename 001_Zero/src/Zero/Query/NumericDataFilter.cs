@@ -1,12 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Zero.Extension;
 
 namespace Zero.Query
 {
     internal class NumericDataFilter : IDataFilterBuilder
     {
-        protected static  IEnumerable<string> Comparisions = new[]{"=", "<", ">", ">=", "<=", "<>"};
+        protected static  IEnumerable<string> Comparisions = new[]{"=", "<", ">", ">=", "<=", "<>", "!="};
 
         public DataFilterSQL Build(ZeroDataFilter df)
         {
@@ -31,7 +32,7 @@ namespace Zero.Query
                 param = param.Trim();
                 if (!string.IsNullOrWhiteSpace(param))
                 {
-                    param = param.Split(new[] { ',', '\'', '\"', '(', ')' }).JoinAsString0(",");
+                    param = df.SValue.Split(new[] { ',', '\'', '\"', '(', ')' }).Select(v => v.RemainNumeric()).Where(v => v.Length > 0).JoinAsString0(",");
                     filter.SQLStatement = string.Format("{0} IN ({1})", df.field, param);
                     filter.IsRawSQL = true;
                     return filter;

@@ -53,7 +53,7 @@ namespace Zero.Query
             {
                 if (!string.IsNullOrEmpty(value) && value.ToUpper().Contains(string.Intern("WHERE")))
                 {
-                    _where = value.Replace(string.Intern("WHERE"), "");
+                    _where = value.Replace(string.Intern("WHERE"), "", StringComparison.OrdinalIgnoreCase);
                     return;
                 }
                 _where = value;
@@ -71,7 +71,7 @@ namespace Zero.Query
             {
                 if (!string.IsNullOrEmpty(value) && value.ToUpper().Contains(string.IsInterned("ORDER BY")))
                 {
-                    _orderBy = value.Replace(string.IsInterned("ORDER BY"), "");
+                    _orderBy = value.Replace(string.IsInterned("ORDER BY"), "", StringComparison.OrdinalIgnoreCase);
                     return;
                 }
                 _orderBy = value;

@@ -17,9 +17,9 @@ namespace Zero.Query
 
             var field = df.field;
             var param = df.SQLParameterName;
-            if (df.comparison == "=" && !value.Contains("%"))
+            if ((df.comparison == "=" && !value.Contains("%")) || new[] { "!=", "<>", ">", "<", ">=", "<=" }.Any(df.comparison))
             {
-                filter.SQLStatement = string.Format("{0} = {1}", field, param);
+                filter.SQLStatement = string.Format("{0} {1} {2}", field, df.comparison.Trim(), param);
                 filter.JustifiedValue = value;
                 return filter;
             }
