@@ -15,6 +15,7 @@ namespace Xamarin.Auth
     {
         public Account() : this(null, null) { }
 
+        [JsonConstructor]
         public Account(string username, IDictionary<string, string> properties)
         {
             Username = username;
@@ -28,24 +29,30 @@ namespace Xamarin.Auth
 
     public class AccountStore
     {
-        private static readonly Dictionary<string, List<Account>> accounts = new Dictionary<string, List<Account>>();
+        /// <summary>The device's key store: a file the platform head names, or none to keep accounts in memory.</summary>
+        public static string File;
+
+        private static readonly object gate = new object();
+        private static Dictionary<string, List<Account>> memory = new Dictionary<string, List<Account>>();
 
         public static AccountStore Create() => new AccountStore();
 
         public IEnumerable<Account> FindAccountsForService(string serviceId)
         {
-            lock (accounts)
-                return accounts.TryGetValue(serviceId, out var list) ? list.ToList() : new List<Account>();
+            lock (gate)
+                return Load().TryGetValue(serviceId, out var list) ? list.ToList() : new List<Account>();
         }
 
         public void Save(Account account, string serviceId)
         {
-            lock (accounts)
+            lock (gate)
             {
+                var accounts = Load();
                 if (!accounts.TryGetValue(serviceId, out var list))
                     accounts[serviceId] = list = new List<Account>();
                 list.RemoveAll(a => a.Username == account.Username);
                 list.Add(account);
+                Store(accounts);
             }
         }
 
@@ -53,9 +60,30 @@ namespace Xamarin.Auth
         {
             if (account == null)
                 throw new ArgumentNullException(nameof(account));
-            lock (accounts)
+            lock (gate)
+            {
+                var accounts = Load();
                 if (accounts.TryGetValue(serviceId, out var list))
-                    list.Remove(account);
+                    list.RemoveAll(a => a.Username == account.Username && a.Properties.SequenceEqual(account.Properties));
+                Store(accounts);
+            }
+        }
+
+        private static Dictionary<string, List<Account>> Load()
+        {
+            if (File == null)
+                return memory;
+            return System.IO.File.Exists(File)
+                ? JsonConvert.DeserializeObject<Dictionary<string, List<Account>>>(System.IO.File.ReadAllText(File))
+                : new Dictionary<string, List<Account>>();
+        }
+
+        private static void Store(Dictionary<string, List<Account>> accounts)
+        {
+            if (File == null)
+                memory = accounts;
+            else
+                System.IO.File.WriteAllText(File, JsonConvert.SerializeObject(accounts));
         }
     }
 
