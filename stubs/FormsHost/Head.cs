@@ -22,6 +22,7 @@ namespace FormsHost
     public static class Head
     {
         public static MainLoop Loop;
+        public static App App;
         public static readonly List<Prompt> Prompts = new List<Prompt>();
         public static readonly List<string> Log = new List<string>();
 
@@ -68,10 +69,14 @@ namespace FormsHost
                     return (await client.GetAsync(url + "&login_hint=" + Uri.EscapeDataString(account))).Headers.Location;
             };
 
-            var app = new App();
-            app.SendStart();
+            // One app a process: the one before stops listening.
+            if (App != null)
+                foreach (var name in new[] { App.EVENT_LAUNCH_LOGIN_PAGE, App.EVENT_LAUNCH_MAIN_PAGE, App.EVENT_LAUNCH_GUEST_MAIN_PAGE })
+                    MessagingCenter.Unsubscribe<object>(App, name);
+            App = new App();
+            App.SendStart();
             Settle();
-            return app;
+            return App;
         }
 
         /// <summary>Points every address the app calls at the loopback stand-in.</summary>
