@@ -93,6 +93,12 @@ namespace FormsHost
             Constants.contact_url = server + "/macros/s/contact/exec";
             Constants.rid_url = server + "/macros/s/rid/exec";
             Constants.cms_url = Constants.cmsemailids_url = server + "/macros/s/cms/exec";
+            Constants.drive_url = server + "/drive/v3/";
+            Constants.token_url = server + "/token";
+            Constants.cms_root = "cms-root";
+            Constants.GServiceAccountEmail = "cms-uploader@zero-local.iam.gserviceaccount.com";
+            using (var key = System.Security.Cryptography.RSA.Create(2048))
+                Constants.GPrivateKey = key.ExportPkcs8PrivateKeyPem();
         }
 
         public static Task<string> Ask(string text, string[] choices)

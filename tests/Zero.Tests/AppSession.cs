@@ -17,10 +17,17 @@ namespace Zero.Tests
         public readonly string Folder = Directory.CreateTempSubdirectory("zero-app").FullName;
         public App App;
 
-        public AppSession()
+        public readonly string Data = Directory.CreateTempSubdirectory("zero-data").FullName;
+
+        /// <summary>Starts the app; <paramref name="data"/> replaces some of the server's data files (name, JSON).</summary>
+        public AppSession(params (string File, string Json)[] data)
         {
-            Server = new GoogleServer { Log = _ => { } }.Start();
-            App = Head.Start(Server.Url, Folder);
+            foreach (var file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "data")))
+                File.Copy(file, Path.Combine(Data, Path.GetFileName(file)));
+            foreach (var (file, json) in data)
+                File.WriteAllText(Path.Combine(Data, file), json);
+            Server = new GoogleServer(0, Data) { Log = _ => { } }.Start();
+            App = Head.Start(Server.Url, Folder, "token-1");
         }
 
         public string Screen => FormsHost.Screen.Render();
@@ -46,12 +53,22 @@ namespace Zero.Tests
 
         public string SignIn(string email) => Do("tap " + Number("Sign in with Google"), "answer " + email);
 
-        public void Restart()
+        public void Restart(string pushToken = null)
         {
             App.SendSleep();
             Head.Settle();
-            App = Head.Start(Server.Url, Folder);
+            App = Head.Start(Server.Url, Folder, pushToken);
         }
+
+        /// <summary>Opens a page from the menu by its row.</summary>
+        public string Open(string item)
+        {
+            var menu = Do("menu");
+            var row = menu.Split('\n').First(l => l.TrimEnd().EndsWith(": " + item)).Trim();
+            return Do("select 1 " + row.Substring(0, row.IndexOf(':')));
+        }
+
+        public string[] PostedTo(string script) => Server.Posted.Where(p => p.Path == script).Select(p => p.Body).ToArray();
 
         public void Dispose() => Server.Dispose();
     }

@@ -122,6 +122,8 @@ namespace zero
                 string sfrom = (from_time.Time.Hours).ToString("D2") + "." + (from_time.Time.Minutes).ToString("D2");
                 string sto = (to_time.Time.Hours).ToString("D2") + "." + (to_time.Time.Minutes).ToString("D2");
 
+                // The bounds are widened by 30 minutes, so 07.45 to 09.00 accepts 07.15 to 09.30.
+                float lower = Widen(sfrom, -30), upper = Widen(sto, 30);
                 IEnumerable<Obus> output = busMasterList;
                 string condition2 = "No";
                 // If from is at or after to, the window is treated as crossing midnight, for
@@ -131,41 +133,39 @@ namespace zero
                 
                 if (vindexname != "" && condition2 == "No")
                 {
-                    // The bounds are widened by 0.30 in this hour.minute number, so 07.45 to 09.00
-                    // accepts 7.15 to 9.30.
                     output = busMasterList.Where(x => x.Schedule == sindexname &&
                                                                              x.Route == rindexname &&
                                                                              x.Via == vindexname &&
-                                                                             float.Parse(x.Time) >= (float.Parse(sfrom) - 0.30) &&
-                                                                             float.Parse(x.Time) <= (float.Parse(sto) + 0.30))
+                                                                             float.Parse(x.Time) >= lower &&
+                                                                             float.Parse(x.Time) <= upper)
                                                                             .OrderBy(x => float.Parse(x.Time));
                 }
                 else if(vindexname == "" && condition2 == "No")
 		        {
                     output = busMasterList.Where(x => x.Schedule == sindexname &&
                                                                              x.Route == rindexname &&
-                                                                             float.Parse(x.Time) >= (float.Parse(sfrom) - 0.30) &&
-                                                                             float.Parse(x.Time) <= (float.Parse(sto) + 0.30))
+                                                                             float.Parse(x.Time) >= lower &&
+                                                                             float.Parse(x.Time) <= upper)
                                                                             .OrderBy(x => float.Parse(x.Time));
                 }
                 else if (vindexname != "" && condition2 == "Yes")
                 {
-                    // This is the part of the window before midnight: from minus 0.30 up to 23.59.
+                    // This is the part of the window before midnight: from minus 30 minutes up to 23.59.
                     // For 23.30 to 00.45 it keeps 23.00 to 23.59.
                     IOrderedEnumerable<Obus> listpart1 = busMasterList.Where(x => x.Schedule == sindexname &&
                                                                              x.Route == rindexname &&
                                                                              x.Via == vindexname &&
-                                                                             float.Parse(x.Time) >= (float.Parse(sfrom) - 0.30) &&
+                                                                             float.Parse(x.Time) >= lower &&
                                                                              float.Parse(x.Time) <= 23.59)
                                                                             .OrderBy(x => float.Parse(x.Time));
 
-                    // This is the part after midnight: from 0 up to to plus 0.30. For 23.30 to
+                    // This is the part after midnight: from 0 up to to plus 30 minutes. For 23.30 to
                     // 00.45 it keeps 0 to 1.15.
                     IEnumerable<Obus> listpart2 = busMasterList.Where(x => x.Schedule == sindexname &&
                                                                              x.Route == rindexname &&
                                                                              x.Via == vindexname &&
                                                                              float.Parse(x.Time) >= 0 &&
-                                                                             float.Parse(x.Time) <= (float.Parse(sto) + 0.30))
+                                                                             float.Parse(x.Time) <= upper)
                                                                             .OrderBy(x => float.Parse(x.Time));
 
                     // Union yields the evening rows first and then the early-morning rows, so the
@@ -178,14 +178,14 @@ namespace zero
 
                     IOrderedEnumerable<Obus> listpart1 = busMasterList.Where(x => x.Schedule == sindexname &&
                                                                              x.Route == rindexname &&
-                                                                             float.Parse(x.Time) >= (float.Parse(sfrom) - 0.30) &&
+                                                                             float.Parse(x.Time) >= lower &&
                                                                              float.Parse(x.Time) <= 23.59)
                                                                             .OrderBy(x => float.Parse(x.Time));
 
                     IEnumerable<Obus> listpart2 = busMasterList.Where(x => x.Schedule == sindexname &&
                                                                              x.Route == rindexname &&
                                                                              float.Parse(x.Time) >= 0 &&
-                                                                             float.Parse(x.Time) <= (float.Parse(sto) + 0.30))
+                                                                             float.Parse(x.Time) <= upper)
                                                                             .OrderBy(x => float.Parse(x.Time));
 
                     output = listpart1.Union(listpart2);
@@ -196,6 +196,14 @@ namespace zero
             {
                 //Preventing crash in case index not found ie if schedule picked from master list is not available in route list
             }
+        }
+
+        /// <summary>Moves an "HH.mm" time by minutes, within the same day, as the same float.</summary>
+        static float Widen(string hhmm, int minutes)
+        {
+            var parts = hhmm.Split('.');
+            var total = Math.Max(0, Math.Min(23 * 60 + 59, int.Parse(parts[0]) * 60 + int.Parse(parts[1]) + minutes));
+            return float.Parse((total / 60).ToString("D2") + "." + (total % 60).ToString("D2"));
         }
 
         async private void Bus_Update_Clicked(object sender, EventArgs e)

@@ -150,9 +150,9 @@ namespace zero
                                   && (x.Mcat == CMScat.Category.IndexOf(this.co.Category).ToString() || x.Mcat == "999")
                                    && (x.Scat == CMScat.SubCategory[this.co.Category].IndexOf(this.co.SubCategory).ToString() || x.Scat == "999")).Select(x => x.email))
                                 {
-                                    // Each address is prefixed with ", ", so a non-empty result
-                                    // starts with a separator, and an address matched by several
-                                    // scopes appears once per scope.
+                                    // Each address is prefixed with ", " (the leading one is trimmed
+                                    // on return), and an address matched by several scopes appears
+                                    // once per scope.
                                     t = t + ", " + c;
                                 }
                             }
@@ -198,7 +198,7 @@ namespace zero
 
                 // An empty string means the fetch worked but nothing matched; null is returned
                 // only after the fetch or the matching threw.
-                return t;
+                return t.TrimStart(',', ' ');
             }
             catch (Exception e)
             {
@@ -249,12 +249,12 @@ namespace zero
                         dba.CreateTable<CMSDB>();
                     } catch (Exception ex)
                     { }
-                    // The value from Insert is passed to the uploader as the single-message id; -1
-                    // asks it to process every pending message.
+                    // Insert sets the new row's id, which is passed to the uploader as the
+                    // single-message id; -1 asks it to process every pending message.
                     var insertr = dba.Insert(cmsD);
                     if (await DisplayAlert("Confirm", "You want us to send this message only or send all pending messages!", "Send One", "Send all"))
                     {
-                        DependencyService.Get<ICMSUploader>().Start(insertr);
+                        DependencyService.Get<ICMSUploader>().Start(cmsD.ID);
                     }
                     else
                     {

@@ -52,13 +52,14 @@ namespace zero
             var privateKey = Constants.GPrivateKey;
 
             var credential = new ServiceAccountCredential(new ServiceAccountCredential
-                .Initializer(saEmail)
+                .Initializer(saEmail, Constants.token_url)
             {
                 Scopes = Scopes
             }.FromPrivateKey(privateKey));
 
             return new DriveService(new BaseClientService.Initializer
             {
+                BaseUri = Constants.drive_url,
                 HttpClientInitializer = credential,
                 ApplicationName = Constants.AppName
             });
@@ -123,7 +124,7 @@ namespace zero
                         List<CMSDB> cmsdb = new List<CMSDB>();
                         if (oid != -1)
                         {
-                            cmsdb = database.GetItems<CMSDB>();
+                            cmsdb = database.GetItems<CMSDB>().FindAll(c => c.ID == oid);
                             
                         }
                         else

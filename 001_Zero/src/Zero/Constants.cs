@@ -90,6 +90,9 @@ namespace zero
 		/// The CMS folder IDs are empty until they are set.
 		/// </summary>
 		public static string cms_root = "<insert CMS root folder ID here>";
+		// Google Drive and the token server of its service account
+		public static string drive_url = "https://www.googleapis.com/drive/v3/";
+		public static string token_url = "https://oauth2.googleapis.com/token";
 		public static string cms_mess = "";
 		public static string cms_bus = "";
 		public static string cms_hostel = "";
