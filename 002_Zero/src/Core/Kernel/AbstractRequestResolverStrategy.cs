@@ -84,6 +84,8 @@ namespace Zero.Core.Kernel {
             request.ActiveBindings.Push(binding);
             try {
                 val = ResolveInternal(request, binding);
+                foreach(var activation in binding.Activations)
+                    activation(val);
                 scope.Remember(request, binding, val);
                 if(scopeCreated)
                     _tracker.Track(scope);

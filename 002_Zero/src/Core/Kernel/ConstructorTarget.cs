@@ -32,7 +32,7 @@ namespace Zero.Core.Kernel {
         /// The parent is cloned as well, so the copy shares no parent with the original.
         /// </summary>
         public override object Clone() {
-            return new ConstructorTarget(this, Parent != null ? Parent.Clone() : null);
+            return new ConstructorTarget(this, Parent != null ? (ITarget) Parent.Clone() : null);
         }
     }
 }

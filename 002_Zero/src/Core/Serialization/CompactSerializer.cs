@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using Zero.Core.IO;
-using Zero.Core.Injection;
 
 namespace Zero.Core.Serialization {
     /// <summary>
@@ -372,7 +371,7 @@ namespace Zero.Core.Serialization {
 
         /// <summary>
         /// Fields are matched by index into Members, which Done laid out by tag. Unknown or gap
-        /// indexes are skipped, but their payload is not consumed.
+        /// indexes are skipped with their payload.
         /// </summary>
         private object ReadComplex(CompactReader reader,CompactReaderRange range) {
             var id=(int) reader.ReadVariant();
@@ -395,8 +394,28 @@ namespace Zero.Core.Serialization {
                     var val = ReadUnknow(reader, member.Type, wireType);                    
                     member.SetValue(ret, val);
                 }
+                else
+                    Skip(reader, wireType);
             }
             return ret;
+        }
+
+        private static void Skip(CompactReader reader, WireType wireType) {
+            switch(wireType) {
+                case WireType.Variant:
+                    reader.ReadVariant();
+                    return;
+                case WireType.Fixed32:
+                    reader.ReadFixed32();
+                    return;
+                case WireType.Fixed64:
+                    reader.ReadFixed64();
+                    return;
+                case WireType.LengthDelimited:
+                    using(reader.Range((int) reader.ReadVariant())) { }
+                    return;
+            }
+            throw new ApplicationException("invalid data");
         }
 
         private void WriteComplex(CompactWriter w, object obj, Type type, CompactHints hints) {            

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Text;
-using Zero.Core.Injection;
 
 namespace Zero.Core.Serialization {
     /// <summary>
