@@ -1,6 +1,5 @@
 using System.Net;
 using System.Net.Sockets;
-using Zero.Core.Tasks;
 using Zero.Core.Kernel;
 using Zero.Core.Serialization;
 

@@ -64,7 +64,7 @@ namespace Zero.Bus
         {
             _socket = new Socket(SocketType.Stream, ProtocolType.Tcp);
             // NoDelay set to false leaves Nagle batching on.
-            _socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.DontLinger, new LingerOption(false, 0));
+            _socket.LingerState = new LingerOption(false, 0);
             _socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.NoDelay, false);
             
 

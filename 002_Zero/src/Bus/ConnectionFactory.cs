@@ -180,7 +180,6 @@ namespace Zero.Bus
                 // pending id.
                 _application = -1;
                 Connect(future);
-                _application = _futureApplication;
             }
         }
 

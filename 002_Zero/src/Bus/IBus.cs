@@ -6,16 +6,6 @@ using Zero.Core.Serialization;
 
 namespace Zero.Bus
 {
-    public interface IBus
-    {
-        void Publish (string message, object data);
-		void PublishMessage(object msg);
-        Action Subcribe<T> (Action<T> handler);
-		Action Subcribe (Type type, Action<object> action);
-        Action Subcribe (string message, Action<object> handler);
-        void Send (object msg, int app = 0);
-    }
-
     class Bus : IBus
     {
         IConnection _connection;

@@ -29,6 +29,8 @@ namespace Zero.Games.Engine {
         public void Load() {
             Console.WriteLine("ConnectionComponent.Load()");
             var sri = _kernel.Get <CompactSerializer>();
+            new CoreMessages(sri);
+            Factory.Setup();
         }
 
         public void DoUpdate(int ms) {
