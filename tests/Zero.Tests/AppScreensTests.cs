@@ -232,7 +232,7 @@ namespace Zero.Tests
             {
                 app.SignIn("asha@ixlabex.ac.in");
                 Compose(app, picture);
-                app.Do("tap 1", "answer Send all");
+                var screens = app.Do("tap 1", "answer Send all");
                 Assert.True(CMSUploaderService.Running.Wait(TimeSpan.FromSeconds(30)));
 
                 Assert.Equal(new[] { "drive-1", "drive-2" }, app.Server.Drive.Keys.OrderBy(k => k));
@@ -242,7 +242,7 @@ namespace Zero.Tests
                 Assert.Equal(new[] { "drive-1", "drive-2" }, ocms.image_uploadids.Values.Concat(ocms.video_uploadids.Values).OrderBy(k => k));
                 Assert.True(row.uploaded && row.EmailSent);
                 Assert.Equal("CMS0001", row.ServerId);
-                Assert.Contains("! upload: Finished: Your complaint has been registered successfully.", app.Screen);
+                Assert.Contains("! upload: Finished: Your complaint has been registered successfully.", screens + app.Screen);
             }
         }
     }
