@@ -24,7 +24,7 @@ namespace Zero.Games.Engine {
             OpenUrl(url, stream => {
                 try {
                     var bm = BitmapFactory.DecodeStream(stream);
-                    var paint = new Paint { Color = Color.Aqua, Flags = PaintFlags.AntiAlias };
+                    var paint = new Paint { Color = Android.Graphics.Color.Aqua, Flags = PaintFlags.AntiAlias };
                     Rect r = new Rect(x, y, x + avatarWidth, y + avatarHeight);
                     // The finally block frees the bitmap and paint and runs the callback even when
                     // drawing throws. The callback is skipped only when decoding or the download
@@ -53,7 +53,7 @@ namespace Zero.Games.Engine {
             OpenUrl(url, stream => {
                 try {
                     using (var bm = BitmapFactory.DecodeStream(stream))
-                    using (var paint = new Paint {Color = Color.Aqua, AntiAlias = true, Dither = true, FilterBitmap = true}) {
+                    using (var paint = new Paint {Color = Android.Graphics.Color.Aqua, AntiAlias = true, Dither = true, FilterBitmap = true}) {
                         // The shader samples the avatar from the top-left of the destination,
                         // unscaled. Clamp mode repeats the edge pixels where the mask is larger
                         // than the picture.

@@ -14,7 +14,6 @@ using Android.Views.InputMethods;
 using Android.Widget;
 using OpenTK;
 using OpenTK.Graphics;
-using OpenTK.Input;
 using OpenTK.Platform.Android;
 using Zero.Core.Kernel;
 using Zero.Core;

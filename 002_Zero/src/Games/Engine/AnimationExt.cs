@@ -2,7 +2,6 @@ using System;
 using Zero.Core;
 using Zero.Core.Kernel;
 using Zero.Games.Engine.Components;
-using Component = Zero.Games.Engine.Components.Component;
 
 namespace Zero.Games.Engine
 {

@@ -20,7 +20,7 @@ namespace Zero.Games.Engine
         {
             switch (setting)
             {
-                case SystemSetting.WifiSetting:
+                case SystemSetting.Wifi:
                     {
                         // Changes and reuses the activity's own launch intent instead of building
                         // a new one.

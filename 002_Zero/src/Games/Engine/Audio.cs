@@ -11,26 +11,5 @@ namespace Zero.Games.Engine {
         void Play(string media, int loop = 1);
         int Volumn { get; set; }
     }
-
-    /// <summary>
-    /// Free tells whether the worker can take a new sound, so a pool of workers can be shared.
-    /// </summary>
-    interface IAudioPlayerWorker<T> {
-        int Id {
-            get;
-            set;
-        }
-
-        bool Free {
-            get;
-        }
-
-        int Volumn {
-            get;
-            set;
-        }
-
-        void Play(T sound, int loop);
-    }
 }
 #pragma warning restore

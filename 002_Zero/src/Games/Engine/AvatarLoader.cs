@@ -4,7 +4,6 @@ using System.Diagnostics;
 using Android.Graphics;
 using Zero.Bus;
 using Zero.Core;
-using Zero.Games.Engine.Resource;
 using Bitmap = Android.Graphics.Bitmap;
 using BitmapFactory = Android.Graphics.BitmapFactory;
 

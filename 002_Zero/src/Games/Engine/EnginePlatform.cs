@@ -2,6 +2,7 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using Zero.Core.Kernel;
+using Zero.Games.Engine.Components;
 
 namespace Zero.Games.Engine
 {
@@ -13,7 +14,30 @@ namespace Zero.Games.Engine
 	{
 		private static string _loading;
 
+		private static IAppInfo _app;
+		private static IWebView _webView;
+
 		public static IKernel Kernel { get; set; }
+
+		/// <summary>The running activity.</summary>
+		public static Activity Activity { get; set; }
+
+		/// <summary>The GL window the engine draws in.</summary>
+		public static AndroidGameWindow _window;
+
+		/// <summary>The app's package, version and device.</summary>
+		public static IAppInfo App
+		{
+			get { return _app ?? (_app = new AppInfo()); }
+			set { _app = value; }
+		}
+
+		/// <summary>The web view over the game, made on first use.</summary>
+		public static IWebView WebView
+		{
+			get { return _webView ?? (_webView = new Impl.AndroidWebView(Activity)); }
+			set { _webView = value; }
+		}
 
 		public static Thread UIThread { get; set; }
 
@@ -51,6 +75,18 @@ namespace Zero.Games.Engine
 				if (_loading == message && onTimeout != null)
 					onTimeout();
 			}, ms);
+		}
+
+		public static void RunOnUIThread(Action action)
+		{
+			Activity.RunOnUiThread(action);
+		}
+
+		/// <summary>Warns when the component tree is touched from another thread than the UI thread.</summary>
+		public static void CheckUIThread()
+		{
+			if (UIThread != null && Thread.CurrentThread != UIThread)
+				System.Diagnostics.Debug.WriteLine("Component tree changed off the UI thread: " + System.Environment.StackTrace);
 		}
 
 		public static void LoadEnd()

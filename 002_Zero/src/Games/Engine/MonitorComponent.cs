@@ -32,7 +32,7 @@ namespace Zero.Games.Engine
         public void Load() {
             IFontFactory fontFactory = _kernel.Get<IFontFactory>();
             _font = fontFactory.Create("arial", 28);
-            _canvas = _kernel.Get<IGraphicsDevice>();
+            _canvas = (ICanvas)_kernel.Get<IGraphicsDevice>();
             _lastTime = DateTime.Now;
         }
 

@@ -3,9 +3,6 @@
 namespace Zero.Games.Engine.Components {
     using System;
     using Android.Content;
-    using Java.Lang.Reflect;
-    using Java.Net;
-    using Java.Util.Logging;
 
     public interface IWebView {
         string Title {

@@ -15,6 +15,7 @@ using Android.Widget;
 using Orientation = Android.Widget.Orientation;
 using Object = Java.Lang.Object;
 using Uri = Android.Net.Uri;
+using Zero.Games.Engine.Components;
 
 namespace Zero.Games.Engine.Impl
 {
@@ -72,7 +73,7 @@ namespace Zero.Games.Engine.Impl
             view.Settings.JavaScriptEnabled = true;
             view.Settings.CacheMode = CacheModes.NoCache;
             view.Settings.UseWideViewPort = true;
-            view.SetBackgroundColor(Color.White);
+            view.SetBackgroundColor(Android.Graphics.Color.White);
 
             view.SetWebChromeClient(new UploadableChromeClient(_act));
             view.SetWebViewClient(this);
@@ -105,12 +106,12 @@ namespace Zero.Games.Engine.Impl
             var button = new Button(context);
             var shape = new OvalShape();
             var strokeWidth = 5;
-            var drawable = new CustomShapeDrawable(shape, Color.Black, Color.White, strokeWidth);
+            var drawable = new CustomShapeDrawable(shape, Android.Graphics.Color.Black, Android.Graphics.Color.White, strokeWidth);
             button.SetBackgroundDrawable(drawable);
             button.SetWidth(size);
             button.SetHeight(size);
             button.Text = "X";
-            button.SetTextColor(Color.White);
+            button.SetTextColor(Android.Graphics.Color.White);
             button.SetTypeface(Typeface.Monospace, TypefaceStyle.Bold);
             button.TextScaleX = 2;
             button.SetTextSize(ComplexUnitType.Px, 20);

@@ -11,7 +11,7 @@ namespace Zero.Games.Engine.Impl
         private readonly Paint _fillpaint;
         private readonly Paint _strokepaint;
 
-        public CustomShapeDrawable(Shape s, Color fill, Color stroke, int strokeWidth)
+        public CustomShapeDrawable(Shape s, Android.Graphics.Color fill, Android.Graphics.Color stroke, int strokeWidth)
             : base(s)
         {
             _fillpaint = new Paint(Paint);

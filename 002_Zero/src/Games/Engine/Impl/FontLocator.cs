@@ -1,4 +1,3 @@
-using Zero.Games.Engine.data;
 
 namespace Zero.Games.Engine.Impl {
     internal class FontLocator : IFontLocator {

@@ -85,7 +85,7 @@ namespace Zero.Games.Engine.Impl
                         try { results = new[] { Uri.Parse(intent.DataString) }; }
                         catch (Exception) { results = null; }
 
-                        _uploadCallbackSecond.OnReceiveValue(results);
+                        _uploadCallbackSecond.OnReceiveValue(results != null ? new Android.Runtime.JavaArray<Uri>(results) : null);
                     }
                 }
                 else
