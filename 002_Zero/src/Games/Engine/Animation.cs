@@ -32,7 +32,7 @@ namespace Zero.Games.Engine {
         event Action<object> Completed;
     }
 
-    interface IAnimationMaster {
+    interface IAnimationMaster : IEngineComponent {
         /// <summary>
         /// Name keys the animation on its target.
         /// </summary>

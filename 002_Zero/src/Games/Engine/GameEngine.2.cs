@@ -21,7 +21,7 @@ namespace Zero.Games.Engine {
         void Update(int ms);
     }
 
-    public interface IWorker {
+    public interface IWorker : IEngineComponent {
         /// <summary>
         /// Delay is in milliseconds; zero runs the action without waiting.
         /// </summary>

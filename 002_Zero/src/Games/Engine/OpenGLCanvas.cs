@@ -64,7 +64,9 @@ namespace Zero.Games.Engine
 				_gl.Init();
 				_initialized = true;
 			}
-			var pixels = Resolution * _context.Ratio;
+			// The surface is held at the screen's size in design units (AndroidGameWindow.FixSize),
+			// so one unit is one surface pixel.
+			var pixels = Resolution;
 			_gl.ViewPort(0, 0, (int)pixels.X, (int)pixels.Y);
 			_gl.Ortho(0, Resolution.X, Resolution.Y, 0);
 			ViewPort = new ViewPort(Vector2.Zero, Resolution);
@@ -198,11 +200,9 @@ namespace Zero.Games.Engine
 		{
 			if (_quads == 0)
 				return;
-			var ratio = _context.Ratio;
-			var height = Resolution.Y * ratio.Y;
 			var clip = _batchViewPort;
-			_gl.Scissor((int)(clip.Pos.X * ratio.X), (int)(height - (clip.Pos.Y + clip.Size.Y) * ratio.Y),
-				(int)Math.Ceiling(clip.Size.X * ratio.X), (int)Math.Ceiling(clip.Size.Y * ratio.Y));
+			_gl.Scissor((int)clip.Pos.X, (int)(Resolution.Y - (clip.Pos.Y + clip.Size.Y)),
+				(int)Math.Ceiling(clip.Size.X), (int)Math.Ceiling(clip.Size.Y));
 
 			_gl.Enable(GLCap.Texture2D);
 			_gl.BindTexture(_batchTexture);

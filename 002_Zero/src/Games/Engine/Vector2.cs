@@ -126,6 +126,21 @@ namespace Zero.Games.Engine
 		{
 			get { return Reference != null ? Reference.Root : this; }
 		}
+
+		/// <summary>Loaded with its reference; reloading reloads the reference.</summary>
+		public override bool Loaded
+		{
+			get { return Reference != null ? Reference.Loaded : base.Loaded; }
+			set { base.Loaded = value; }
+		}
+
+		public override void Reload()
+		{
+			if (Reference != null)
+				Reference.Reload();
+			else
+				base.Reload();
+		}
 	}
 
 	/// <summary>

@@ -35,7 +35,7 @@ namespace Zero.Games.Engine.Components {
         event Action<string> PostEnterState;
     }
 
-    public interface IComponentContainer : ISceneContainer {
+    public interface IComponentContainer : ISceneContainer, IEngineComponent {
         void Add(IComponent c);
 
         IFont DefaultFont { get; set; }
