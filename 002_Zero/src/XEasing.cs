@@ -21,7 +21,7 @@ namespace Zero
 
         public static double EaseInOutQuad(double x, double t, double b, double c, int d)
         {
-            if ((t /= d / 2) < 1) return ((c / 2) * (t * t)) + b;
+            if ((t /= d / 2.0) < 1) return ((c / 2) * (t * t)) + b;
             return -c / 2 * ((--t) * (t - 2) - 1) + b;
 
         }
@@ -38,7 +38,7 @@ namespace Zero
 
         public static double EaseInOutCubic(double x, double t, double b, double c, int d)
         {
-            if ((t /= d / 2) < 1) return c / 2 * t * t * t + b;
+            if ((t /= d / 2.0) < 1) return c / 2 * t * t * t + b;
             return c / 2 * ((t -= 2) * t * t + 2) + b;
         }
 
@@ -54,7 +54,7 @@ namespace Zero
 
         public static double EaseInOutQuart(double x, double t, double b, double c, int d)
         {
-            if ((t /= d / 2) < 1) return c / 2 * t * t * t * t + b;
+            if ((t /= d / 2.0) < 1) return c / 2 * t * t * t * t + b;
             return -c / 2 * ((t -= 2) * t * t * t - 2) + b;
 
         }
@@ -73,7 +73,7 @@ namespace Zero
 
         public static double EaseInOutQuint(double x, double t, double b, double c, int d)
         {
-            if ((t /= d / 2) < 1) return c / 2 * t * t * t * t * t + b;
+            if ((t /= d / 2.0) < 1) return c / 2 * t * t * t * t * t + b;
             return c / 2 * ((t -= 2) * t * t * t * t + 2) + b;
 
         }
@@ -112,7 +112,7 @@ namespace Zero
         {
             if (t == 0) return b;
             if (t == d) return b + c;
-            if ((t /= d / 2) < 1) return c / 2 * Math.Pow(2, 10 * (t - 1)) + b;
+            if ((t /= d / 2.0) < 1) return c / 2 * Math.Pow(2, 10 * (t - 1)) + b;
             return c / 2 * (-Math.Pow(2, -10 * --t) + 2) + b;
 
         }
@@ -129,7 +129,7 @@ namespace Zero
 
         public static double EaseInOutCirc(double x, double t, double b, double c, int d)
         {
-            if ((t /= d / 2) < 1) return -c / 2 * (Math.Sqrt(1 - t * t) - 1) + b;
+            if ((t /= d / 2.0) < 1) return -c / 2 * (Math.Sqrt(1 - t * t) - 1) + b;
             return c / 2 * (Math.Sqrt(1 - (t -= 2) * t) + 1) + b;
         }
 
@@ -169,7 +169,7 @@ namespace Zero
         {
             double s = 1.70158;
             double p = c;
-            if (t == 0) return b; if ((t /= d / 2) == 2) return b + c;
+            if (t == 0) return b; if ((t /= d / 2.0) == 2) return b + c;
             // Uses a period 1.5 times longer than the In and Out forms. t is in half-durations
             // here, so the end is t == 2.
             double value = d * (.3 * 1.5);
@@ -200,7 +200,7 @@ namespace Zero
         {
             double s = 1.70158;
             // s is local, so scaling it by 1.525 does not carry over between calls.
-            if ((t /= d / 2) < 1) return c / 2 * (t * t * (((s *= (1.525)) + 1) * t - s)) + b;
+            if ((t /= d / 2.0) < 1) return c / 2 * (t * t * (((s *= (1.525)) + 1) * t - s)) + b;
             return c / 2 * ((t -= 2) * t * (((s *= (1.525)) + 1) * t + s) + 2) + b;
         }
 
@@ -238,7 +238,7 @@ namespace Zero
         {
             // The first half plays the in-bounce at double speed scaled by half. The second half
             // plays the out-bounce the same way, offset by c/2.
-            if (t < d / 2) return EaseInBounce(x, t * 2, 0, c, d) * .5 + b;
+            if (t < d / 2.0) return EaseInBounce(x, t * 2, 0, c, d) * .5 + b;
             else return EaseOutBounce(x, t * 2 - d, 0, c, d) * .5 + c * .5 + b;
         }
     }

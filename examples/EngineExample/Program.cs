@@ -7,6 +7,8 @@ using EngineExample;
 using Zero.Bus;
 using Zero.Games.Engine;
 
+// The profiler's collector on this machine (a sink that only reads is enough: nc -l 127.0.0.1 30000).
+Profiler.Address = "127.0.0.1";
 var activity = new ExampleActivity();
 var device = new Device(activity);
 device.Start();

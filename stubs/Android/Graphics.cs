@@ -289,11 +289,25 @@ namespace Android.Graphics
 
     public class Canvas : Java.Lang.Object
     {
-        private readonly SKCanvas _canvas;
+        private readonly SKCanvas _skia;
+        private readonly Bitmap _bitmap;
+        private bool _disposed;
 
         public Canvas(Bitmap bitmap)
         {
-            _canvas = new SKCanvas(bitmap.Skia);
+            _bitmap = bitmap;
+            _skia = new SKCanvas(bitmap.Skia);
+        }
+
+        /// <summary>Drawing on a recycled bitmap fails, as on a device.</summary>
+        private SKCanvas _canvas
+        {
+            get
+            {
+                if (_disposed || _bitmap.IsRecycled)
+                    throw new Java.Lang.RuntimeException("Canvas: trying to use a recycled bitmap");
+                return _skia;
+            }
         }
 
         /// <summary>Fills the whole bitmap with the colour, drawn over what is there (source-over).</summary>
@@ -340,7 +354,11 @@ namespace Android.Graphics
 
         public int Height => _canvas.DeviceClipBounds.Height;
 
-        protected override void Dispose(bool disposing) => _canvas.Dispose();
+        protected override void Dispose(bool disposing)
+        {
+            _disposed = true;
+            _skia.Dispose();
+        }
     }
 }
 

@@ -58,9 +58,15 @@ namespace Zero.Games.Engine
 
             public Player()
             {
-                _p = new MediaPlayer();
-                _p.Prepared += OnPrepared;
-                _p.Completion += OnCompleted;
+                _p = NewPlayer();
+            }
+
+            private MediaPlayer NewPlayer()
+            {
+                var p = new MediaPlayer();
+                p.Prepared += OnPrepared;
+                p.Completion += OnCompleted;
+                return p;
             }
 
             private void OnCompleted(object sender, EventArgs e)
@@ -70,7 +76,9 @@ namespace Zero.Games.Engine
                 ThreadPool.Queue(() =>
                 {
                     _p.Release();
-                    //播放完成后，释放MediaPlayer
+                    //播放完成后，释放MediaPlayer; a new one takes its place in the pool
+                    _p = NewPlayer();
+                    Volumn = _volumn;
                 });
             }
 

@@ -15,6 +15,8 @@ namespace Zero.Games.Engine
 			Bind<ITextureManager, TextureManager>().InSingletonScope();
 			Bind<IFileService, AndroidFileService>().InSingletonScope();
 			Bind<ITextBoxContainer, TextBoxContainer>().InSingletonScope();
+			Bind<IMediaPlayer, AndroidMediaPlayer>().InSingletonScope();
+			Bind<IAppActivity, AppActivity>().InSingletonScope();
 		}
 	}
 }

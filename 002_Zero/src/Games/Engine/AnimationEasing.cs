@@ -22,7 +22,7 @@ namespace Zero.Games.Engine
 
         public static Single CubeIn(Single x, Single a, Single t) { return x + (a) * t * t * t; }
 
-        public static Single CubeOut(Single x, Single a, Single t) { return x + (a) * (2 - t) * t * t; }
+        public static Single CubeOut(Single x, Single a, Single t) { return x + (a) * ((t - 1) * (t - 1) * (t - 1) + 1); }
 
         /// <summary>
         /// The curve dips below x first, since the factor is negative while t &lt; 1.70158 /

@@ -82,7 +82,8 @@ namespace Zero.Games.Engine
             var bus = Container.Instance.Get<IKernel>().Get<IBus>();
             bus.Subcribe("font.saveTexture", obj => { Save(); });
             // The bitmap is cleared on pause, so its content has to be drawn again afterwards.
-            bus.Subcribe("platform.pause", obj => { _canvas.Clear(0, 0, 0, 0); });
+            // A texture already disposed (its bitmap recycled) has nothing left to clear.
+            bus.Subcribe("platform.pause", obj => { if (!_bitmap.IsRecycled) _canvas.Clear(0, 0, 0, 0); });
             // A reload always marks the texture modified first, so the bitmap is uploaded again
             // even if nothing was drawn.
             ReloadAction = t =>

@@ -55,7 +55,7 @@ namespace Zero.Games.Engine
             var minBaseHeight = tb.Height();
             Paint.GetTextBounds("H", 0, 1, tb);
             var maxBaseHeight = tb.Height();
-            _metric = new FontMetric(-m.Top, -m.Bottom, minBaseHeight, maxBaseHeight);
+            _metric = new FontMetric(-m.Top, -m.Bottom, maxBaseHeight, minBaseHeight);
         }
 
         public FontMetric Metric

@@ -106,6 +106,8 @@ namespace Zero.Games.Engine
             // _window is null until the splash callback has run, so pause and resume must tolerate
             // a missing window.
             if(_window != null) _window.Pause();
+            // The GL context goes with the pause: textures and glyph sheets are invalidated.
+            if(_bus != null) _bus.Publish("platform.pause");
             _paused = true;
             System.Diagnostics.Debug.WriteLine("Paused");
         }

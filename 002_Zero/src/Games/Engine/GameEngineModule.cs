@@ -84,6 +84,8 @@ namespace Zero.Games.Engine
             Bind<IEngineComponent>().ToProvider(() => (IEngineComponent)Container.Get<IKernel>().Get<IAnimationMaster>());
 
             Bind<IEngineComponent, ConnectionComponent>().InSingletonScope();
+            Bind<IEngineComponent, MonitorComponent>().InSingletonScope();
+            Bind<IEngineComponent, Profiler>().InSingletonScope();
 
             Bind<IResourceRepository, SmartResourceRepository>().InSingletonScope();
             Bind<ITextureLocator, TextureLocator>().InSingletonScope();

@@ -13,13 +13,17 @@ namespace Zero.Games.Engine
     /// Sends engine events to a profiling collector over TCP as name/value pairs written with
     /// BinaryWriter.
     /// </summary>
-    class Profiler : IEngineComponent
+    public class Profiler : IEngineComponent
     {
         private readonly IBus _bus;
         private BinaryWriter _writer;
         private bool _connected;
         private readonly Queue<EngineEvent> _events = new Queue<EngineEvent>();
         private int _stack;
+
+        /// <summary>Where the profiler's collector listens.</summary>
+        public static string Address = "192.168.1.250";
+        public static int Port = 30000;
 
         public Profiler(IBus bus)
         {
@@ -47,7 +51,7 @@ namespace Zero.Games.Engine
         public void Load()
         {
             Console.WriteLine("Profiler.Load()");
-            var store = IsolatedStorageFile.GetStore(IsolatedStorageScope.Application, null, null);
+            var store = IsolatedStorageFile.GetStore(IsolatedStorageScope.User | IsolatedStorageScope.Application, null, null);
         }
 
         public void DoUpdate(int ms)
@@ -61,7 +65,7 @@ namespace Zero.Games.Engine
                 if(!_connected) {
                     try {
                         var socket = new Socket(SocketType.Stream, ProtocolType.Tcp);
-                        socket.Connect(IPAddress.Parse("192.168.1.250"), 30000);
+                        socket.Connect(IPAddress.Parse(Address), Port);
                         // Short 20 ms timeouts keep a slow collector from stalling the frame for
                         // long.
                         socket.ReceiveTimeout = 20;

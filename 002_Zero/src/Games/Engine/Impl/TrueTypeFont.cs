@@ -58,7 +58,7 @@ namespace Zero.Games.Engine.Impl
             _paint.GetTextBounds("H", 0, 1, b);
             var upperHeight = b.Height();
 
-            return new FontMetric(-fm.Ascent, -fm.Descent, lowerHeight, upperHeight);
+            return new FontMetric(-fm.Ascent, -fm.Descent, upperHeight, lowerHeight);
         }
 
         protected override Vector2 GetTextBounds(string chars, int index, int count)

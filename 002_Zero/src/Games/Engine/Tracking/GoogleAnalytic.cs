@@ -32,6 +32,9 @@ namespace Zero.Games.Engine.Tracking
         #endregion
 
         private bool _inited;
+
+        /// <summary>Where hits are sent.</summary>
+        public static string CollectUrl = "http://www.google-analytics.com/collect";
         private Vector2 _screenResolution;
         private string _version;
         private string _trackingId;
@@ -55,7 +58,7 @@ namespace Zero.Games.Engine.Tracking
 
             _inited = true;
 
-            _url = "http://www.google-analytics.com/collect";
+            _url = CollectUrl;
             _trackingId = trackingId;
             _version = "1";
             _deviceId = Platform.App.DeviceId;
