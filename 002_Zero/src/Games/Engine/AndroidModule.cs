@@ -17,6 +17,7 @@ namespace Zero.Games.Engine
 			Bind<ITextBoxContainer, TextBoxContainer>().InSingletonScope();
 			Bind<IMediaPlayer, AndroidMediaPlayer>().InSingletonScope();
 			Bind<IAppActivity, AppActivity>().InSingletonScope();
+			Bind<IAvatarLoader, AvatarLoader>().InSingletonScope();
 		}
 	}
 }
