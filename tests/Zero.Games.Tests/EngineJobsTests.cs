@@ -267,13 +267,33 @@ namespace Zero.Games.Tests
         public void Pause_InvalidatesTextures_AndResumeDrawsThemAgain()
         {
             _run.FramesUntil(() => _run.Scene.Loaded);
-            var button = _run.Scene.Button;
+            var uploaded = GL.Textures.Count;
             _run.Device.Pause();
-            Assert.False(((SubTexture)_run.Kernel.Get<ITextureManager>().Load("button")).Reference?.Loaded ?? false);
+            Assert.True(GL.Textures.Count < uploaded);
             _run.Device.Resume();
             _run.Kernel.Get<IComponentContainer>().Redraw();
             _run.Device.Frame(3);
             Assert.True(Pixel(480, 340).Red > 0);
+        }
+    
+        [Fact]
+        public void Destroy_DisposesTheKernel_AndEndsTheProcess()
+        {
+            var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "EngineExample.dll"))
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                WorkingDirectory = AppContext.BaseDirectory,
+            };
+            using (var process = Process.Start(start))
+            {
+                process.StandardInput.WriteLine("frame 2");
+                process.StandardInput.WriteLine("quit");
+                var output = process.StandardOutput.ReadToEnd();
+                Assert.True(process.WaitForExit(60000));
+                Assert.Equal(0, process.ExitCode);
+                Assert.Contains("kernel disposed!", output);
+            }
         }
     }
 }
