@@ -45,6 +45,20 @@ namespace EngineExample
         }
     }
 
+    /// <summary>The game's preferences: numbers and texts, kept while the game runs.</summary>
+    public class ExamplePreferences : AbsPreferences
+    {
+        private readonly System.Collections.Generic.Dictionary<string, object> _values = new System.Collections.Generic.Dictionary<string, object>();
+
+        public override void Init()
+        {
+            AddGetter<int>((key, fallback) => _values.TryGetValue(key, out var v) ? (int)v : fallback);
+            AddSetter<int>((key, value) => _values[key] = value);
+            AddGetter<string>((key, fallback) => _values.TryGetValue(key, out var v) ? (string)v : fallback);
+            AddSetter<string>((key, value) => _values[key] = value);
+        }
+    }
+
     public class ExampleActivity : GameActivity<ExampleApp>
     {
         protected override string BalancerAddress => "127.0.0.1";

@@ -227,5 +227,16 @@ namespace Zero.Games.Tests
             var font = new FontInfo("Fonts/default.ttf", 40);
             Assert.True(font.Metric.CapHeight > font.Metric.xHeight, font.Metric.ToString());
         }
+    
+        [Fact]
+        public void Preferences_GetAndSetByRegisteredType()
+        {
+            var preferences = new EngineExample.ExamplePreferences();
+            preferences.Init();
+            preferences.Set("level", 3);
+            preferences.Set("name", "Ada");
+            preferences.Set("volume", 0.5f);
+            Assert.Equal((3, "Ada", 1f, 7), (preferences.Get("level", 0), preferences.Get("name", ""), preferences.Get("volume", 1f), preferences.Get("other", 7)));
+        }
     }
 }
