@@ -245,5 +245,25 @@ namespace Zero.Tests
                 Assert.Contains("! upload: Finished: Your complaint has been registered successfully.", screens + app.Screen);
             }
         }
+    
+        [Fact]
+        public void Upload_WaitsWhileOffline_AndSendsOnceOnline()
+        {
+            var bin = AppContext.BaseDirectory;
+            var start = new System.Diagnostics.ProcessStartInfo("unshare", "-n bash offline-upload.sh GoogleServices.dll FormsHost.dll "
+                + Directory.CreateTempSubdirectory("zero-offline").FullName + " 8099")
+            {
+                WorkingDirectory = bin,
+                RedirectStandardOutput = true,
+            };
+            using (var process = System.Diagnostics.Process.Start(start))
+            {
+                var output = process.StandardOutput.ReadToEnd();
+                Assert.True(process.WaitForExit(60000));
+                var paused = output.IndexOf("! upload: Paused.: No network connection");
+                Assert.True(paused >= 0, output);
+                Assert.True(output.IndexOf("! upload: Finished: Your complaint has been registered successfully.") > paused, output);
+            }
+        }
     }
 }
