@@ -137,6 +137,8 @@ namespace UnityEngine
         public Component AddComponent(Type type)
         {
             if (typeof(Transform).IsAssignableFrom(type)) return transform;
+            foreach (RequireComponent required in type.GetCustomAttributes(typeof(RequireComponent), true))
+                if (GetComponent(required.Type) == null) AddComponent(required.Type);
             var c = Add<Component>(type);
             if (c is MonoBehaviour mb) Host.Awake(mb);
             return c;
@@ -369,7 +371,8 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public class RequireComponent : Attribute
     {
-        public RequireComponent(Type type) { }
+        public RequireComponent(Type type) { Type = type; }
+        public Type Type { get; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
