@@ -73,6 +73,14 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Host.Clone(original, parent);
 
+        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
+        {
+            var clone = (T)Host.Clone(original, null);
+            var t = clone is GameObject g ? g.transform : (clone as Component)?.transform;
+            t?.SetParent(parent, worldPositionStays);
+            return clone;
+        }
+
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
             var clone = (T)Host.Clone(original, null);

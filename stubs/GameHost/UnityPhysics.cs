@@ -106,11 +106,13 @@ namespace UnityEngine
         public bool useGravity { get; set; } = true;
         public float mass { get; set; } = 1;
         public float drag { get; set; }
+        public CollisionDetectionMode collisionDetectionMode { get; set; }
         public void AddForce(Vector3 f) => velocity += f / mass;
         public void AddForce(Vector3 f, ForceMode mode) => velocity += mode == ForceMode.VelocityChange ? f : f / mass;
     }
 
     public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
+    public enum CollisionDetectionMode { Discrete, Continuous, ContinuousDynamic, ContinuousSpeculative }
 
     public static class Physics
     {
@@ -418,5 +420,6 @@ namespace TMPro
         public float outlineWidth { get; set; }
         public Color32 outlineColor { get; set; }
         public MeshRenderer renderer => GetComponent<MeshRenderer>();
+        public RectTransform rectTransform => transform as RectTransform;
     }
 }

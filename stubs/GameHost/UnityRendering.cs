@@ -232,6 +232,9 @@ namespace UnityEngine
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType) =>
             Create(texture, rect, pivot, pixelsPerUnit);
+
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType, Vector4 border) =>
+            Create(texture, rect, pivot, pixelsPerUnit);
     }
 
     public class Mesh : Object
@@ -271,6 +274,7 @@ namespace UnityEngine
         public void SetUVs(int channel, List<Vector2> u) { if (channel == 0) uv = u.ToArray(); else uv2 = u.ToArray(); }
         public void SetColors(List<Color> c) => colors = c.ToArray();
         public void MarkDynamic() { }
+        public void UploadMeshData(bool markNoLongerReadable) { }
 
         public void Clear()
         {
@@ -331,6 +335,7 @@ namespace UnityEngine
         public Transform[] bones { get; set; } = new Transform[0];
         public Transform rootBone { get; set; }
         public bool updateWhenOffscreen { get; set; }
+        public SkinQuality quality { get; set; }
         public Bounds localBounds { get; set; }
     }
 
@@ -342,6 +347,7 @@ namespace UnityEngine
     }
 
     public enum LineAlignment { View, TransformZ }
+    public enum SkinQuality { Auto, Bone1, Bone2, Bone4 }
     public enum LineTextureMode { Stretch, Tile }
 
     public class LineRenderer : Renderer
@@ -354,6 +360,7 @@ namespace UnityEngine
         public Color startColor { get; set; } = Color.white;
         public Color endColor { get; set; } = Color.white;
         public bool useWorldSpace { get; set; } = true;
+        public bool loop { get; set; }
         public int numCapVertices { get; set; }
         public int numCornerVertices { get; set; }
         public LineAlignment alignment { get; set; }

@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using EntityStates;
 using RoR2;
 using UnityEngine;
