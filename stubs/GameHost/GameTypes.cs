@@ -306,8 +306,16 @@ namespace RoR2
     public class TeleporterInteraction : MonoBehaviour
     {
         public static TeleporterInteraction instance;
-        public static event Action<TeleporterInteraction> onTeleporterChargedGlobal;
+        public static event Action<TeleporterInteraction> onTeleporterChargedGlobal, onTeleporterBeginChargingGlobal;
+        public BossGroup bossGroup;
+        public void BeginCharging() => onTeleporterBeginChargingGlobal?.Invoke(this);
         public void Charge() => onTeleporterChargedGlobal?.Invoke(this);
+    }
+
+    public class BossGroup : MonoBehaviour
+    {
+        public static event Action<BossGroup> onBossGroupDefeatedServer;
+        public void Defeat() => onBossGroupDefeatedServer?.Invoke(this);
     }
 
     public static class RoR2Application

@@ -103,6 +103,7 @@ namespace ZeroHunter
             float shade = Mathf.Lerp(0.35f, 1f, strand) * (0.85f + Hash((int)(u * 16), (int)(v * 64), 5) * 0.15f);
             return new Color(0.28f * shade, 0.2f * shade, 0.13f * shade, 1f);
         }, true);
+        public static Material FireMaterial => Mat("Flame");
         public static Material Mat(string texture)
         {
             // Materials are cached by texture name. Any unknown name falls back to the glow
