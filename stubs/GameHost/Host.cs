@@ -58,7 +58,12 @@ namespace UnityEngine
             }
         }
 
-        internal static void Awake(MonoBehaviour mb) => Call(mb, "Awake");
+        /// <summary>Awake, then OnEnable for a behaviour that is enabled in an active tree.</summary>
+        internal static void Awake(MonoBehaviour mb)
+        {
+            Call(mb, "Awake");
+            if (mb.enabled && mb.gameObject.activeInHierarchy) Call(mb, "OnEnable");
+        }
 
         private static int Order(MonoBehaviour mb) => mb.GetType().GetCustomAttribute<DefaultExecutionOrder>(true)?.order ?? 0;
 
@@ -122,6 +127,7 @@ namespace UnityEngine
                     var shallow = (Object)typeof(object).GetMethod("MemberwiseClone", Instance).Invoke(original, null);
                     typeof(Object).GetField("_id", Instance).SetValue(shallow, (int)typeof(Object).GetField("_id", Instance).GetValue(new Object()));
                     shallow.name = original.name + "(Clone)";
+                    (shallow as Mesh)?.Detach();
                     return shallow;
             }
         }

@@ -1,5 +1,98 @@
 // The stand-in game that loads the plugin: dotnet run --project stubs/GameHost -- <ZeroHunter.dll>
+// It builds the game's content, loads the plugin as the mod loader does, then reads commands.
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using BepInEx;
+using BepInEx.Bootstrap;
+using RoR2;
+using UnityEngine;
+
 public static class Program
 {
-    public static int Main(string[] args) => 0;
+    public static int Main(string[] args)
+    {
+        if (args.Length < 1) { Console.Error.WriteLine("usage: GameHost <plugin.dll>"); return 2; }
+        Console.OutputEncoding = Encoding.UTF8;
+        Host.Output = Console.WriteLine;
+        PluginLoader.Load(Path.GetFullPath(args[0]));
+        string line;
+        while ((line = Console.ReadLine()) != null)
+        {
+            line = line.Trim();
+            if (line == "quit") break;
+            if (line == "show") Console.Write(PluginLoader.Show());
+            else if (line.Length > 0) Console.WriteLine("commands: show, quit");
+        }
+        PluginLoader.Unload();
+        return 0;
+    }
+}
+
+/// <summary>The mod loader's and the game's start: content, catalogs, the plugin, its achievements.</summary>
+public static class PluginLoader
+{
+    public static BaseUnityPlugin Plugin { get; private set; }
+    public static LocalUser User { get; private set; }
+
+    public static BaseUnityPlugin Load(string path)
+    {
+        GameWorld.Build();
+        // Risk of Options is installed beside the plugin.
+        Chainloader.PluginInfos["com.rune580.riskofoptions"] = new PluginInfo { Metadata = new BepInPlugin("com.rune580.riskofoptions", "RiskOfOptions", "2.8.2") };
+        User = LocalUserManager.SignIn();
+        var assembly = Assembly.LoadFrom(path);
+        var type = assembly.GetTypes().First(t => t.GetCustomAttribute<BepInPlugin>() != null && typeof(BaseUnityPlugin).IsAssignableFrom(t));
+        var meta = type.GetCustomAttribute<BepInPlugin>();
+        Host.Say("loader: loading " + meta.Name + " " + meta.Version + " (" + meta.GUID + ")");
+        var holder = new GameObject("BepInEx_Manager");
+        Plugin = (BaseUnityPlugin)holder.AddComponent(type);
+        Plugin.Info.Location = path;
+        Chainloader.PluginInfos[meta.GUID] = Plugin.Info;
+        RoR2Application.Load();
+        GameWorld.InstallAchievements(assembly, User);
+        Host.Frame();
+        return Plugin;
+    }
+
+    public static void Unload()
+    {
+        if (Plugin) UnityEngine.Object.DestroyImmediate(Plugin.gameObject);
+        foreach (var achievement in GameWorld.Achievements) achievement.OnUninstall();
+        Host.Say("loader: unloaded " + Plugin?.Info.Metadata.Name + "; patched methods left " + HarmonyLib.Harmony.GetAllPatchedMethods().Count(m => HarmonyLib.Harmony.GetPatchInfo(m).Owners.Count > 0));
+    }
+
+    public static string Show()
+    {
+        var s = new StringBuilder();
+        foreach (var survivor in R2API.ContentAddition.Survivors)
+            s.AppendLine("survivor: " + survivor.cachedName + " body " + survivor.bodyPrefab.name + " display " + survivor.displayPrefab.name + " unlock " + (survivor.unlockableDef ? survivor.unlockableDef.cachedName : "none"));
+        foreach (var body in R2API.ContentAddition.Bodies)
+        {
+            var b = body.GetComponent<CharacterBody>();
+            s.AppendLine("body: " + body.name + " health " + b.baseMaxHealth + "+" + b.levelMaxHealth + "/level damage " + b.baseDamage + "+" + b.levelDamage + "/level speed " + b.baseMoveSpeed);
+            s.AppendLine("  state machines: " + string.Join(", ", body.GetComponents<EntityStateMachine>().Select(m => m.customName)));
+            s.AppendLine("  networked: " + string.Join(", ", body.GetComponent<NetworkStateMachine>().StateMachines.Select(m => m.customName)));
+            foreach (var skill in body.GetComponents<GenericSkill>())
+                s.AppendLine("  family " + skill.skillFamily.name + ": " + string.Join(", ", skill.skillFamily.variants.Select(v => v.skillDef.skillName + (v.unlockableDef ? " [" + v.unlockableDef.cachedName + "]" : ""))));
+        }
+        s.AppendLine("masters: " + string.Join(", ", R2API.ContentAddition.Masters.Select(m => m.name)));
+        s.AppendLine("projectiles: " + string.Join(", ", R2API.ContentAddition.Projectiles.Select(m => m.name)));
+        s.AppendLine("states: " + string.Join(", ", R2API.ContentAddition.EntityStates.Select(t => t.Name)));
+        s.AppendLine("buffs: " + string.Join(", ", R2API.ContentAddition.Buffs.Select(b => b.name)));
+        s.AppendLine("unlockables: " + string.Join(", ", R2API.ContentAddition.Unlockables.Select(u => u.cachedName)));
+        foreach (var a in GameWorld.Achievements)
+        {
+            R2API.LanguageAPI.Tokens.TryGetValue(a.achievementDef.nameToken, out var name);
+            s.AppendLine("achievement: " + a.achievementDef.identifier + " -> " + a.achievementDef.unlockableRewardIdentifier + " \"" + (name ?? "(no text)") + "\" tracker " + a.achievementDef.serverTrackerType?.Name);
+        }
+        s.AppendLine("language tokens: " + R2API.LanguageAPI.Tokens.Count);
+        foreach (var entry in Plugin.Config.Entries)
+            s.AppendLine("config: [" + entry.Definition.Section + "] " + entry.Definition.Key + " = " + entry.BoxedValue);
+        foreach (var option in RiskOfOptions.ModSettingsManager.Options.OfType<RiskOfOptions.Options.StepSliderOption>())
+            s.AppendLine("option: " + option.Entry.Definition.Key + " " + option.Config.min + ".." + option.Config.max + " step " + option.Config.increment);
+        return s.ToString();
+    }
 }

@@ -14,7 +14,13 @@ namespace UnityEngine
         private readonly int _id = nextId++;
         internal bool destroyed;
 
-        public string name { get; set; } = "";
+        private string _name = "";
+        /// <summary>A component shares its game object's name, as in Unity.</summary>
+        public string name
+        {
+            get => this is Component c && c.gameObject != null ? c.gameObject.name : _name;
+            set { if (this is Component c && c.gameObject != null) c.gameObject.name = value; else _name = value; }
+        }
 
         public int GetInstanceID() => _id;
 
@@ -106,7 +112,7 @@ namespace UnityEngine
         public GameObject(string name, params Type[] components)
         {
             this.name = name;
-            transform = name == null ? null : Add<Transform>(typeof(Transform));
+            transform = name == null ? null : Add<Transform>(components.FirstOrDefault(typeof(Transform).IsAssignableFrom) ?? typeof(Transform));
             Host.Objects.Add(this);
             foreach (var type in components)
                 AddComponent(type);

@@ -240,7 +240,9 @@ namespace UnityEngine
     public class Mesh : Object
     {
         private Vector3[] _vertices = new Vector3[0];
-        private readonly List<int[]> _submeshes = new List<int[]> { new int[0] };
+        private List<int[]> _submeshes = new List<int[]> { new int[0] };
+        /// <summary>A copy made by Instantiate gets its own index lists.</summary>
+        internal void Detach() => _submeshes = new List<int[]>(_submeshes);
 
         public Rendering.IndexFormat indexFormat { get; set; }
         public Vector3[] vertices { get => (Vector3[])_vertices.Clone(); set => _vertices = (Vector3[])value.Clone(); }
@@ -341,6 +343,9 @@ namespace UnityEngine
 
     public class SpriteRenderer : Renderer
     {
+        private static Material spriteDefault;
+        /// <summary>A new sprite renderer carries Unity's default sprite material.</summary>
+        public SpriteRenderer() { sharedMaterial = spriteDefault ??= new Material(Shader.Find("Sprites/Default")) { name = "Sprites-Default" }; }
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
         public bool flipX { get; set; }

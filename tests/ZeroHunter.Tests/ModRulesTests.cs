@@ -37,6 +37,7 @@ namespace ZeroHunter.Tests
             Assert.Equal("250 %", HunterBalance.P(2.5f));
             Assert.Equal("35.5 %", HunterBalance.P(0.355f));
             Assert.Equal("12", HunterBalance.N(12f));
+            HunterBalance.Entries.Clear();
             File.Delete(path);
         }
 
@@ -140,7 +141,6 @@ namespace ZeroHunter.Tests
         [Fact]
         public void ClothChainSagsKeepsItsSegmentLengthsAndStaysOutOfLegColliders()
         {
-            Host.Reset();
             var end = Cloth();
             Assert.True(end.position.y < .99f, "the free end sags: " + end.position);
             Assert.Equal(.3f, Vector3.Distance(end.parent.parent.position, end.parent.position), 2);

@@ -11,7 +11,7 @@ namespace ZeroHunter;
 /// The attribute names ZeroAirRecallAchievement as the server-side tracker for
 /// ZeroGlideAchievement.
 /// </summary>
-[RegisterAchievement("ToXZeroLuftjagd", "Skills.Zero.Gleiten", null, 0U, typeof(ZeroAirRecallAchievement))]
+[RegisterAchievement(ZeroUnlocks.GlideAchievement, ZeroUnlocks.GlideReward, null, 0U, typeof(ZeroAirRecallAchievement))]
 public sealed class ZeroGlideAchievement : ZeroAchievement {
 }
 public sealed class ZeroAirRecallAchievement : BaseServerAchievement {

@@ -27,8 +27,8 @@ public static class ZeroCharacterUnlock
                 def.achievementIcon = ZeroIcons.Make(7);
                 ContentAddition.AddUnlockableDef(def);
 
-                ZeroLocale.Add("ACHIEVEMENT_TOXZEROCHARACTER_NAME", "Der verhüllte Jäger");
-                ZeroLocale.Add("ACHIEVEMENT_TOXZEROCHARACTER_DESCRIPTION",
+                ZeroLocale.Add("ACHIEVEMENT_ELLADORZEROCHARACTER_NAME", "Der verhüllte Jäger");
+                ZeroLocale.Add("ACHIEVEMENT_ELLADORZEROCHARACTER_DESCRIPTION",
                     "Töte mit einem beliebigen Überlebenden Mithrix auf Albtraum mit maximalem Karma.");
             }
             return def;
