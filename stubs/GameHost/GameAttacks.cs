@@ -155,10 +155,45 @@ namespace RoR2.Projectile
         }
     }
 
+    /// <summary>The first hurt box of another team along the flight takes the projectile's damage; the world stops it.</summary>
     public class ProjectileSingleTargetImpact : MonoBehaviour
     {
         public bool destroyWhenNotAlive = true, destroyOnWorld = true;
         public GameObject impactEffect;
+        private Vector3 _last;
+        private bool _started;
+
+        private void FixedUpdate()
+        {
+            var here = transform.position;
+            if (!_started) { _started = true; _last = here; return; }
+            var step = here - _last;
+            var from = _last;
+            _last = here;
+            if (step.sqrMagnitude < 1e-8f) return;
+            var controller = GetComponent<ProjectileController>();
+            var owner = controller ? controller.owner : null;
+            var team = owner && owner.GetComponent<TeamComponent>() ? owner.GetComponent<TeamComponent>().teamIndex : TeamIndex.None;
+            var hits = Physics.RaycastAll(from, step, step.magnitude, LayerIndex.world.mask | LayerIndex.entityPrecise.mask, QueryTriggerInteraction.Collide).OrderBy(h => h.distance);
+            foreach (var hit in hits)
+            {
+                var box = hit.collider.GetComponent<HurtBox>();
+                if (!box)
+                {
+                    if (hit.collider.gameObject.layer != LayerIndex.world.intVal) continue;
+                    Host.Say("impact: " + name + " on " + hit.collider.name);
+                    if (destroyOnWorld) Destroy(gameObject);
+                    return;
+                }
+                if (!box.healthComponent || box.healthComponent.gameObject == owner || box.teamIndex == team || !box.healthComponent.alive) continue;
+                var damage = GetComponent<ProjectileDamage>();
+                var info = new DamageInfo { damage = damage ? damage.damage : 0, crit = damage && damage.crit, attacker = owner, inflictor = gameObject, position = hit.point, procCoefficient = controller ? controller.procCoefficient : 1, damageType = damage ? damage.damageType : default, damageColorIndex = damage ? damage.damageColorIndex : default };
+                Host.Say("impact: " + name + " on " + box.healthComponent.name);
+                box.healthComponent.TakeDamage(info);
+                Destroy(gameObject);
+                return;
+            }
+        }
     }
 
     public class ProjectileGhostController : MonoBehaviour
@@ -190,6 +225,8 @@ namespace RoR2.Projectile
             var p = UnityEngine.Object.Instantiate(info.projectilePrefab, info.position, info.rotation);
             var controller = p.GetComponent<ProjectileController>();
             if (controller) controller.owner = info.owner;
+            var team = info.owner ? info.owner.GetComponent<TeamComponent>() : null;
+            if (p.GetComponent<TeamFilter>() && team) p.GetComponent<TeamFilter>().teamIndex = team.teamIndex;
             var damage = p.GetComponent<ProjectileDamage>();
             if (damage)
             {

@@ -185,9 +185,27 @@ namespace RoR2
             if (useGravity && !isGrounded) currentVelocity += Physics.gravity * gravityScale * deltaTime;
         }
 
+        private void FixedUpdate() => Step(Time.fixedDeltaTime);
+
         internal void Step(float dt)
         {
+            // Walking: on the ground the velocity turns to the move direction at the body's speed;
+            // in the air the move direction steers by the air control.
+            var target = moveDirection * (body ? body.moveSpeed * (body.isSprinting ? body.sprintingSpeedMultiplier : 1) : 0);
+            var horizontal = new Vector3(velocity.x, 0, velocity.z);
+            float accel = (body ? body.baseAcceleration : 80) * (isGrounded ? 1 : disableAirControlUntilCollision ? 0 : airControl) * dt;
+            if (isGrounded || moveDirection.sqrMagnitude > 0.01f)
+                horizontal = Vector3.MoveTowards(horizontal, target, accel);
+            velocity = new Vector3(horizontal.x, velocity.y, horizontal.z);
             UpdateVelocity(ref velocity, dt);
+            // Walls stop the body half a metre short and take the part of the velocity into them.
+            var step = new Vector3(velocity.x, 0, velocity.z) * dt;
+            var core = transform.position + Vector3.up;
+            if (step.sqrMagnitude > 1e-8f && Physics.Raycast(core, step, out var wall, step.magnitude + 0.5f, RoR2.LayerIndex.world.mask, QueryTriggerInteraction.Ignore) && wall.normal.y < 0.5f)
+            {
+                velocity -= Vector3.Project(velocity, wall.normal) * (Vector3.Dot(velocity, wall.normal) < 0 ? 1 : 0);
+                transform.position = new Vector3(wall.point.x, transform.position.y, wall.point.z) + new Vector3(wall.normal.x, 0, wall.normal.z) * 0.5f;
+            }
             transform.position += velocity * dt;
             var motor = Motor;
             if (motor && transform.position.y <= 0)
@@ -242,6 +260,8 @@ namespace RoR2
         public void Reset() { stock = maxStock; _stopwatch = 0; }
         public void RunRecharge(float dt)
         {
+            // A skill whose cooldown begins at its end holds the recharge while its machine is busy.
+            if (skillDef && skillDef.beginSkillCooldownOnSkillEnd && stock < maxStock && stateMachine && !stateMachine.IsInMainState()) { _stopwatch = 0; return; }
             if (stock >= maxStock) { _stopwatch = 0; return; }
             _stopwatch += dt;
             if (_stopwatch >= finalRechargeInterval) { _stopwatch -= finalRechargeInterval; stock = Mathf.Min(maxStock, stock + (skillDef ? skillDef.rechargeStock : 1)); }
@@ -292,6 +312,22 @@ namespace RoR2
             next.outer = this;
             Host.Say("state: " + gameObject.name + "." + customName + " enters " + next.GetType().Name);
             next.OnEnter();
+            Sync(next);
+        }
+
+        /// <summary>What a networked machine sends its clients: the state's payload, read into a copy.</summary>
+        public static readonly List<(EntityState Sent, EntityState Received)> Synced = new List<(EntityState, EntityState)>();
+
+        private void Sync(EntityState sent)
+        {
+            var network = GetComponent<NetworkStateMachine>();
+            if (!network || !network.StateMachines.Contains(this) || sent is Idle || sent is GenericCharacterMain) return;
+            var writer = new NetworkWriter();
+            sent.OnSerialize(writer);
+            var received = (EntityState)Activator.CreateInstance(sent.GetType());
+            received.OnDeserialize(new NetworkReader(writer));
+            Synced.Add((sent, received));
+            Host.Say("sync: " + customName + " " + sent.GetType().Name + " " + writer.ToArray().Length + " bytes");
         }
 
         private void FixedUpdate()
@@ -602,15 +638,25 @@ namespace EntityStates
         {
             base.FixedUpdate();
             var bank = inputBank;
+            if (bank && characterMotor)
+            {
+                characterMotor.moveDirection = bank.moveVector;
+                characterBody.isSprinting = bank.sprint.down;
+                if (characterDirection && bank.moveVector.sqrMagnitude > 0.01f) characterDirection.forward = bank.moveVector;
+            }
             if (bank && bank.jump.justPressed && characterBody) TryPerformJump(1, 1);
             var loc = skillLocator;
             if (bank && loc)
             {
-                if (bank.skill1.down) loc.primary?.ExecuteIfReady();
-                if (bank.skill2.down) loc.secondary?.ExecuteIfReady();
-                if (bank.skill3.down) loc.utility?.ExecuteIfReady();
-                if (bank.skill4.down) loc.special?.ExecuteIfReady();
+                Handle(loc.primary, bank.skill1); Handle(loc.secondary, bank.skill2);
+                Handle(loc.utility, bank.skill3); Handle(loc.special, bank.skill4);
             }
+        }
+
+        /// <summary>A must-press skill fires on the press, any other while its button is down.</summary>
+        private static void Handle(GenericSkill skill, InputBankTest.ButtonState button)
+        {
+            if (skill && skill.skillDef && (skill.skillDef.mustKeyPress ? button.justPressed : button.down)) skill.ExecuteIfReady();
         }
 
         protected virtual bool TryPerformJump(float horizontalMultiplier, float verticalMultiplier)

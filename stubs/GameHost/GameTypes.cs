@@ -120,6 +120,9 @@ namespace RoR2
             health -= damage;
             Host.Say("damage: " + body?.name + " -" + damage.ToString("0.#") + (damageInfo.crit ? " crit" : "") + " (" + Mathf.Max(0, health).ToString("0.#") + " left)");
             var report = new DamageReport(damageInfo, this, damage, before);
+            // The game's on-hit effects of the damage types.
+            if ((damageInfo.damageType.damageType & DamageType.IgniteOnHit) != 0) DotController.InflictDot(gameObject, damageInfo.attacker, null, DotController.DotIndex.Burn, 4);
+            if ((damageInfo.damageType.damageType & DamageType.BleedOnHit) != 0) DotController.InflictDot(gameObject, damageInfo.attacker, null, DotController.DotIndex.Bleed, 3);
             GlobalEventManager.ServerDamageDealt(report);
             if (health <= 0)
             {

@@ -81,6 +81,7 @@ public static class GameWorld
         typeof(NetworkStateMachine).GetField("stateMachines", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(network, machines);
         body.AddComponent<CommandoSkinHelper>();
 
+        cb.aimOriginTransform = Bone("AimOrigin", body.transform, new Vector3(0f, 1.4f, 0f));
         var modelBase = Bone("ModelBase", body.transform, Vector3.zero);
         var model = Bone("mdlCommandoDualies", modelBase, Vector3.zero);
         var locator = body.AddComponent<ModelLocator>();
@@ -182,6 +183,7 @@ public static class GameWorld
     {
         var arrow = Prefab("Arrow");
         arrow.AddComponent<NetworkIdentity>();
+        arrow.AddComponent<TeamFilter>();
         arrow.AddComponent<ProjectileController>();
         arrow.AddComponent<ProjectileDamage>();
         arrow.AddComponent<ProjectileSimple>();

@@ -162,7 +162,11 @@ namespace UnityEngine
                 foreach (var f in type.GetFields(Instance | BindingFlags.DeclaredOnly))
                 {
                     if (f.IsInitOnly && f.DeclaringType == typeof(Object)) continue;
-                    f.SetValue(to, Remap(f.GetValue(from), map));
+                    var value = f.GetValue(from);
+                    // Like Unity's serializer: dictionaries and sets are not copied (the copy keeps
+                    // its own, fresh one), arrays and lists are copied, not shared.
+                    if (value is IDictionary || value != null && value.GetType().IsGenericType && value.GetType().GetGenericTypeDefinition() == typeof(HashSet<>)) continue;
+                    f.SetValue(to, Remap(value, map));
                 }
         }
 
@@ -180,6 +184,12 @@ namespace UnityEngine
                     var l = (IList)Activator.CreateInstance(list.GetType());
                     foreach (var item in list) l.Add(Remap(item, map));
                     return l;
+                case Array array:
+                    return array.Clone();
+                case IList list when list.GetType().IsGenericType:
+                    var items = (IList)Activator.CreateInstance(list.GetType());
+                    foreach (var item in list) items.Add(item);
+                    return items;
                 default:
                     return value;
             }

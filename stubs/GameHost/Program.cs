@@ -23,11 +23,44 @@ public static class Program
         {
             line = line.Trim();
             if (line == "quit") break;
-            if (line == "show") Console.Write(PluginLoader.Show());
-            else if (line.Length > 0) Console.WriteLine("commands: show, quit");
+            if (line.Length > 0) Console.Write(Command(line));
         }
         PluginLoader.Unload();
         return 0;
+    }
+
+    static float F(string s) => float.Parse(s, System.Globalization.CultureInfo.InvariantCulture);
+
+    /// <summary>One command of the text screen; returns what it prints.</summary>
+    public static string Command(string line)
+    {
+        var a = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        try
+        {
+            switch (a[0])
+            {
+                case "show": return PluginLoader.Show() + GamePlay.Show();
+                case "spawn": GamePlay.Spawn(); return "";
+                case "enemy": GamePlay.Enemy(a.Length > 1 ? F(a[1]) : 10f, a.Length > 2 ? a[2] : ""); return "";
+                case "press": GamePlay.Hold(int.Parse(a[1]), true); GamePlay.Tick(1); GamePlay.Hold(int.Parse(a[1]), false); return "";
+                case "hold": GamePlay.Hold(int.Parse(a[1]), true); return "";
+                case "release": GamePlay.Hold(int.Parse(a[1]), false); return "";
+                case "aim": GamePlay.Aim(new Vector3(F(a[1]), F(a[2]), F(a[3]))); return "";
+                case "move": GamePlay.Move(new Vector3(F(a[1]), 0f, F(a[2]))); return "";
+                case "jump": GamePlay.Jump(); return "";
+                case "sprint": GamePlay.Sprint(a.Length < 2 || a[1] == "on"); return "";
+                case "tick": GamePlay.Tick(a.Length > 1 ? int.Parse(a[1]) : 1); return "";
+                case "select": return GamePlay.Select(int.Parse(a[1]), int.Parse(a[2])) + "\n";
+                case "unlock":
+                    var def = RoR2.UnlockableCatalog.GetUnlockableDef(a[1]);
+                    if (!def) return "no unlockable " + a[1] + "\n";
+                    PluginLoader.User.userProfile.GrantUnlockable(def);
+                    return "profile: unlocked " + a[1] + "\n";
+                case "strike": GamePlay.Strike(F(a[1])); return "";
+            }
+        }
+        catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is NullReferenceException && !GamePlay.Survivor) { return "bad command: " + line + "\n"; }
+        return "commands: spawn, enemy [distance] [boss|elite], press N, hold N, release N, aim X Y Z, move X Z, jump, sprint on|off, tick N, select SLOT VARIANT, unlock ID, strike DAMAGE, show, quit\n";
     }
 }
 

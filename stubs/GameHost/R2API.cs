@@ -152,7 +152,10 @@ namespace R2API.Networking
             copy.Deserialize(new NetworkReader(w));
             Delivered.Add(destination + " " + message.GetType().Name);
             Host.Say("message: " + message.GetType().Name + " to " + destination);
-            copy.OnReceived();
+            // The receiving side: the server, or a client that is not the server.
+            var wasServer = UnityEngine.Networking.NetworkServer.active;
+            UnityEngine.Networking.NetworkServer.active = destination == NetworkDestination.Server;
+            try { copy.OnReceived(); } finally { UnityEngine.Networking.NetworkServer.active = wasServer; }
         }
     }
 }

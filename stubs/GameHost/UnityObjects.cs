@@ -125,6 +125,22 @@ namespace UnityEngine
         }
 
         public Transform transform { get; private set; }
+
+        /// <summary>A component that needs a RectTransform turns the object's transform into one, in place.</summary>
+        private void UseRectTransform()
+        {
+            if (transform is RectTransform) return;
+            var old = transform;
+            var rect = (RectTransform)Activator.CreateInstance(typeof(RectTransform), true);
+            rect.gameObject = this;
+            components[components.IndexOf(old)] = rect;
+            transform = rect;
+            var parent = old.parent;
+            old.SetParent(null, false);
+            rect.localPosition = old.localPosition; rect.localRotation = old.localRotation; rect.localScale = old.localScale;
+            foreach (Transform child in old) child.SetParent(rect, false);
+            if (parent) rect.SetParent(parent, false);
+        }
         public GameObject gameObject => this;
         public int layer { get; set; }
         public string tag { get; set; } = "Untagged";
@@ -150,7 +166,11 @@ namespace UnityEngine
 
         public Component AddComponent(Type type)
         {
-            if (typeof(Transform).IsAssignableFrom(type)) return transform;
+            if (typeof(Transform).IsAssignableFrom(type))
+            {
+                if (type == typeof(RectTransform)) UseRectTransform();
+                return transform;
+            }
             foreach (RequireComponent required in type.GetCustomAttributes(typeof(RequireComponent), true))
                 if (GetComponent(required.Type) == null) AddComponent(required.Type);
             var c = Add<Component>(type);

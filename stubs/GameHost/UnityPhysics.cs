@@ -409,6 +409,7 @@ namespace TMPro
 
     public enum TextAlignmentOptions { Center = 514, MidlineLeft = 4097, Left = 513, Right = 516 }
 
+    [RequireComponent(typeof(RectTransform))]
     public class TextMeshPro : MonoBehaviour
     {
         public string text { get; set; } = "";

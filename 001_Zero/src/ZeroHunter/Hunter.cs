@@ -25,7 +25,7 @@ namespace ZeroHunter
             if (isAuthority)
             {
                 var r = GetComponent<ZeroRecall>();
-                if (r) r.Request(prey);
+                if (r) r.Request(prey, true);
             }
         }
 

@@ -1,0 +1,145 @@
+// Stand-in for a stage of the game: a floor and a wall, the survivor's body spawned from the
+// registered SurvivorDef for the local user, enemies, and the player's input; each tick runs the
+// frame loop (state machines, skills, motors, projectiles, buffs) and the game's fixed update.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using RoR2;
+using RoR2.Projectile;
+using UnityEngine;
+
+public static class GamePlay
+{
+    public static CharacterBody Survivor { get; private set; }
+    public static readonly List<CharacterBody> Enemies = new List<CharacterBody>();
+    private static readonly bool[] held = new bool[4];
+    private static bool jump, sprint;
+
+    /// <summary>The stage's floor (the plane y = 0) and a wall 30 m ahead.</summary>
+    public static void BuildStage()
+    {
+        if (ProjectileManager.instance) return;
+        ProjectileManager.instance = new GameObject("ProjectileManager").AddComponent<ProjectileManager>();
+        GlobalEventManager.instance = new GameObject("GlobalEventManager").AddComponent<GlobalEventManager>();
+        foreach (var (name, position, size) in new[] { ("Floor", new Vector3(0f, -.5f, 0f), new Vector3(400f, 1f, 400f)), ("Wall", new Vector3(0f, 5f, 30.5f), new Vector3(60f, 10f, 1f)) })
+        {
+            var go = new GameObject(name) { layer = LayerIndex.world.intVal };
+            go.transform.position = position;
+            go.AddComponent<BoxCollider>().size = size;
+        }
+        Host.BeforeFixedUpdate += RoR2Application.FixedUpdate;
+        Run.Begin();
+    }
+
+    /// <summary>The survivor's body for the local user, standing at the origin facing the wall.</summary>
+    public static CharacterBody Spawn()
+    {
+        BuildStage();
+        var survivor = R2API.ContentAddition.Survivors[0];
+        var body = UnityEngine.Object.Instantiate(survivor.bodyPrefab, Vector3.zero, Quaternion.identity);
+        var cb = body.GetComponent<CharacterBody>();
+        var master = new GameObject("PlayerMaster").AddComponent<CharacterMaster>();
+        master.bodyPrefab = survivor.bodyPrefab;
+        master.teamIndex = TeamIndex.Player;
+        master.body = cb;
+        var user = PluginLoader.User;
+        master.gameObject.AddComponent<PlayerCharacterMasterController>().networkUser = new GameObject("NetworkUser").AddComponent<NetworkUser>();
+        master.playerCharacterMasterController.networkUser.localUser = user;
+        cb.master = master;
+        cb.teamComponent.teamIndex = TeamIndex.Player;
+        cb.RecalculateStats();
+        cb.healthComponent.health = cb.maxHealth;
+        foreach (var hurt in body.GetComponentsInChildren<HurtBox>(true)) { hurt.healthComponent = cb.healthComponent; hurt.gameObject.layer = LayerIndex.entityPrecise.intVal; }
+        cb.GetComponent<KinematicCharacterController.KinematicCharacterMotor>().IsGrounded = true;
+        user.cachedMaster = master;
+        user.cachedBody = cb;
+        foreach (var achievement in GameWorld.Achievements) achievement.SetCurrentBody(cb);
+        Survivor = cb;
+        Host.Say("spawn: " + body.name + " health " + cb.maxHealth);
+        Tick(1);
+        return cb;
+    }
+
+    /// <summary>An enemy ahead of the survivor, with a hurt box its attacks can hit.</summary>
+    public static CharacterBody Enemy(float distance, string kind = "")
+    {
+        BuildStage();
+        var go = new GameObject(kind == "boss" ? "BeetleQueen" : "Lemurian");
+        go.transform.position = new Vector3(0f, 0f, distance);
+        var body = go.AddComponent<CharacterBody>();
+        body.baseMaxHealth = kind == "boss" ? 2000 : 480;
+        body.isBoss = body.isChampion = kind == "boss";
+        body.isElite = kind == "elite";
+        body.isPlayerControlled = false;
+        go.AddComponent<TeamComponent>().teamIndex = TeamIndex.Monster;
+        var health = go.AddComponent<HealthComponent>();
+        go.AddComponent<KinematicCharacterController.KinematicCharacterMotor>().IsGrounded = true;
+        go.AddComponent<CharacterMotor>();
+        go.AddComponent<UnityEngine.Networking.NetworkIdentity>();
+        body.RecalculateStats();
+        health.health = body.maxHealth;
+        var box = new GameObject("HurtBox") { layer = LayerIndex.entityPrecise.intVal };
+        box.transform.SetParent(go.transform, false);
+        box.transform.localPosition = Vector3.up;
+        box.AddComponent<CapsuleCollider>().radius = 1f;
+        box.AddComponent<HurtBox>().healthComponent = health;
+        Enemies.Add(body);
+        Host.Say("enemy: " + go.name + " at " + go.transform.position + " health " + body.maxHealth);
+        return body;
+    }
+
+    /// <summary>The nearest living enemy strikes the survivor.</summary>
+    public static void Strike(float damage)
+    {
+        var enemy = Enemies.Where(e => e && e.healthComponent.alive).OrderBy(e => (e.transform.position - Survivor.transform.position).sqrMagnitude).FirstOrDefault();
+        Survivor.healthComponent.TakeDamage(new DamageInfo { damage = damage, attacker = enemy ? enemy.gameObject : null, position = Survivor.corePosition, damageType = DamageType.Generic });
+    }
+
+    public static void Hold(int slot, bool down) => held[slot - 1] = down;
+    public static void Jump() => jump = true;
+    public static void Sprint(bool on) => sprint = on;
+    public static void Aim(Vector3 direction) => Survivor.inputBank.aimDirection = direction;
+    public static void Move(Vector3 direction) => Survivor.inputBank.moveVector = direction;
+
+    /// <summary>Equips a variant of a skill slot, if the profile holds its unlock.</summary>
+    public static string Select(int slot, int variant)
+    {
+        var skill = Slot(slot);
+        var v = skill.skillFamily.variants[variant];
+        if (v.unlockableDef && !PluginLoader.User.userProfile.HasUnlockable(v.unlockableDef)) return "locked: " + v.unlockableDef.cachedName;
+        skill.SetSkillOverride(skill, v.skillDef, 0);
+        skill.Reset();
+        return "selected: " + v.skillDef.skillName;
+    }
+
+    public static GenericSkill Slot(int slot) => new[] { Survivor.skillLocator.primary, Survivor.skillLocator.secondary, Survivor.skillLocator.utility, Survivor.skillLocator.special }[slot - 1];
+
+    /// <summary>Runs n fixed frames with the input as it stands; a jump lasts one frame.</summary>
+    public static void Tick(int n)
+    {
+        for (int i = 0; i < n; i++)
+        {
+            if (Survivor)
+            {
+                var bank = Survivor.inputBank;
+                bank.skill1.PushState(held[0]); bank.skill2.PushState(held[1]); bank.skill3.PushState(held[2]); bank.skill4.PushState(held[3]);
+                bank.jump.PushState(jump); bank.sprint.PushState(sprint);
+                jump = false;
+            }
+            Host.Frame(1f / 60);
+        }
+    }
+
+    public static string Show()
+    {
+        if (!Survivor) return "no body: spawn first\n";
+        var s = new System.Text.StringBuilder();
+        var b = Survivor;
+        s.AppendLine("body: " + b.name + " at " + b.transform.position + " velocity " + b.characterMotor.velocity + " health " + b.healthComponent.health.ToString("0.#") + "/" + b.maxHealth.ToString("0.#") + (b.characterMotor.isGrounded ? " grounded" : " airborne"));
+        s.AppendLine("  states: " + string.Join(", ", b.GetComponents<EntityStateMachine>().Select(m => m.customName + "=" + m.state?.GetType().Name)));
+        for (int i = 1; i <= 4; i++) { var k = Slot(i); s.AppendLine("  skill " + i + ": " + k.skillDef.skillName + " stock " + k.stock + " cooldown " + k.cooldownRemaining.ToString("0.##")); }
+        s.AppendLine("  buffs: " + string.Join(", ", R2API.ContentAddition.Buffs.Concat(new[] { RoR2Content.Buffs.Cloak }).Where(d => b.GetBuffCount(d) > 0).Select(d => d.name + " x" + b.GetBuffCount(d))));
+        foreach (var e in Enemies.Where(e => e)) s.AppendLine("enemy: " + e.name + " at " + e.transform.position + " health " + e.healthComponent.health.ToString("0.#"));
+        return s.ToString();
+    }
+}
