@@ -219,6 +219,33 @@ namespace ZeroHunter.Tests
             Assert.Contains("achievement: granted " + ZeroUnlocks.ApexAchievement, loaded.Said);
         }
 
+        static void Kill(CharacterBody victim, DamageSource source) =>
+            victim.healthComponent.TakeDamage(new DamageInfo { damage = 1e6f, attacker = Zero.gameObject, damageType = new DamageTypeCombo(DamageType.Generic, 0, source) });
+
+        [Fact]
+        public void LeapBossAndAirTrackersGrant()
+        {
+            // Taktischer Rückzug: five kills before landing from one leap.
+            Run("spawn", "press 3", "tick 5");
+            for (int i = 0; i < 5; i++) Kill(GamePlay.Enemy(20 + i), DamageSource.Primary);
+            Assert.Contains("achievement: granted " + ZeroUnlocks.CloakAchievement, loaded.Said);
+            // Gnadenstoß: five bosses finished by Flammengrab after it tore 10 shadows from each.
+            Run("tick 120");
+            for (int i = 0; i < 5; i++)
+            {
+                Run("enemy 8 boss", "hold 1", "tick 200", "release 1", "tick 10", "press 4", "tick 5");
+                Kill(GamePlay.Enemies.Last(), DamageSource.Special);
+                Object.Destroy(GamePlay.Enemies.Last().gameObject);
+                Run("tick 1300");
+            }
+            Assert.Contains("achievement: granted " + ZeroUnlocks.PinAchievement, loaded.Said);
+            // Wegbereiter: 100 km airborne in a run.
+            Zero.transform.position = new Vector3(0f, 100f, 0f);
+            Zero.characterMotor.velocity = new Vector3(100000f, 0f, 0f);
+            Run("tick 100");
+            Assert.Contains("achievement: granted " + ZeroUnlocks.HookAchievement, loaded.Said);
+        }
+
         [Fact]
         public void ApexTryEndsWhenZeroIsHitOrUsesAnotherSkill()
         {
