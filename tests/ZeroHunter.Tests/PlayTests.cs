@@ -3,6 +3,7 @@ using System.Linq;
 using EntityStates;
 using R2API;
 using RoR2;
+using RoR2.Projectile;
 using UnityEngine;
 using UnityEngine.Networking;
 using Xunit;
@@ -239,6 +240,18 @@ namespace ZeroHunter.Tests
                 Run("tick 1300");
             }
             Assert.Contains("achievement: granted " + ZeroUnlocks.PinAchievement, loaded.Said);
+            // Luftjagd: one recall tears 100 shadows from ten enemies at once.
+            Run("tick 1000", "unlock Skills.Zero.Pfaehlen", "select 4 1");
+            var bolt = new GameObject("ZeroNightBolt");
+            bolt.AddComponent<ProjectileController>().owner = Zero.gameObject;
+            bolt.AddComponent<ZeroProjectileMetadata>();
+            for (int e = 0; e < 10; e++)
+            {
+                var enemy = GamePlay.Enemy(8 + e);
+                for (int i = 0; i < 10; i++) enemy.healthComponent.TakeDamage(new DamageInfo { damage = 1, attacker = Zero.gameObject, inflictor = bolt, damageType = new DamageTypeCombo(DamageType.Generic, 0, DamageSource.Primary) });
+            }
+            Run("press 4", "tick 5");
+            Assert.Contains("achievement: granted " + ZeroUnlocks.GlideAchievement, loaded.Said);
             // Wegbereiter: 100 km airborne in a run.
             Zero.transform.position = new Vector3(0f, 100f, 0f);
             Zero.characterMotor.velocity = new Vector3(100000f, 0f, 0f);
