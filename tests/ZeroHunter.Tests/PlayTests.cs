@@ -105,6 +105,7 @@ namespace ZeroHunter.Tests
         {
             Run("spawn", "unlock Skills.Zero.Abtauchen", "select 3 1", "press 3", "tick 60");
             Assert.True(Zero.HasBuff(RoR2Content.Buffs.Cloak));
+            Assert.Equal(2 * Zero.baseMoveSpeed, Zero.moveSpeed, 1);
             Assert.Equal(6f, GamePlay.Slot(3).cooldownRemaining, 1);
             Run("enemy 20", "press 1", "tick 30");
             Assert.False(Zero.HasBuff(RoR2Content.Buffs.Cloak));
