@@ -34,8 +34,14 @@ public static class GamePlay
     /// <summary>The survivor's body for the local user, standing at the origin facing the wall.</summary>
     public static CharacterBody Spawn()
     {
-        BuildStage();
         var survivor = R2API.ContentAddition.Survivors[0];
+        // As in character select, a locked survivor cannot be played.
+        if (survivor.unlockableDef && !PluginLoader.User.userProfile.HasUnlockable(survivor.unlockableDef))
+        {
+            Host.Say("locked: " + survivor.unlockableDef.cachedName);
+            return null;
+        }
+        BuildStage();
         var body = UnityEngine.Object.Instantiate(survivor.bodyPrefab, Vector3.zero, Quaternion.identity);
         var cb = body.GetComponent<CharacterBody>();
         var master = new GameObject("PlayerMaster").AddComponent<CharacterMaster>();

@@ -23,6 +23,7 @@ namespace ZeroHunter.Tests
             GamePlay.Enemies.Clear();
             if (GamePlay.Survivor) Object.Destroy(GamePlay.Survivor.gameObject);
             for (int i = 1; i <= 4; i++) GamePlay.Hold(i, false);
+            Program.Command("unlock Characters.Zero");
             Host.Frame();
         }
 
