@@ -22,9 +22,9 @@ namespace ZeroHunter
         internal static Sprite SalveReadyIcon, ApexLitIcon;
 
         /// <summary>
-        /// Two bolts at no draw, one more per third of the draw, and six when fully drawn.
+        /// Two bolts below a third of the draw, one more per further third, and six when fully drawn.
         /// </summary>
-        public static int SalveBolts(float progress, bool charged) => charged ? 6 : 2 + Mathf.FloorToInt(Mathf.Clamp01(progress) * 3f - 0.001f);
+        public static int SalveBolts(float progress, bool charged) => charged ? 6 : 2 + Mathf.Min(2, Mathf.FloorToInt(Mathf.Clamp01(progress) * 3f));
 
         public static string SalveText =>
             "Halte M2, um beide Armbrüste zu spannen (<style=cIsUtility>" + HunterBalance.N(SalveDrawTime) + " Sekunde</style>, skaliert mit Angriffstempo). Loslassen feuert eine <style=cIsDamage>Salve aus 2 bis 6 Bolzen</style> mit je <style=cIsDamage>" + HunterBalance.P(SalveDamage) + " Schaden</style>. Voll gespannt fliegen 6 Bolzen, die <style=cIsUtility>1 Sekunde betäuben</style>. Die Abklingzeit beginnt nach dem Schuss.";
