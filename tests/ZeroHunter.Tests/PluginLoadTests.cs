@@ -27,13 +27,8 @@ namespace ZeroHunter.Tests
         /// <summary>A Zero body in the scene, played by the local user.</summary>
         public GameObject Spawn()
         {
-            var body = Object.Instantiate(ZeroHunter.Plugin.BodyPrefab);
-            var master = new GameObject("ZeroPlayerMaster").AddComponent<CharacterMaster>();
-            master.gameObject.AddComponent<PlayerCharacterMasterController>().networkUser = new GameObject("NetworkUser").AddComponent<NetworkUser>();
-            master.playerCharacterMasterController.networkUser.localUser = PluginLoader.User;
-            body.GetComponent<CharacterBody>().master = master;
-            Host.Frame();
-            return body;
+            PluginLoader.User.userProfile.GrantUnlockable(UnlockableCatalog.GetUnlockableDef("Characters.Zero"));
+            return GamePlay.Spawn().gameObject;
         }
     }
 

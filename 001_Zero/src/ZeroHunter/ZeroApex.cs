@@ -62,12 +62,15 @@ namespace ZeroHunter
                 aura = ZeroFx.Attach(model, "ZeroApexAura", new Vector3(0f, 1f, 0f), ZeroFx.ApexAura);
                 sparks = ZeroFx.Attach(model, "ZeroApexSparks", new Vector3(0f, 0.15f, 0f), ZeroFx.ApexSparks);
             }
-            foreach (var ps in new[] { aura, sparks })
-            {
-                if (!ps) continue;
-                if (on && !ps.isEmitting) ps.Play();
-                else if (!on && ps.isEmitting) ps.Stop(true, ParticleSystemStopBehavior.StopEmitting);
-            }
+            Toggle(aura, on);
+            Toggle(sparks, on);
+        }
+
+        private static void Toggle(ParticleSystem ps, bool on)
+        {
+            if (!ps) return;
+            if (on && !ps.isEmitting) ps.Play();
+            else if (!on && ps.isEmitting) ps.Stop(true, ParticleSystemStopBehavior.StopEmitting);
         }
     }
 
