@@ -129,7 +129,7 @@ namespace FormsHost
                     foreach (var (group, item) in Rows(list))
                     {
                         if (item == null)
-                            text.AppendLine(indent + "  -- " + RowText(list.GroupHeaderTemplate, group, group?.ToString()));
+                            text.AppendLine(indent + "  -- " + RowText(list.GroupHeaderTemplate, group, Bound(list.GroupDisplayBinding, group)));
                         else
                             text.AppendLine(indent + "  " + row++ + ": " + RowText(list.ItemTemplate, item, item.ToString()));
                     }
@@ -139,6 +139,16 @@ namespace FormsHost
             }
             foreach (var child in ((IElementController)element).LogicalChildren)
                 Write(child, text, indent);
+        }
+
+        /// <summary>The text a binding such as a list's GroupDisplayBinding gives for an item.</summary>
+        private static string Bound(BindingBase binding, object item)
+        {
+            if (!(binding is Binding bound))
+                return item?.ToString();
+            var label = new Label { BindingContext = item };
+            label.SetBinding(Label.TextProperty, new Binding(bound.Path, BindingMode.OneWay, bound.Converter, bound.ConverterParameter, bound.StringFormat));
+            return label.Text;
         }
 
         private static string Describe(ImageSource source) =>
@@ -191,6 +201,8 @@ namespace FormsHost
                 return;
             if (element is Label label)
                 texts.Add(label.Text);
+            else if (element is Button button)
+                texts.Add(Target(button) + " (" + button.Text + ")");
             else if (element is Image image && image.Source != null && !image.Source.IsEmpty)
                 texts.Add("[image " + Describe(image.Source) + "]");
             foreach (var child in ((IElementController)element).LogicalChildren)
@@ -214,7 +226,8 @@ namespace FormsHost
                         return null;
                     case "back":
                         var main = Application.Current.MainPage;
-                        if (main.Navigation.ModalStack.Count > 0)
+                        var modal = main.Navigation.ModalStack.LastOrDefault();
+                        if (modal != null && !(modal is NavigationPage nav && nav.Navigation.NavigationStack.Count > 1))
                             main.Navigation.PopModalAsync();
                         else
                             Current().Navigation.PopAsync();

@@ -73,16 +73,60 @@ namespace FormsHost
         public ImageSource GetThumbnail(string filepath) => ImageSource.FromStream(() => new MemoryStream(BlankPng));
     }
 
-    /// <summary>The platform's background upload service: runs CMSUploader.jobDispatcher off the UI thread.</summary>
+    /// <summary>
+    /// The platform's background upload service: runs CMSUploader.jobDispatcher off the UI thread,
+    /// one run at a time; a Start during a run is taken up when the run ends.
+    /// </summary>
     public class CMSUploaderService : ICMSUploader
     {
         public static Task Running = Task.CompletedTask;
+        private static readonly Queue<int> waiting = new Queue<int>();
+        private static bool busy;
         private CancellationTokenSource stop = new CancellationTokenSource();
 
         public void Start(int oid)
         {
-            stop = new CancellationTokenSource();
-            Running = Task.Run(() => new CMSUploader().jobDispatcher(oid), stop.Token);
+            lock (waiting)
+            {
+                waiting.Enqueue(oid);
+                if (busy)
+                    return;
+                busy = true;
+                stop = new CancellationTokenSource();
+                var token = stop.Token;
+                Running = Task.Run(() => Run(token));
+            }
+        }
+
+        private static async Task Run(CancellationToken token)
+        {
+            try
+            {
+                while (true)
+                {
+                    int oid;
+                    lock (waiting)
+                    {
+                        if (waiting.Count == 0 || token.IsCancellationRequested)
+                        {
+                            waiting.Clear();
+                            busy = false;
+                            return;
+                        }
+                        oid = waiting.Dequeue();
+                    }
+                    await new CMSUploader().jobDispatcher(oid);
+                }
+            }
+            catch
+            {
+                lock (waiting)
+                {
+                    waiting.Clear();
+                    busy = false;
+                }
+                throw;
+            }
         }
 
         public void Stop() => stop.Cancel();

@@ -48,6 +48,7 @@ namespace Zero.Tests
                 Assert.DoesNotContain("23.59", home);
                 Assert.DoesNotContain("South", home);
                 Assert.Contains("No Transport | Available", home);
+                Assert.Contains("  -- Day\n", home.Replace("\r", ""));
             }
         }
 
@@ -142,12 +143,16 @@ namespace Zero.Tests
             }
         }
 
-        private static string Compose(AppSession app, string picture)
+        internal static string Compose(AppSession app, string picture, params string[] more)
         {
             app.Open("CMS");
             app.Do("tap 1", "type 2 Cold food", "type 3 Dinner was cold", "pick 4 Mess", "pick 5 Food Shortage");
+            app.Do(more);
             if (picture != null)
-                app.Do("tap " + app.Number("(Add Pic)"), "answer " + picture, "tap " + app.Number("(Add Vid)"), "answer " + picture);
+            {
+                app.Do("tap " + app.Number("(Add Pic)"), "answer " + picture);
+                app.Do("tap " + app.Number("(Add Vid)"), "answer " + picture);
+            }
             return app.Do("tap 1");
         }
 
@@ -172,6 +177,10 @@ namespace Zero.Tests
                 var review = Compose(app, picture);
                 Assert.Contains("== CMSNewReviewPage ==", review);
                 Assert.Contains("0: [image " + picture + "]\n  1: [image StreamImageSource]", review.Replace("\r", ""));
+
+                // A picked row's Delete button ([7], on the picture's row) takes it off the list.
+                var compose = app.Do("back", "tap 7");
+                Assert.Contains("0: [image StreamImageSource] | [7] (Delete) | video\n[8] (Take Pic)", compose.Replace("\r", ""));
                 Assert.Contains("Your message will be sent from:\nnone", review.Replace("\r", ""));
             }
         }
@@ -188,7 +197,7 @@ namespace Zero.Tests
                 db.Insert(new CMSDB { Ocms = JsonConvert.SerializeObject(earlier), uploaded = true, CreatedOn = DateTime.Now });
 
                 var review = Compose(app, null);
-                Assert.Contains("Your message will be sent to:\nmess.office@ixlabex.ac.in, students.rep@ixlabex.ac.in\n", review.Replace("\r", ""));
+                Assert.Contains("Your message will be sent to:\nmess.office@ixlabex.ac.in, students.rep@ixlabex.ac.in, dean.office@ixlabex.ac.in\n", review.Replace("\r", ""));
 
                 app.Do("tap 1", "answer Send One");
                 Assert.True(CMSUploaderService.Running.Wait(TimeSpan.FromSeconds(20)));
@@ -242,7 +251,10 @@ namespace Zero.Tests
                 Assert.Equal(new[] { "drive-1", "drive-2" }, ocms.image_uploadids.Values.Concat(ocms.video_uploadids.Values).OrderBy(k => k));
                 Assert.True(row.uploaded && row.EmailSent);
                 Assert.Equal("CMS0001", row.ServerId);
-                Assert.Contains("! upload: Finished: Your complaint has been registered successfully.", screens + app.Screen);
+                screens += app.Screen;
+                Assert.Contains("! upload: Finished: Your complaint has been registered successfully.", screens);
+                Assert.Contains("! upload: In Progress: Uploading image 1/1 Finished", screens);
+                Assert.Contains("! upload: In Progress: Uploading video 1/1 finished", screens);
             }
         }
     

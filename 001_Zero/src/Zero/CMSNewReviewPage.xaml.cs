@@ -150,9 +150,9 @@ namespace zero
                                   && (x.Mcat == CMScat.Category.IndexOf(this.co.Category).ToString() || x.Mcat == "999")
                                    && (x.Scat == CMScat.SubCategory[this.co.Category].IndexOf(this.co.SubCategory).ToString() || x.Scat == "999")).Select(x => x.email))
                                 {
-                                    // Each address is prefixed with ", " (the leading one is trimmed
-                                    // on return), and an address matched by several scopes appears
-                                    // once per scope.
+                                    // Each address is prefixed with ", "; the leading one and the
+                                    // repeats of an address matched by several scopes are dropped on
+                                    // return.
                                     t = t + ", " + c;
                                 }
                             }
@@ -198,7 +198,7 @@ namespace zero
 
                 // An empty string means the fetch worked but nothing matched; null is returned
                 // only after the fetch or the matching threw.
-                return t.TrimStart(',', ' ');
+                return string.Join(", ", t.Split(new[] { ", " }, StringSplitOptions.RemoveEmptyEntries).Distinct());
             }
             catch (Exception e)
             {

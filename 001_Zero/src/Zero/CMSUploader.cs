@@ -174,9 +174,7 @@ namespace zero
                                                 {
                                                     try
                                                     {
-                                                        // k is zero-based, so three images show as 0/3, 1/3
-                                                        // and 2/3.
-                                                        send_message("In Progress", "Uploading image " + k.ToString() + "/" + ocm.Images.Count);
+                                                        send_message("In Progress", "Uploading image " + (k + 1).ToString() + "/" + ocm.Images.Count);
                                                         var driveservice = startDriveService();//connect to drive
                                                         var fileid = driveUploader(driveservice, "image", image);
                                                         // The id is saved to the row right after each file,
@@ -186,16 +184,16 @@ namespace zero
                                                         cmsdb[i].Ocms = JsonConvert.SerializeObject(ocm);
                                                         database.UpdateItem<CMSDB>(cmsdb[i]);
                                                         count++;
-                                                        send_message("In Progress", "Uploading image " + k.ToString() + "/" + ocm.Images.Count + " Finished");
+                                                        send_message("In Progress", "Uploading image " + (k + 1).ToString() + "/" + ocm.Images.Count + " Finished");
                                                     }
                                                     catch (Exception)
                                                     {
-                                                        send_message("In Progress", " Error Uploading image " + k.ToString() + "/" + ocm.Images.Count + " trying again");
+                                                        send_message("In Progress", " Error Uploading image " + (k + 1).ToString() + "/" + ocm.Images.Count + " trying again");
                                                     }
                                                 }
                                                 else
                                                 {
-                                                    send_message("In Progress", "Uploading image " + k.ToString() + "/" + ocm.Images.Count + "already finished");
+                                                    send_message("In Progress", "Uploading image " + (k + 1).ToString() + "/" + ocm.Images.Count + "already finished");
                                                     count++;
                                                 }
                                             }
@@ -234,24 +232,24 @@ namespace zero
                                                 {
                                                     try
                                                     {
-                                                        send_message("In Progress", "Uploading video " + k.ToString() + "/" + ocm.Videos.Count);
+                                                        send_message("In Progress", "Uploading video " + (k + 1).ToString() + "/" + ocm.Videos.Count);
                                                         var driveservice = startDriveService();//connect to drive
                                                         var fileid = driveUploader(driveservice, type: "video", filepath: video);
                                                         ocm.video_uploadids[video] = fileid;
                                                         cmsdb[i].Ocms = JsonConvert.SerializeObject(ocm);
                                                         database.UpdateItem<CMSDB>(cmsdb[i]);
                                                         count++;
-                                                        send_message("In Progress", "Uploading video " + k.ToString() + "/" + ocm.Videos.Count + " finished");
+                                                        send_message("In Progress", "Uploading video " + (k + 1).ToString() + "/" + ocm.Videos.Count + " finished");
                                                     }
                                                     catch (Exception)
                                                     {
-                                                        send_message("In Progress", "Error in uploading video " + k.ToString() + "/" + ocm.Videos.Count + " trying again");
+                                                        send_message("In Progress", "Error in uploading video " + (k + 1).ToString() + "/" + ocm.Videos.Count + " trying again");
                                                     }
                                                 }
                                                 else
                                                 {
                                                     count++;
-                                                    send_message("In Progress", "Uploading video " + k.ToString() + "/" + ocm.Videos.Count + " already finished");
+                                                    send_message("In Progress", "Uploading video " + (k + 1).ToString() + "/" + ocm.Videos.Count + " already finished");
                                                 }
 
                                             }

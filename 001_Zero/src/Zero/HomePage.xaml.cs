@@ -196,11 +196,11 @@ namespace zero
                 //check if token has refreshed
                 if ((Application.Current.Properties["fcm_token"] as string) != token & token!="none")
                 {
-                    // The new token is saved before the network check, so it is stored even when
-                    // the device is offline.
-                    Application.Current.Properties["fcm_token"] = token;
+                    // The new token is saved only when it is sent, so one that changed while the
+                    // device was offline is sent at a later launch.
                     if (INetworkStatus.IsConnected())
                     {
+                        Application.Current.Properties["fcm_token"] = token;
                         tx.sendToken();
                     }
                 }
@@ -210,9 +210,9 @@ namespace zero
             {
                 if (token!="none")
                 {
-                    Application.Current.Properties["fcm_token"] = token;
                     if (INetworkStatus.IsConnected())
                     {
+                        Application.Current.Properties["fcm_token"] = token;
                         tx.sendToken();
                     }
 

@@ -37,6 +37,7 @@ namespace zero
 		void Guest_Clicked(object sender, EventArgs e)
 		{
 			Application.Current.Properties["user_type"] = "guest";
+			Application.Current.Properties.Remove("user_info");
 			MessagingCenter.Send<object>(this, App.EVENT_LAUNCH_GUEST_MAIN_PAGE);
 		}
 
