@@ -89,7 +89,7 @@ namespace Zero.Tests
                 new FilterRelationArea(new[] { new ZeroDataFilter("Open", true) }, DataFilterRelation.OutOr),
             };
 
-            Assert.Equal("(Name = @p0 AND Pieces >= @p1) OR (Open = @p2)", areas.GeneratorDataFilterSQL());
+            Assert.Equal("((Name = @p0 AND Pieces >= @p1) OR (Open = @p2))", areas.GeneratorDataFilterSQL());
 
             var query = new SQLQueryData().WithFrom("Parcel").WithWhere("WHERE a = 1").WithOrderBy("ORDER BY a");
             Assert.Equal(("*", " a = 1", " a"), (query.Select, query.Where, query.OrderBy));

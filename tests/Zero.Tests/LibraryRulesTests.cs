@@ -1,9 +1,15 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
 using Xunit;
 using Zero;
+using Zero.Data;
 using Zero.Extension;
+using Zero.IO;
 using Zero.Query;
+using Zero.Utilities;
 
 namespace Zero.Tests
 {
@@ -45,7 +51,7 @@ namespace Zero.Tests
                 new FilterRelationArea(new[] { new ZeroDataFilter("G", new DateTime(2024, 1, 1)), new ZeroDataFilter("G", new DateTime(2024, 1, 2)) }),
             };
 
-            Assert.Equal("(A = @p0) AND (C = @p2 OR D = @p3) OR (E = @p4 OR F = @p5) AND (G BETWEEN @p6 AND @p7)",
+            Assert.Equal("((((A = @p0) AND (C = @p2 OR D = @p3)) OR (E = @p4 OR F = @p5)) AND (G BETWEEN @p6 AND @p7))",
                 areas.GeneratorDataFilterSQL());
             Assert.Equal(new DateTime(2024, 1, 2, 23, 59, 59, 998), areas[3].SQLStatements[1].JustifiedValue);
         }
@@ -58,11 +64,19 @@ namespace Zero.Tests
         }
 
         [Fact]
-        public void SqlQueryData_StripsKeywordsInAnyCase()
+        public void SqlQueryData_StripsOnlyALeadingKeywordInAnyCase()
         {
-            var query = new SQLQueryData().WithWhere("where a = 1").WithOrderBy("order by a desc");
-            Assert.Equal(" a = 1", query.Where);
-            Assert.Equal(" a desc", query.OrderBy);
+            var query = new SQLQueryData().WithWhere("where Place = 'somewhere' AND Note = 'Nowhere'").WithOrderBy("order by Border desc");
+            Assert.Equal(" Place = 'somewhere' AND Note = 'Nowhere'", query.Where);
+            Assert.Equal(" Border desc", query.OrderBy);
+        }
+
+        [Fact]
+        public void WherePart_NullComparison_KeepsTheLeftOperandsParameters()
+        {
+            var part = WherePart.Concat(WherePart.Concat(WherePart.IsSql("a"), "+", WherePart.IsParameter(0, 5)), "=", WherePart.IsParameter(1, null));
+            Assert.Equal("((a + @0) IS NULL)", part.Sql);
+            Assert.Equal(new object[] { 5 }, part.ToParameters());
         }
 
         [Fact]
@@ -70,6 +84,79 @@ namespace Zero.Tests
         {
             Assert.Equal("<a>bc</a>", ZeroXmlResolver.RemoveXmlInvalidCharacters("<a>b\u0001c\u001F</a>"));
             Assert.Equal("<a>b\tc\n</a>", ZeroXmlResolver.RemoveXmlInvalidCharacters("<a>b\tc\n</a>"));
+        }
+
+        [Fact]
+        public void Xml_NamespacesRemoved_AttributesKept()
+        {
+            var xml = ZeroXmlResolver.RemoveNamespacePrefix("<p:Order xmlns:p=\"urn:o\" id=\"9\"><p:Item n=\"1\">x</p:Item></p:Order>");
+            Assert.Contains("<Order id=\"9\">", xml);
+            Assert.Contains("<Item n=\"1\">x</Item>", xml);
+        }
+
+        [Fact]
+        public void Xsd_GivenWithoutADirectory_FollowsIncludes()
+        {
+            var before = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(Directory.CreateTempSubdirectory().FullName);
+            try
+            {
+                File.WriteAllText("types.xsd", "<xs:schema xmlns:xs=\"http://www.w3.org/2001/XMLSchema\"><xs:simpleType name=\"Pos\"><xs:restriction base=\"xs:int\"><xs:minInclusive value=\"1\"/></xs:restriction></xs:simpleType></xs:schema>");
+                File.WriteAllText("root.xsd", "<xs:schema xmlns:xs=\"http://www.w3.org/2001/XMLSchema\"><xs:include schemaLocation=\"types.xsd\"/><xs:element name=\"N\" type=\"Pos\"/></xs:schema>");
+                var validator = new XmlSchemaValidator("root.xsd");
+                Assert.True(validator.IsValid("<N>2</N>"));
+                Assert.False(validator.IsValid("<N>0</N>"));
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(before);
+            }
+        }
+
+        public class Node
+        {
+            public string Name { get; set; }
+            public Node Other { get; set; }
+        }
+
+        [Fact]
+        public void Json_ReferenceLoopsAreSkipped()
+        {
+            var parent = new Node { Name = "p", Other = new Node { Name = "c" } };
+            parent.Other.Other = parent;
+            Assert.Equal("{\"Name\":\"p\",\"Other\":{\"Name\":\"c\"}}", SerializerHelper.JsonSerialize(parent));
+        }
+
+        [Fact]
+        public void Files_SaveReplacesTheFile_AndMoveCleansTheDirectoryNameFirst()
+        {
+            var root = Directory.CreateTempSubdirectory().FullName;
+            File.WriteAllText(Path.Combine(root, "f.txt"), "LONG OLD CONTENT");
+            ZeroFileHelper.SaveFile(new MemoryStream(Encoding.UTF8.GetBytes("new")), root, "f.txt");
+            Assert.Equal("new", File.ReadAllText(Path.Combine(root, "f.txt")));
+
+            var moved = ZeroFileHelper.MoveFileToDateHierarchy(Path.Combine(root, "f.txt"), Path.Combine(root, "a\0b"));
+            Assert.StartsWith(Path.Combine(root, "a_b"), moved);
+            Assert.Equal("new", File.ReadAllText(moved));
+        }
+
+        [Fact]
+        public void Collections_SetValueKeepsWhenAsked_AndGroupKeysStartAtZero()
+        {
+            var dic = new Dictionary<string, string> { { "a", "1" } };
+            dic.SetValue("a", 2, false);
+            dic.SetValue(new KeyValuePair<string, string>("a", "3"), false);
+            Assert.Equal("1", dic["a"]);
+            dic.SetValue("a", 4);
+            Assert.Equal("4", dic["a"]);
+
+            Assert.Equal(new[] { 0, 1, 2 }, Enumerable.Range(1, 5).SplitByGroup(3).Keys);
+        }
+
+        [Fact]
+        public void Units_ChargeableWeight_RoundsByTheWholePart_AndKeepsAnExactHalf()
+        {
+            Assert.Equal(new[] { 13.5, 1.5, 12.5, 2, 1 }, new double?[] { 13.5, 1.5, 12.5, 1.7, 1.2 }.Select(UnitConversionHelper.FormatChargeableWeight));
         }
 
         [Fact]
@@ -87,6 +174,8 @@ namespace Zero.Tests
         {
             var utc = new DateTime(2024, 1, 15, 0, 0, 0, DateTimeKind.Utc);
             Assert.Equal(new DateTime(2024, 1, 14, 19, 0, 0), utc.ToUTC(-5));
+            Assert.Equal(new DateTime(2025, 7, 14, 7, 30, 0), new DateTime(2025, 7, 14, 15, 30, 0, DateTimeKind.Utc).ToUTC(-8));
+            Assert.Equal(new DateTime(2015, 6, 1, 19, 0, 0), new DateTime(2015, 6, 1, 12, 0, 0, DateTimeKind.Utc).ToVietnam());
             Assert.Throws<ZeroException>(() => utc.ToUTC(13));
         }
 
@@ -96,6 +185,9 @@ namespace Zero.Tests
             Assert.Equal("a b, c", "  a \t b ,\n c ".CleanString());
             Assert.Equal("a  b\n", "a  b\n".CleanString(StringCleanerOption.RemoveTab));
             Assert.Equal(new[] { "ab cd", "ef" }, "ab cd ef".SplitByWorld(5));
+            Assert.Equal(new[] { "abcdef", "gh" }, "abcdef gh".SplitByWorld(6));
+            Assert.Equal("dog", GuidExtension.ASCIIToString(GuidExtension.ToGuid("dog").Value));
+            Assert.Equal("hi", GuidExtension.ASCIIToString(GuidExtension.ToGuid("hi").Value));
             Assert.Empty(" ".SplitByWorld(4));
         }
     }

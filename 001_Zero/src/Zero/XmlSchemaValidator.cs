@@ -112,9 +112,9 @@ namespace Zero
                         var include = (XmlSchemaInclude)includeObj;
                         if (!string.IsNullOrWhiteSpace(include.SchemaLocation))
                         {
-                            // Include locations are resolved relative to the including file; a
-                            // file given without a directory has its includes skipped.
-                            var fileDirName = Path.GetDirectoryName(xsdFile);
+                            // Include locations are resolved relative to the including file's
+                            // directory, the working directory for a file given without one.
+                            var fileDirName = Path.GetDirectoryName(Path.GetFullPath(xsdFile));
                             if (!string.IsNullOrWhiteSpace(fileDirName))
                             {
                                 var includePath = Path.Combine(fileDirName, include.SchemaLocation);

@@ -505,11 +505,11 @@ namespace Zero
         {
 
             // Each call builds fresh settings with its own copy of the converter list, so the
-            // global action can add or remove converters without touching the shared list. Only
-            // the converters come from the shared settings. Its ReferenceLoopHandling is not
-            // carried over.
+            // global action can add or remove converters without touching the shared list. The
+            // converters and ReferenceLoopHandling come from the shared settings.
             var settings = new JsonSerializerSettings
             {
+                ReferenceLoopHandling = _serializerSettings.ReferenceLoopHandling,
                 Converters = _serializerSettings.Converters.ToList() // 转换支持
             };
             // The checks run in this order, so later flags win. NullValueIgnore overrides

@@ -128,7 +128,8 @@ namespace Zero
 
                 return xElement;
             }
-            return new XElement(xmlDocument.Name.LocalName, xmlDocument.Elements().Select(el => RemoveAllNamespaces(el)));
+            return new XElement(xmlDocument.Name.LocalName, xmlDocument.Attributes().Where(a => !a.IsNamespaceDeclaration),
+                xmlDocument.Elements().Select(el => RemoveAllNamespaces(el)));
         }
 
         public string GetDocumentName()

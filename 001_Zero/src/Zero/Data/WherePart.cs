@@ -70,12 +70,12 @@ namespace Zero.Data{
         /// </summary>
         public static WherePart Concat(WherePart left, string @operator, WherePart right){
             // A single null right-hand parameter becomes IS NULL for "=" and IS NOT NULL for any
-            // other operator, dropping the parameters.
+            // other operator, dropping the right-hand parameter; the left operand's are kept.
             if (right.Parameters?.Count == 1){
                 var kvp = right.Parameters.First();
                 if (kvp.Value == null){
                     var re = @operator == "=" ? "IS NULL" : "IS NOT NULL";
-                    return new WherePart{ Sql = "(" + left.Sql + " " + re + ")" };
+                    return new WherePart{ Parameters = left.Parameters, Sql = "(" + left.Sql + " " + re + ")" };
                 }
             }
 

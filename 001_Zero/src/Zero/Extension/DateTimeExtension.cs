@@ -37,10 +37,9 @@ namespace Zero.Extension {
             if (offset > 12 || offset < -12)
                 throw new ZeroException("Timezone UTC offset is invalid, allow range [-12,12]");
 
-            // Picks the first system zone with that base offset, ignoring daylight saving; First
-            // throws when no zone matches.
-            var tz = TimeZoneInfo.GetSystemTimeZones().First(c => c.BaseUtcOffset == TimeSpan.FromHours(offset));
-            return dateTime.GetDateTimeBySystemTimeZoneId(tz.Id);
+            // Converts by the fixed offset, ignoring daylight saving and any zone's history.
+            var tz = TimeZoneInfo.CreateCustomTimeZone("UTC" + offset, TimeSpan.FromHours(offset), null, null);
+            return TimeZoneInfo.ConvertTime(dateTime, tz);
         }
 
         public static DateTime ToVietnam(this DateTime dateTime) => dateTime.ToUTC(7);

@@ -184,7 +184,7 @@ namespace Zero.Extension
 
         /// <summary>
         /// The value is stored as Convert.ToString(value), so a null value becomes an empty string.
-        /// The existing value is always overwritten whatever replaceSameKey says.
+        /// An existing value is overwritten only when replaceSameKey is true.
         /// </summary>
         public static void SetValue(this IDictionary<string, string> dic, string key, object value, bool replaceSameKey = true)
         {
@@ -192,8 +192,10 @@ namespace Zero.Extension
             {
                 dic.Add(key, Convert.ToString(value));
             }
-
-            dic[key] = Convert.ToString(value);
+            else if (replaceSameKey)
+            {
+                dic[key] = Convert.ToString(value);
+            }
         }
 
         public static void SetValue(this IDictionary<string, string> dic, KeyValuePair<string, string> keyValue, bool replaceSameKey = true)
@@ -202,8 +204,10 @@ namespace Zero.Extension
             {
                 dic.Add(keyValue.Key, keyValue.Value);
             }
-
-            dic[keyValue.Key] = keyValue.Value;
+            else if (replaceSameKey)
+            {
+                dic[keyValue.Key] = keyValue.Value;
+            }
         }
 
         #region ExpandoObject

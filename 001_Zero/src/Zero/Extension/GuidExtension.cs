@@ -121,11 +121,12 @@ namespace Zero.Extension
         {
             string targetStr = string.Empty;
             string aa = source.ToString("N").TrimStart('0');
-            for (int i = 0; i < aa.Length; i += 2)
+            string word = string.Empty;
+            for (int i = 0; i < aa.Length; i += word.Length)
             {
-                // Reads the digits two at a time as decimal codes. For example, "6566" gives "AB".
-                // Trimming leading zeros assumes every code has exactly two digits.
-                string word = aa.Substring(i, 2);
+                // Reads the digits as decimal codes: three for one that begins with 1 (100 to 127),
+                // else two. For example, "65100" gives "Ad".
+                word = aa.Substring(i, aa[i] == '1' ? 3 : 2);
                 targetStr += Encoding.ASCII.GetString(new byte[] { (byte)Convert.ToInt32(word) });
             }
 

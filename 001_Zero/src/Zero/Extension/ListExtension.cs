@@ -90,9 +90,9 @@ namespace Zero.Extension
             {
                 int beginIndex = countPerGroup * nowIndex++;
                 if (beginIndex >= list.Length) break;
-                // nowIndex has already been incremented, so keys start at 1, unlike SplitByCount.
-                // An empty source gives an empty dictionary.
-                returnSource.Add(nowIndex, list.Skip(beginIndex).Take(countPerGroup).ToList());
+                // nowIndex has already been incremented, so the key is one less; keys start at 0, as
+                // in SplitByCount. An empty source gives an empty dictionary.
+                returnSource.Add(nowIndex - 1, list.Skip(beginIndex).Take(countPerGroup).ToList());
             }
 
             return returnSource;

@@ -182,9 +182,8 @@ namespace Zero.Extension{
             foreach (var word in words) wordList.AddRange(word.SplitByLength(lineMaxLength));
             var sb = new StringBuilder();
             foreach (var word in wordList){
-                // The +1 counts the joining space, which is also counted for the first word on a
-                // line.
-                if (word.Length + sb.Length + 1 > lineMaxLength){
+                // The +1 counts the joining space; a word on an empty line starts it.
+                if (sb.Length > 0 && word.Length + sb.Length + 1 > lineMaxLength){
                     re.Add(sb.ToString());
                     sb.Clear();
                 }

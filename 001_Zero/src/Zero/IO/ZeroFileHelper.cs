@@ -65,12 +65,9 @@ namespace Zero.IO {
             var fileName = fileInfo.Name;
             // The folder comes from the current time, not the file's own timestamps.
             var subDir = GetDateHierarchyDir(DateTime.Now, option);
-            var targetPath = Path.Combine(targetDir, subDir);
+            var targetPath = CheckAndReplacePath(Path.Combine(targetDir, subDir), '_');
             if (!Directory.Exists(targetPath))
                 Directory.CreateDirectory(targetPath);
-            // Invalid characters are replaced only after the directory was created under the
-            // original name, so the two names differ only if the path held invalid characters.
-            targetPath = CheckAndReplacePath(targetPath, '_');
             fileName = CheckAndReplaceFilename(fileName, '_');
             var targetFilePath = Path.Combine(targetPath, fileName);
             if (keepSourceFile)
@@ -249,8 +246,7 @@ namespace Zero.IO {
             // The stream must be seekable; it is rewound so all of it is written even after
             // earlier reads.
             contents.Seek(0, SeekOrigin.Begin);
-            // OpenWrite does not truncate, so a longer existing file keeps its old trailing bytes.
-            using (var fs = File.OpenWrite(targetFilePath)) {
+            using (var fs = File.Create(targetFilePath)) {
                 contents.CopyTo(fs);
                 return targetFilePath;
             }

@@ -29,7 +29,8 @@ namespace Zero.Query
                 }
 
                 var outer = area.Related == DataFilterRelation.OutOr || area.Related == DataFilterRelation.Or ? " OR " : " AND ";
-                result = result == null ? "(" + statements + ")" : result + outer + "(" + statements + ")";
+                // The text so far is wrapped with the area that joins it, so each area joins all the ones before it.
+                result = result == null ? "(" + statements + ")" : "(" + result + outer + "(" + statements + "))";
             }
 
             return result ?? string.Empty;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Zero.Extension;
 
 namespace Zero.Query
@@ -53,7 +54,7 @@ namespace Zero.Query
             {
                 if (!string.IsNullOrEmpty(value) && value.ToUpper().Contains(string.Intern("WHERE")))
                 {
-                    _where = value.Replace(string.Intern("WHERE"), "", StringComparison.OrdinalIgnoreCase);
+                    _where = Regex.Replace(value, @"^\s*WHERE\b", "", RegexOptions.IgnoreCase);
                     return;
                 }
                 _where = value;
@@ -71,7 +72,7 @@ namespace Zero.Query
             {
                 if (!string.IsNullOrEmpty(value) && value.ToUpper().Contains(string.IsInterned("ORDER BY")))
                 {
-                    _orderBy = value.Replace(string.IsInterned("ORDER BY"), "", StringComparison.OrdinalIgnoreCase);
+                    _orderBy = Regex.Replace(value, @"^\s*ORDER\s+BY\b", "", RegexOptions.IgnoreCase);
                     return;
                 }
                 _orderBy = value;

@@ -128,9 +128,8 @@ namespace Zero.Utilities
             if (value != null && value > 0)
             {
                 var val = value.Value;
-                // Convert.ToInt32 rounds to the nearest even integer at .5 (2.5 gives 2), so the
-                // remainder may be negative and neither branch below fires.
-                var intVal = Convert.ToInt32(val);
+                // The whole part, so the remainder lies in [0, 1).
+                var intVal = (int)Math.Truncate(val);
                 var remainder = val - intVal;
                 // Remainder exactly 0.5 leaves the value unchanged, e.g. 12.5 stays 12.5.
                 if (remainder > 0.5)
