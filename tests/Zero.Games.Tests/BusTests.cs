@@ -123,6 +123,16 @@ namespace Zero.Games.Tests
         }
 
         [Fact]
+        public void DisconnectRequest_ClosedCleanlyByTheServer_IsADroppedLink()
+        {
+            Connect();
+            var reconnecting = new ConcurrentQueue<object>();
+            _bus.Subcribe("system.connection.reconnect", reconnecting.Enqueue);
+            _bus.Send(new DisconnectRequest());
+            WaitFor(() => reconnecting.Count == 1);
+        }
+
+        [Fact]
         public void RefusedReconnect_ResetsTheState()
         {
             Connect();

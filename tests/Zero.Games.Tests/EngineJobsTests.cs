@@ -70,7 +70,7 @@ namespace Zero.Games.Tests
             _run.Device.Frame(2);
             Assert.True(GL.TrianglesDrawn > before);
             Assert.Equal(200, Pixel(480, 340).Red);
-            Assert.Equal(0, Pixel(20, 20).Red);
+            Assert.Equal(0, Pixel(20, 600).Red);
             Assert.Contains(Enumerable.Range(280, 300).Select(x => Pixel(x, 226)), p => p.Red > 200 && p.Blue > 200);
         }
 
@@ -242,6 +242,15 @@ namespace Zero.Games.Tests
         [Fact]
         public void Monitor_AndProfiler_ReportToTheirSinks()
         {
+            // The monitor's "Fps: ..." line is drawn over each frame, after a resume too.
+            bool Overlay() => Enumerable.Range(0, 300).Any(x => Pixel(x, 15).Red > 200);
+            _run.Device.Frame(3);
+            Assert.True(Overlay());
+            _run.Device.Pause();
+            _run.Device.Resume();
+            _run.Device.Frame(3);
+            Assert.True(Overlay());
+
             var bus = _run.Kernel.Get<IBus>();
             _run.Device.Frame(70);
             bus.PublishMessage(new EngineEvent("frames", 70));

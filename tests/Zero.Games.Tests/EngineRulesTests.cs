@@ -69,13 +69,28 @@ namespace Zero.Games.Tests
             Assert.Equal(0.875f, AnimationEasing.CubeOut(0, 1, 0.5f), 4);
             Assert.Equal(0.125f, AnimationEasing.CubeIn(0, 1, 0.5f), 4);
             Assert.Equal(15f, AnimationEasing.Linear(10, 10, 0.5f));
-            foreach (Easing easing in new[] { Easing.Linear, Easing.CubeIn, Easing.CubeOut, Easing.SquareIn, Easing.SquareOut })
+            foreach (Easing easing in new[] { Easing.Linear, Easing.CubeIn, Easing.CubeOut, Easing.SquareIn, Easing.SquareOut, Easing.BounceIn, Easing.BounceOut })
             {
                 var f = AnimationEasing.GetFunc(easing);
-                Assert.Equal((0f, 1f), (f(0, 1, 0), (float)Math.Round(f(0, 1, 1), 4)));
+                Assert.Equal((0f, 1f), ((float)Math.Round(f(0, 1, 0), 4), (float)Math.Round(f(0, 1, 1), 4)));
             }
             Assert.Equal(0.5, XEasing.EaseInOutQuad(0, 2.5, 0, 1, 5), 4);
             Assert.Equal(0.5, XEasing.EaseInOutCubic(0, 0.5, 0, 1, 1), 4);
+        }
+
+        [Fact]
+        public void Analytics_MoneyIsCultureFree()
+        {
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("vi-VN");
+            try
+            {
+                Assert.Equal("12.5", Zero.Games.Engine.Tracking.GAPayLoad.FormatMoney(12.5));
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]
@@ -127,6 +142,15 @@ namespace Zero.Games.Tests
             root.ConsumeGesture(new GestureData { Type = GestureType.Tap, Pos = new Vector2(45, 45) });
             root.ConsumeGesture(new GestureData { Type = GestureType.Tap, Pos = new Vector2(90, 90) });
             Assert.Equal(new[] { "a (35, 35)", "b (50, 50)" }, tapped);
+
+            // A flick's velocity reaches the child unchanged by where it stands.
+            var pad = new Pad { Pos = new Vector2(0, 40) };
+            var velocity = Vector2.Zero;
+            pad.Flickr += (c, v) => velocity = v;
+            root.Add(pad);
+            root.ConsumeGesture(new GestureData { Type = GestureType.Flickr, Pos = new Vector2(20, 60), Pos2 = new Vector2(1000, 0) });
+            Assert.Equal(new Vector2(1000, 0), velocity);
+            root.Remove(pad);
 
             root.Remove(a);
             canvas.Drawn.Clear();
@@ -185,6 +209,13 @@ namespace Zero.Games.Tests
             Assert.Equal(new[] { "now", "later" }, ran);
             worker.DoUpdate(500);
             Assert.Equal(2, ran.Count);
+
+            // A task that throws is not run again, and the one after it runs at the next update.
+            worker.Run(() => throw new InvalidOperationException());
+            worker.Run(() => ran.Add("good"));
+            Assert.Throws<InvalidOperationException>(() => worker.DoUpdate(0));
+            worker.DoUpdate(0);
+            Assert.Equal("good", ran.Last());
         }
 
         private class FakeFiles : IFileService

@@ -123,6 +123,10 @@ namespace Zero.Games.Tests
 
             Assert.IsType<TurboEngine>(kernel.Get<RaceCar>().Engine);
             Assert.IsType<Engine>(kernel.Get<Car>().Engine);
+
+            // A condition on the target does not match a request that has none.
+            kernel = Kernel(b => b.Bind<IEngine, TurboEngine>(), b => b.Bind<IEngine, Engine>().WhenTargetNamed("spare"));
+            Assert.IsType<TurboEngine>(kernel.Get<IEngine>());
         }
 
         [Fact]

@@ -13,6 +13,7 @@ namespace Zero.Games.Tests
 {
     public class NewShape { public int A { get; set; } public string Extra { get; set; } public int B { get; set; } }
     public class OldShape { public int A { get; set; } public int B { get; set; } }
+    public class Small { public short S { get; set; } public ushort U { get; set; } }
 
     /// <summary>The serializer job: schemas, and Write and Read of the bus's messages byte for byte.</summary>
     public class SerializerTests
@@ -72,6 +73,15 @@ namespace Zero.Games.Tests
                 Assert.Equal((4, 5, 6), (read.Application, read.ConsumerId, read.PublisherId));
                 Assert.Equal(Newtonsoft.Json.JsonConvert.SerializeObject(message), Newtonsoft.Json.JsonConvert.SerializeObject(read.Message));
             }
+        }
+
+        [Fact]
+        public void ShortAndUShortMembers_RoundTrip()
+        {
+            var serializer = new CompactSerializer(new ZMemoryStreamFactory(), new BufferAllocator());
+            serializer.Add(new SchemaBuilder<Small>().Id(51).Add(m => m.S, 0).Add(m => m.U, 1).Done());
+            var read = (Small)serializer.Read(new MemoryStream(Write(serializer, new Small { S = -300, U = 65000 })));
+            Assert.Equal((-300, 65000), (read.S, read.U));
         }
 
         [Fact]

@@ -103,7 +103,8 @@ namespace Zero.Bus
                 var received = socketEvent.BytesTransferred;
                 if (received == 0)
                 {
-                    BeginReceive();
+                    // A 0-byte read is the peer closing the link.
+                    MaybeDisconnect();
                     return;
                 }
                 // Bytes pile up in _pendingRead until at least a full frame is present; one read

@@ -114,26 +114,25 @@ namespace Zero.Core.Kernel {
         }
 
         /// <summary>
-        /// This and the other Target-based conditions read request.Target directly, so a request
-        /// with no target will throw in them; only WhenInjectedInto checks for null.
+        /// This and the other Target-based conditions do not match a request with no target.
         /// </summary>
         public IBindingAll<T> WhenClassNamed(string name) {
-            When(request => request.Target.Class.Name == name);
+            When(request => request.Target != null && request.Target.Class.Name == name);
             return this;
         }
 
         public IBindingAll<T> WhenTargetNamed(string name) {
-            When(request => request.Target.Name == name);
+            When(request => request.Target != null && request.Target.Name == name);
             return this;
         }
 
         public IBindingAll<T> WhenClassTagged(string tag) {
-            When(request => request.Target.Class.IsTagged(tag));
+            When(request => request.Target != null && request.Target.Class.IsTagged(tag));
             return this;
         }
 
         public IBindingAll<T> WhenTargetTagged(string tag) {
-            When(request => request.Target.IsTagged(tag));
+            When(request => request.Target != null && request.Target.IsTagged(tag));
             return this;
         }
 
@@ -176,7 +175,7 @@ namespace Zero.Core.Kernel {
                 object tagValue;
                 // A missing property or a different value both fail the condition; value must not
                 // be null.
-                return request.Target.Class.All.TryGetValue(property, out tagValue) && value.Equals(tagValue);
+                return request.Target != null && request.Target.Class.All.TryGetValue(property, out tagValue) && value.Equals(tagValue);
             });
             return this;
         }

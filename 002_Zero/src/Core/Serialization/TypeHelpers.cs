@@ -17,6 +17,8 @@ namespace Zero.Core.Serialization {
             _map[typeof(ulong)] = RawDataType.ULong;
             _map[typeof(string)] = RawDataType.String;
             _map[typeof(DateTime)] = RawDataType.DateTime;            
+            _map[typeof(short)] = RawDataType.Short;
+            _map[typeof(ushort)] = RawDataType.UShort;
         }
         /// <summary>
         /// Narrows a decoded Fixed32 payload to the member's type. Double is not supported, because
@@ -83,8 +85,7 @@ namespace Zero.Core.Serialization {
         }
         /// <summary>
         /// A type found in the map wins over the array and list checks. Anything unmapped that is
-        /// neither an array nor an IList is treated as a registered model. Short and ushort are
-        /// absent from the map, so they also count as Complex.
+        /// neither an array nor an IList is treated as a registered model.
         /// </summary>
         public static RawDataType GetRawType(this Type type) {
             RawDataType val;

@@ -532,10 +532,11 @@ namespace Zero.Games.Engine
 			int delta = (int)(_watch.ElapsedMilliseconds - _lastUpdate);
 			_lastUpdate = _watch.ElapsedMilliseconds;
 			// A resume flagged by OnResume is published once, here on the render loop, before
-			// input is processed.
+			// input is processed, and the engine reloads what the lost GL context held.
 			if (_reload)
 			{
 				_bus.Publish("platform.resume");
+				_engine.Reload();
 				_reload = false;
 			}
 			if (_touchQueue.Count > 0)

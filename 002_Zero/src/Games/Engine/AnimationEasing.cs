@@ -3,8 +3,7 @@ using System;
 namespace Zero.Games.Engine
 {
     /// <summary>
-    /// Each curve returns x + a * f(t), with f(0) = 0 and f(1) = 1 for all except BounceIn and
-    /// BounceOut.
+    /// Each curve returns x + a * f(t), with f(0) = 0 and f(1) = 1.
     /// </summary>
     internal static class AnimationEasing
     {
@@ -40,15 +39,15 @@ namespace Zero.Games.Engine
         {
             if (t < (0.33f))
             {
-                t -= (0.166f);
-                return x + (a) * (0.111f - t * t * 4);
+                t -= (1 / 6f);
+                return x + (a) * (1 / 9f - t * t * 4);
             }
             if (t <= (0.66f))
             {
                 t -= (0.5f);
                 return x + (a) * (0.25f - t * t * 9);
             }
-            t -= (0.66f);
+            t -= (2 / 3f);
             return x + (a) * (t * t * 9);
         }
 
@@ -60,8 +59,8 @@ namespace Zero.Games.Engine
                 t -= (0.5f);
                 return x + (a) * (t * t * 9 + 0.75f);
             }
-            t -= (0.83f);
-            return x + (a) * (t * t * 4 + 0.8889f);
+            t -= (5 / 6f);
+            return x + (a) * (t * t * 4 + 8 / 9f);
         }
 
         public static Single EaseInBounce(Single x, Single a, Single t)

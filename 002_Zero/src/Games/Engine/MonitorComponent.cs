@@ -1,15 +1,18 @@
 using System;
+using Zero.Bus;
 using Zero.Core.Kernel;
+using Zero.Games.Engine.Components;
 
 namespace Zero.Games.Engine
 {
     /// <summary>
-    /// Draws a frames-per-second overlay at the canvas origin every frame.
+    /// Draws a frames-per-second overlay at the canvas origin every frame: it asks the root
+    /// container to draw every frame while it is bound, and draws over the scenes there.
     /// </summary>
     class MonitorComponent : IEngineComponent
     {
         private readonly IKernel _kernel;
-        private ICanvas _canvas;
+        private string _text = string.Empty;
         private long _time;
         private int _frames;
         private int _fps;
@@ -32,7 +35,7 @@ namespace Zero.Games.Engine
         public void Load() {
             IFontFactory fontFactory = _kernel.Get<IFontFactory>();
             _font = fontFactory.Create("arial", 28);
-            _canvas = (ICanvas)_kernel.Get<IGraphicsDevice>();
+            _kernel.Get<IBus>().Subcribe("render.overlay", canvas => _font.Draw((ICanvas)canvas, Vector2.Zero, _text, Color.White));
             _lastTime = DateTime.Now;
         }
 
@@ -57,8 +60,8 @@ namespace Zero.Games.Engine
                 _lastTime = now;
             }
 
-            var text = string.Format("Fps: {0}, Mem: {1}, AppMem: {2}, AppPeakMem: {3}", _fps, _totalMem, _appMem, _appPeakMem);
-            _font.Draw(_canvas, Vector2.Zero, text, Color.White);
+            _text = string.Format("Fps: {0}, Mem: {1}, AppMem: {2}, AppPeakMem: {3}", _fps, _totalMem, _appMem, _appPeakMem);
+            _kernel.Get<IComponentContainer>().Redraw();
         }
     }
 }

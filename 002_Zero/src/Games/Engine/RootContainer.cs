@@ -10,7 +10,7 @@ namespace Zero.Games.Engine
 	/// <summary>
 	/// The scene manager and render root: it starts the game's Application, keeps the registered
 	/// scenes and states, hands gestures to the scenes, and draws a frame whenever something asked
-	/// for a redraw.
+	/// for a redraw, with "render.overlay" published for what draws over the scenes.
 	/// </summary>
 	internal class RootContainer : AbstractCompositeComponent, IComponentContainer, IEngineComponent
 	{
@@ -104,6 +104,7 @@ namespace Zero.Games.Engine
 			{
 				canvas.Clear();
 				Draw(canvas);
+				_bus.Publish("render.overlay", canvas);
 			});
 			UpdateNeeded = false;
 			_bus.Publish("render.swap_buffers", null);

@@ -39,10 +39,10 @@ namespace Zero.Games.Engine
 
             foreach(var record in list)
             {
-                // A task that throws stops the loop, and the remaining due tasks stay in the set
-                // for the next update.
-                record.Action();
+                // A task leaves the set before it runs, so one that throws is not run again; it
+                // stops the loop, and the remaining due tasks run at the next update.
                 _records.Remove(record);
+                record.Action();
             }
         }
 

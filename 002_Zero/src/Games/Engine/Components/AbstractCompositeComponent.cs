@@ -137,17 +137,19 @@ namespace Zero.Games.Engine.Components
                     if (!c.Visible || (c.ConsumableGestures & data.Type) == 0) continue;
 
                     var offset = new Vector2(c.Pos.X, c.Pos.Y);
+                    // A flick's Pos2 is its velocity, not a point, so only a point is moved.
+                    var offset2 = data.Type == GestureType.Flickr ? Vector2.Zero : offset;
                     var hit = false;
                     // Both points are moved into the child's local space and restored afterwards,
                     // because data is shared by the whole dispatch.
                     data.Pos -= offset;
-                    data.Pos2 -= offset;
+                    data.Pos2 -= offset2;
                     if (TouchHelper.Contains(c, data.Pos))
                     {
                         consumed = c.ConsumeGesture(data);
                         hit = true;
                     }
-                    data.Pos2 += offset;
+                    data.Pos2 += offset2;
                     data.Pos += offset;
                     if (hit) break;
                 }

@@ -121,9 +121,9 @@ namespace Zero.Games.Engine.Tracking
 
         internal static string FormatMoney(double revenue)
         {
-            // Two decimals at most, with no trailing zeros: 12.5 gives "12.5", 3.456 gives "3.46".
-            // The separator follows the current culture.
-            return string.Format("{0:0.##}", revenue);
+            // Two decimals at most, with no trailing zeros: 12.5 gives "12.5", 3.456 gives "3.46",
+            // whatever the current culture.
+            return string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:0.##}", revenue);
         }
     }
 }
