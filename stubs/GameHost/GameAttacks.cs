@@ -361,6 +361,9 @@ namespace RoR2.Achievements
         {
             if (localUser != null && achievementDef != null) localUser.userProfile.AddAchievement(achievementDef.identifier, true);
             Host.Say("achievement: granted " + achievementDef?.identifier);
+            // The achievement's reward goes to the profile.
+            var reward = UnlockableCatalog.GetUnlockableDef(achievementDef?.unlockableRewardIdentifier);
+            if (localUser != null && reward) { localUser.userProfile.GrantUnlockable(reward); Host.Say("profile: unlocked " + reward.cachedName); }
         }
 
         protected virtual void OnGranted() { }

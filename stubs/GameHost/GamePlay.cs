@@ -31,21 +31,44 @@ public static class GamePlay
         Run.Begin();
     }
 
-    /// <summary>The survivor's body for the local user, standing at the origin facing the wall.</summary>
-    public static CharacterBody Spawn()
+    /// <summary>
+    /// A run on the difficulty (a word of its name token, such as albtraum) with rule choices
+    /// written RULE=CHOICE, such as Karma.InitialLevel=Level3.
+    /// </summary>
+    public static string StartRun(string difficulty, IEnumerable<string> rules)
+    {
+        var index = DifficultyCatalog.Defs.FindIndex(d => d.nameToken.Contains("_" + difficulty.ToUpperInvariant() + "_"));
+        if (index < 0) return "no difficulty " + difficulty;
+        var choices = new List<RuleChoiceDef>();
+        foreach (var rule in rules)
+        {
+            var parts = rule.Split('=');
+            var choice = RuleCatalog.FindRuleDef(parts[0])?.FindChoice(parts.Length > 1 ? parts[1] : "");
+            if (choice == null) return "no rule choice " + rule;
+            choices.Add(choice);
+        }
+        BuildStage();
+        Run.Begin((DifficultyIndex)index, choices.ToArray());
+        return "run: " + DifficultyCatalog.Defs[index].nameToken + string.Concat(choices.Select(c => " " + c.globalName));
+    }
+
+    /// <summary>The survivor's body (or the game's Commando) for the local user, standing at the origin facing the wall.</summary>
+    public static CharacterBody Spawn(string who = "")
     {
         var survivor = R2API.ContentAddition.Survivors[0];
+        var prefab = who == "commando" ? LegacyResourcesAPI.Load<GameObject>("Prefabs/CharacterBodies/CommandoBody") : survivor.bodyPrefab;
         // As in character select, a locked survivor cannot be played.
-        if (survivor.unlockableDef && !PluginLoader.User.userProfile.HasUnlockable(survivor.unlockableDef))
+        if (prefab == survivor.bodyPrefab && survivor.unlockableDef && !PluginLoader.User.userProfile.HasUnlockable(survivor.unlockableDef))
         {
             Host.Say("locked: " + survivor.unlockableDef.cachedName);
             return null;
         }
         BuildStage();
-        var body = UnityEngine.Object.Instantiate(survivor.bodyPrefab, Vector3.zero, Quaternion.identity);
+        if (Survivor) UnityEngine.Object.Destroy(Survivor.gameObject);
+        var body = UnityEngine.Object.Instantiate(prefab, Vector3.zero, Quaternion.identity);
         var cb = body.GetComponent<CharacterBody>();
         var master = new GameObject("PlayerMaster").AddComponent<CharacterMaster>();
-        master.bodyPrefab = survivor.bodyPrefab;
+        master.bodyPrefab = prefab;
         master.teamIndex = TeamIndex.Player;
         master.body = cb;
         var user = PluginLoader.User;
@@ -66,15 +89,24 @@ public static class GamePlay
         return cb;
     }
 
+    /// <summary>The enemies by kind: name, body in the catalog, health.</summary>
+    private static readonly Dictionary<string, (string Name, string Body, float Health)> kinds = new Dictionary<string, (string, string, float)>
+    {
+        [""] = ("Lemurian", "LemurianBody", 480), ["elite"] = ("Lemurian", "LemurianBody", 480),
+        ["boss"] = ("BeetleQueen", "BeetleQueen2Body", 2000), ["mithrix"] = ("Mithrix", "BrotherHurtBody", 480),
+    };
+
     /// <summary>An enemy ahead of the survivor, with a hurt box its attacks can hit.</summary>
     public static CharacterBody Enemy(float distance, string kind = "")
     {
         BuildStage();
-        var go = new GameObject(kind == "boss" ? "BeetleQueen" : "Lemurian");
+        var (name, bodyName, maxHealth) = kinds[kind];
+        var go = new GameObject(name);
         go.transform.position = new Vector3(0f, 0f, distance);
         var body = go.AddComponent<CharacterBody>();
-        body.baseMaxHealth = kind == "boss" ? 2000 : 480;
-        body.isBoss = body.isChampion = kind == "boss";
+        body.bodyIndex = BodyCatalog.FindBodyIndex(bodyName);
+        body.baseMaxHealth = maxHealth;
+        body.isBoss = body.isChampion = kind == "boss" || kind == "mithrix";
         body.isElite = kind == "elite";
         body.isPlayerControlled = false;
         go.AddComponent<TeamComponent>().teamIndex = TeamIndex.Monster;
@@ -143,7 +175,7 @@ public static class GamePlay
         var b = Survivor;
         s.AppendLine("body: " + b.name + " at " + b.transform.position + " velocity " + b.characterMotor.velocity + " health " + b.healthComponent.health.ToString("0.#") + "/" + b.maxHealth.ToString("0.#") + (b.characterMotor.isGrounded ? " grounded" : " airborne"));
         s.AppendLine("  states: " + string.Join(", ", b.GetComponents<EntityStateMachine>().Select(m => m.customName + "=" + m.state?.GetType().Name)));
-        for (int i = 1; i <= 4; i++) { var k = Slot(i); s.AppendLine("  skill " + i + ": " + k.skillDef.skillName + " stock " + k.stock + " cooldown " + k.cooldownRemaining.ToString("0.##")); }
+        for (int i = 1; i <= 4; i++) { var k = Slot(i); s.AppendLine("  skill " + i + ": " + (k.skillDef ? k.skillDef.skillName : "none") + " stock " + k.stock + " cooldown " + k.cooldownRemaining.ToString("0.##")); }
         s.AppendLine("  buffs: " + string.Join(", ", R2API.ContentAddition.Buffs.Concat(new[] { RoR2Content.Buffs.Cloak }).Where(d => b.GetBuffCount(d) > 0).Select(d => d.name + " x" + b.GetBuffCount(d))));
         foreach (var e in Enemies.Where(e => e)) s.AppendLine("enemy: " + e.name + " at " + e.transform.position + " health " + e.healthComponent.health.ToString("0.#"));
         return s.ToString();

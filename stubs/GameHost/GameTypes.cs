@@ -127,6 +127,8 @@ namespace RoR2
             if (health <= 0)
             {
                 health = 0;
+                // A dead body's hurt boxes take no more hits.
+                foreach (var box in GetComponentsInChildren<HurtBox>()) foreach (var c in box.GetComponents<Collider>()) c.enabled = false;
                 GlobalEventManager.CharacterDeath(report);
             }
         }
@@ -246,6 +248,14 @@ namespace RoR2
     {
         public static readonly List<RuleDef> Rules = new List<RuleDef>();
         public static RuleDef FindRuleDef(string name) => Rules.FirstOrDefault(r => r.globalName == name);
+
+        /// <summary>A rule with its choices, the first the default.</summary>
+        public static void Add(string name, params string[] choices)
+        {
+            var rule = new RuleDef { globalName = name };
+            foreach (var c in choices) rule.choices.Add(new RuleChoiceDef { localName = c, globalName = name + "." + c, ruleDef = rule, localIndex = rule.choices.Count });
+            Rules.Add(rule);
+        }
     }
 
     public class RuleBook
@@ -297,9 +307,16 @@ namespace RoR2
         public DifficultyIndex selectedDifficulty = DifficultyIndex.Normal;
         public int stageClearCount;
         public float GetRunStopwatch() => Time.time;
-        public static Run Begin()
+        /// <summary>A run on the difficulty with the rule choices; an artifact is on when its rule's choice is "On".</summary>
+        public static Run Begin(DifficultyIndex difficulty = DifficultyIndex.Normal, params RuleChoiceDef[] choices)
         {
+            if (instance) Destroy(instance.gameObject);
             var run = new GameObject("Run").AddComponent<Run>();
+            run.selectedDifficulty = difficulty;
+            foreach (var c in choices) run.ruleBook.ApplyChoice(c);
+            RunArtifactManager.instance = run.gameObject.AddComponent<RunArtifactManager>();
+            foreach (var a in ArtifactCatalog.Defs)
+                if (run.ruleBook.GetRuleChoice(RuleCatalog.FindRuleDef("Artifacts." + a.cachedName))?.localName == "On") RunArtifactManager.instance.Enabled.Add(a);
             instance = run;
             onRunStartGlobal?.Invoke(run);
             return run;

@@ -11,6 +11,7 @@ using KinematicCharacterController;
 using RoR2;
 using RoR2.Achievements;
 using RoR2.Projectile;
+using RoR2.Skills;
 using RoR2.UI;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -33,6 +34,19 @@ public static class GameWorld
         resources["Prefabs/CharacterMasters/CommandoMonsterMaster"] = master;
         resources["Prefabs/Projectiles/Arrow"] = Arrow();
         resources["Prefabs/Effects/OmniEffect/OmniExplosionVFX"] = Prefab("OmniExplosionVFX");
+        // The bodies the stage plays, in the body catalog: Commando, and the enemies' bodies.
+        BodyCatalog.Bodies.Add((GameObject)resources["Prefabs/CharacterBodies/CommandoBody"]);
+        ((GameObject)resources["Prefabs/CharacterBodies/CommandoBody"]).GetComponent<CharacterBody>().bodyIndex = BodyCatalog.FindBodyIndex("CommandoBody");
+        foreach (var name in new[] { "LemurianBody", "BeetleQueen2Body", "BrotherHurtBody" }) BodyCatalog.Bodies.Add(Prefab(name));
+        // Two of the game's artifacts, each with its rule.
+        foreach (var name in new[] { "Command", "Sacrifice" })
+        {
+            var artifact = ScriptableObject.CreateInstance<ArtifactDef>();
+            artifact.cachedName = name;
+            artifact.artifactIndex = (ArtifactIndex)ArtifactCatalog.Defs.Count;
+            ArtifactCatalog.Defs.Add(artifact);
+            RuleCatalog.Add("Artifacts." + name, "Off", "On");
+        }
     }
 
     private static GameObject Prefab(string name)
@@ -67,6 +81,13 @@ public static class GameWorld
         body.AddComponent<CharacterMotor>();
         var skills = body.AddComponent<SkillLocator>();
         skills.primary = body.AddComponent<GenericSkill>();
+        var pistol = ScriptableObject.CreateInstance<SkillDef>();
+        pistol.skillName = "FirePistol";
+        pistol.activationState = new SerializableEntityStateType(typeof(EntityStates.Commando.CommandoWeapon.FirePistol));
+        pistol.baseRechargeInterval = 0;
+        var pistols = ScriptableObject.CreateInstance<SkillFamily>();
+        pistols.variants = new[] { new SkillFamily.Variant { skillDef = pistol } };
+        typeof(GenericSkill).GetField("_skillFamily", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(skills.primary, pistols);
         skills.secondary = body.AddComponent<GenericSkill>();
         skills.utility = body.AddComponent<GenericSkill>();
         skills.special = body.AddComponent<GenericSkill>();
@@ -212,6 +233,25 @@ public static class GameWorld
             achievement.localUser = user;
             achievement.OnInstall();
             Achievements.Add(achievement);
+        }
+    }
+}
+
+namespace EntityStates.Commando.CommandoWeapon
+{
+    /// <summary>Commando's primary as the stand-in plays it: a bullet along the aim for 100% damage, four a second.</summary>
+    public class FirePistol : BaseSkillState
+    {
+        public override void OnEnter()
+        {
+            base.OnEnter();
+            new BulletAttack { owner = gameObject, origin = inputBank.aimOrigin, aimVector = inputBank.aimDirection, damage = damageStat, isCrit = RollCrit() }.Fire();
+        }
+
+        public override void FixedUpdate()
+        {
+            base.FixedUpdate();
+            if (fixedAge >= 0.25f) outer.SetNextStateToMain();
         }
     }
 }

@@ -1,6 +1,7 @@
 // The stand-in game that loads the plugin: dotnet run --project stubs/GameHost -- <ZeroHunter.dll>
 // It builds the game's content, loads the plugin as the mod loader does, then reads commands.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -40,7 +41,8 @@ public static class Program
             switch (a[0])
             {
                 case "show": return PluginLoader.Show() + GamePlay.Show();
-                case "spawn": GamePlay.Spawn(); return "";
+                case "spawn": GamePlay.Spawn(a.Length > 1 ? a[1] : ""); return "";
+                case "run": return GamePlay.StartRun(a[1], a.Skip(2)) + "\n";
                 case "enemy": GamePlay.Enemy(a.Length > 1 ? F(a[1]) : 10f, a.Length > 2 ? a[2] : ""); return "";
                 case "press": GamePlay.Hold(int.Parse(a[1]), true); GamePlay.Tick(1); GamePlay.Hold(int.Parse(a[1]), false); return "";
                 case "hold": GamePlay.Hold(int.Parse(a[1]), true); return "";
@@ -59,8 +61,8 @@ public static class Program
                 case "strike": GamePlay.Strike(F(a[1])); return "";
             }
         }
-        catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is NullReferenceException && !GamePlay.Survivor) { return "bad command: " + line + "\n"; }
-        return "commands: spawn, enemy [distance] [boss|elite], press N, hold N, release N, aim X Y Z, move X Z, jump, sprint on|off, tick N, select SLOT VARIANT, unlock ID, strike DAMAGE, show, quit\n";
+        catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is KeyNotFoundException || e is NullReferenceException && !GamePlay.Survivor) { return "bad command: " + line + "\n"; }
+        return "commands: run DIFFICULTY [RULE=CHOICE ...], spawn [commando], enemy [distance] [boss|elite|mithrix], press N, hold N, release N, aim X Y Z, move X Z, jump, sprint on|off, tick N, select SLOT VARIANT, unlock ID, strike DAMAGE, show, quit\n";
     }
 }
 
@@ -73,6 +75,7 @@ public static class PluginLoader
     public static BaseUnityPlugin Load(string path)
     {
         GameWorld.Build();
+        RiskHub.Register();
         // Risk of Options is installed beside the plugin.
         Chainloader.PluginInfos["com.rune580.riskofoptions"] = new PluginInfo { Metadata = new BepInPlugin("com.rune580.riskofoptions", "RiskOfOptions", "2.8.2") };
         User = LocalUserManager.SignIn();

@@ -125,8 +125,26 @@ namespace ZeroHunter.Tests
             int jumps = Zero.characterMotor.jumpCount;
             Run("jump", "tick 2");
             Assert.Equal(jumps, Zero.characterMotor.jumpCount);
+            // Held on, the rope reels in its slack and lifts him up the wall until the hook lets
+            // go at the anchor.
+            for (int i = 0; i < 300 && EntityStateMachine.FindByCustomName(Zero.gameObject, "HunterHook").state is HunterHook; i++) Run("tick 1");
+            Assert.InRange(Vector3.Distance(Zero.corePosition, hook.Anchor), 0f, HunterBalance.HookArriveDistance + .5f);
             Run("release 3", "tick 400", "aim 0 1 0", "press 3", "tick 60");
             Assert.InRange(GamePlay.Slot(3).cooldownRemaining, 0f, HunterBalance.HookMissCooldown);
+        }
+
+        [Fact]
+        public void KillingMithrixOnAlbtraumWithMaximumKarmaUnlocksTheSurvivor()
+        {
+            PluginLoader.User.userProfile.RevokeUnlockable(ZeroCharacterUnlock.Def);
+            var said = Run("spawn", "run normal Karma.InitialLevel=Level3", "spawn commando", "enemy 10 mithrix", "hold 1", "tick 620");
+            Assert.Contains("death: Mithrix", said);
+            Assert.DoesNotContain("achievement: granted " + ZeroCharacterUnlock.Achievement, said);
+            Assert.Contains("locked: " + ZeroCharacterUnlock.Reward, said);
+
+            said = Run("run albtraum Karma.InitialLevel=Level3", "enemy 10 mithrix", "tick 620", "release 1", "spawn");
+            Assert.Contains("achievement: granted " + ZeroCharacterUnlock.Achievement, said);
+            Assert.Contains("spawn: ZeroBody health 70", said);
         }
 
         [Fact]
