@@ -264,9 +264,9 @@ namespace RoR2.UI
         private void LateUpdate()
         {
             if (!targetSkill) return;
-            if (iconImage) iconImage.sprite = targetSkill.icon;
-            if (stockText) stockText.text = targetSkill.stock.ToString();
-            if (cooldownText) cooldownText.text = Mathf.CeilToInt(targetSkill.cooldownRemaining).ToString();
+            if (iconImage) { iconImage.sprite = targetSkill.icon; iconImage.color = ReadyColor; }
+            if (stockText) { stockText.text = targetSkill.stock.ToString(); stockText.gameObject.SetActive(targetSkill.maxStock > 1); }
+            if (cooldownText) { cooldownText.text = Mathf.CeilToInt(targetSkill.cooldownRemaining).ToString(); cooldownText.gameObject.SetActive(targetSkill.cooldownRemaining > 0); }
         }
     }
 

@@ -435,8 +435,31 @@ namespace RoR2
         {
             var p = skinDefParams ?? optimizedSkinDefParams;
             if (p == null) return;
-            foreach (var a in p.gameObjectActivations ?? new SkinDefParams.GameObjectActivation[0]) if (a.gameObject) a.gameObject.SetActive(a.shouldActivate);
-            foreach (var r in p.rendererInfos ?? new CharacterModel.RendererInfo[0]) if (r.renderer && r.defaultMaterial) r.renderer.sharedMaterial = r.defaultMaterial;
+            Host.Say("skin: " + name + " (" + nameToken + ")");
+            foreach (var a in p.gameObjectActivations ?? new SkinDefParams.GameObjectActivation[0])
+            {
+                var target = On(model, a.gameObject ? a.gameObject.transform : null);
+                if (target) { target.gameObject.SetActive(a.shouldActivate); Host.Say("skin: " + target.name + (a.shouldActivate ? " on" : " off")); }
+            }
+            foreach (var r in p.rendererInfos ?? new CharacterModel.RendererInfo[0])
+            {
+                var renderer = On(model, r.renderer ? r.renderer.transform : null)?.GetComponent<Renderer>();
+                if (renderer && r.defaultMaterial && renderer.sharedMaterial != r.defaultMaterial)
+                {
+                    renderer.sharedMaterial = r.defaultMaterial;
+                    Host.Say("skin: " + renderer.name + " material " + r.defaultMaterial.name + (r.defaultMaterial.IsKeywordEnabled("_EMISSION") ? " glowing" : ""));
+                }
+            }
+        }
+
+        /// <summary>The object at the same place in this model as the skin's object has in the model it was made on.</summary>
+        private static Transform On(GameObject model, Transform t)
+        {
+            var path = new List<string>();
+            for (var x = t; x && !x.GetComponent<ModelSkinController>(); x = x.parent) path.Insert(0, x.name);
+            var found = model ? model.transform : null;
+            foreach (var name in path) found = found ? found.Find(name) : null;
+            return found;
         }
     }
 

@@ -14,6 +14,8 @@ public static class GamePlay
     public static readonly List<CharacterBody> Enemies = new List<CharacterBody>();
     private static readonly bool[] held = new bool[4];
     private static bool jump, sprint;
+    private static int skin;
+    private static readonly List<RoR2.UI.SkillIcon> hud = new List<RoR2.UI.SkillIcon>();
 
     /// <summary>The stage's floor (the plane y = 0) and a wall 30 m ahead.</summary>
     public static void BuildStage()
@@ -27,6 +29,8 @@ public static class GamePlay
             go.transform.position = position;
             go.AddComponent<BoxCollider>().size = size;
         }
+        Camera.main = new GameObject("Main Camera").AddComponent<Camera>();
+        Camera.main.transform.position = new Vector3(0f, 3f, -6f);
         Host.BeforeFixedUpdate += RoR2Application.FixedUpdate;
         Run.Begin();
     }
@@ -84,6 +88,21 @@ public static class GamePlay
         user.cachedBody = cb;
         foreach (var achievement in GameWorld.Achievements) achievement.SetCurrentBody(cb);
         Survivor = cb;
+        // The survivor wears the skin picked for it, and the HUD shows its four skills.
+        if (prefab == survivor.bodyPrefab) cb.modelLocator.modelTransform.GetComponent<ModelSkinController>().ApplySkin(skin);
+        foreach (var icon in hud) if (icon) UnityEngine.Object.Destroy(icon.gameObject);
+        hud.Clear();
+        for (int i = 1; i <= 4; i++)
+        {
+            var icon = new GameObject("SkillIcon" + i).AddComponent<RoR2.UI.SkillIcon>();
+            icon.targetSkill = Slot(i);
+            icon.iconImage = icon.gameObject.AddComponent<UnityEngine.UI.Image>();
+            icon.stockText = new GameObject("StockText").AddComponent<TMPro.TextMeshPro>();
+            icon.cooldownText = new GameObject("CooldownText").AddComponent<TMPro.TextMeshPro>();
+            icon.stockText.transform.SetParent(icon.transform, false);
+            icon.cooldownText.transform.SetParent(icon.transform, false);
+            hud.Add(icon);
+        }
         Host.Say("spawn: " + body.name + " health " + cb.maxHealth);
         Tick(1);
         return cb;
@@ -148,6 +167,46 @@ public static class GamePlay
         skill.SetSkillOverride(skill, v.skillDef, 0);
         skill.Reset();
         return "selected: " + v.skillDef.skillName;
+    }
+
+    /// <summary>Picks the skin the survivor wears at its next spawn, if the profile holds its unlock.</summary>
+    public static string Skin(int index)
+    {
+        var def = R2API.ContentAddition.Survivors[0].bodyPrefab.GetComponentInChildren<ModelSkinController>(true).skins[index];
+        if (def.unlockableDef && !PluginLoader.User.userProfile.HasUnlockable(def.unlockableDef)) return "locked: " + def.unlockableDef.cachedName;
+        skin = index;
+        return "skin picked: " + def.nameToken;
+    }
+
+    /// <summary>The survivor's model: its renderers, and the bones and parts the pose moves.</summary>
+    public static string Model()
+    {
+        var s = new System.Text.StringBuilder();
+        var model = Survivor.modelLocator.modelTransform;
+        foreach (var r in model.GetComponentsInChildren<Renderer>(true))
+        {
+            var mesh = r is SkinnedMeshRenderer skinned ? skinned.sharedMesh : r.GetComponent<MeshFilter>()?.sharedMesh;
+            s.AppendLine("renderer: " + r.name + (r.gameObject.activeInHierarchy ? "" : " (off)") + " mesh " + (mesh ? mesh.name + " " + mesh.vertexCount + " vertices" : "none") + " material " + (r.sharedMaterial ? r.sharedMaterial.name : "none"));
+        }
+        var names = new[] { "upper_arm.l", "lower_arm.l", "hand.l", "upper_arm.r", "lower_arm.r", "hand.r", "ZeroCrossbowLeft", "ZeroCrossbowRight" };
+        foreach (var t in model.GetComponentsInChildren<Transform>(true).Where(t => names.Contains(t.name) || t.name.StartsWith("coat.")))
+            s.AppendLine("pose: " + t.name + " at " + t.position + " facing " + t.forward);
+        return s.ToString();
+    }
+
+    /// <summary>Each skill icon as the HUD shows it this frame.</summary>
+    public static string Hud()
+    {
+        var s = new System.Text.StringBuilder();
+        foreach (var icon in hud.Where(i => i))
+        {
+            var skill = icon.targetSkill;
+            var sprite = icon.iconImage.sprite;
+            s.AppendLine("hud: " + icon.name + " " + skill.skillDef.skillName + " icon " + (sprite == skill.skillDef.icon ? "its own" : sprite ? "another" : "none") + " tint " + icon.iconImage.color
+                + " count " + (icon.stockText.gameObject.activeSelf ? icon.stockText.text : "hidden")
+                + " cooldown " + (icon.cooldownText.gameObject.activeSelf ? icon.cooldownText.text : "hidden"));
+        }
+        return s.ToString();
     }
 
     public static GenericSkill Slot(int slot) => new[] { Survivor.skillLocator.primary, Survivor.skillLocator.secondary, Survivor.skillLocator.utility, Survivor.skillLocator.special }[slot - 1];

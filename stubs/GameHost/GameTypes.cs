@@ -160,9 +160,9 @@ namespace RoR2
         public readonly HashSet<string> Achievements = new HashSet<string>();
         public readonly HashSet<string> Unlockables = new HashSet<string>();
         public bool HasAchievement(string id) => Achievements.Contains(id);
-        public void RevokeAchievement(string id) => Achievements.Remove(id);
+        public void RevokeAchievement(string id) { if (Achievements.Remove(id)) Host.Say("profile: revoked achievement " + id); }
         public bool HasUnlockable(UnlockableDef def) => def != null && Unlockables.Contains(def.cachedName);
-        public void RevokeUnlockable(UnlockableDef def) { if (def != null) Unlockables.Remove(def.cachedName); }
+        public void RevokeUnlockable(UnlockableDef def) { if (def != null && Unlockables.Remove(def.cachedName)) Host.Say("profile: revoked " + def.cachedName); }
         public void GrantUnlockable(UnlockableDef def) { if (def != null) Unlockables.Add(def.cachedName); }
         public void AddAchievement(string id, bool isExternal) => Achievements.Add(id);
         public string fileName => name;
@@ -192,6 +192,8 @@ namespace RoR2
             return user;
         }
         public static LocalUser GetFirstLocalUser() => users.FirstOrDefault();
+        /// <summary>The user signs out and in again, with the profile it holds now.</summary>
+        public static void SignInAgain(LocalUser user) { Host.Say("sign-in: " + user.userProfile.fileName); onUserSignIn?.Invoke(user); }
     }
 
     public class UnlockableDef : ScriptableObject

@@ -103,6 +103,8 @@ namespace UnityEngine
                 endOfFrame.Remove(action);
                 action();
             }
+            // A key pressed counts as pressed for one frame only.
+            UnityEngine.Input.Pressed.Clear();
         }
 
         /// <summary>The game's own step before the behaviours' FixedUpdate (state machines, motors).</summary>

@@ -59,10 +59,20 @@ public static class Program
                     PluginLoader.User.userProfile.GrantUnlockable(def);
                     return "profile: unlocked " + a[1] + "\n";
                 case "strike": GamePlay.Strike(F(a[1])); return "";
+                case "skin": return GamePlay.Skin(int.Parse(a[1])) + "\n";
+                case "model": return GamePlay.Model();
+                case "hud": return GamePlay.Hud();
+                case "key": var down = Enum.Parse<KeyCode>(a[1], true); Input.Held.Add(down); Input.Pressed.Add(down); return "";
+                case "keyup": Input.Held.Remove(Enum.Parse<KeyCode>(a[1], true)); return "";
+                case "profile":
+                    if (!PluginLoader.Profiles.TryGetValue(a[1], out var profile)) PluginLoader.Profiles[a[1]] = profile = new UserProfile { name = a[1] };
+                    PluginLoader.User.userProfile = profile;
+                    return "profile: " + a[1] + "\n";
+                case "signin": LocalUserManager.SignInAgain(PluginLoader.User); return "";
             }
         }
-        catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is KeyNotFoundException || e is NullReferenceException && !GamePlay.Survivor) { return "bad command: " + line + "\n"; }
-        return "commands: run DIFFICULTY [RULE=CHOICE ...], spawn [commando], enemy [distance] [boss|elite|mithrix], press N, hold N, release N, aim X Y Z, move X Z, jump, sprint on|off, tick N, select SLOT VARIANT, unlock ID, strike DAMAGE, show, quit\n";
+        catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is KeyNotFoundException || e is ArgumentException || e is NullReferenceException && !GamePlay.Survivor) { return "bad command: " + line + "\n"; }
+        return "commands: run DIFFICULTY [RULE=CHOICE ...], skin N, spawn [commando], enemy [distance] [boss|elite|mithrix], model, hud, key NAME, keyup NAME, profile NAME, signin, press N, hold N, release N, aim X Y Z, move X Z, jump, sprint on|off, tick N, select SLOT VARIANT, unlock ID, strike DAMAGE, show, quit\n";
     }
 }
 
@@ -71,6 +81,8 @@ public static class PluginLoader
 {
     public static BaseUnityPlugin Plugin { get; private set; }
     public static LocalUser User { get; private set; }
+    /// <summary>The profiles on this machine by name; the user signs in with the first.</summary>
+    public static readonly Dictionary<string, UserProfile> Profiles = new Dictionary<string, UserProfile>();
 
     public static BaseUnityPlugin Load(string path)
     {
@@ -79,6 +91,7 @@ public static class PluginLoader
         // Risk of Options is installed beside the plugin.
         Chainloader.PluginInfos["com.rune580.riskofoptions"] = new PluginInfo { Metadata = new BepInPlugin("com.rune580.riskofoptions", "RiskOfOptions", "2.8.2") };
         User = LocalUserManager.SignIn();
+        Profiles[User.userProfile.name] = User.userProfile;
         var assembly = Assembly.LoadFrom(path);
         var type = assembly.GetTypes().First(t => t.GetCustomAttribute<BepInPlugin>() != null && typeof(BaseUnityPlugin).IsAssignableFrom(t));
         var meta = type.GetCustomAttribute<BepInPlugin>();
@@ -119,6 +132,22 @@ public static class PluginLoader
         s.AppendLine("states: " + string.Join(", ", R2API.ContentAddition.EntityStates.Select(t => t.Name)));
         s.AppendLine("buffs: " + string.Join(", ", R2API.ContentAddition.Buffs.Select(b => b.name)));
         s.AppendLine("unlockables: " + string.Join(", ", R2API.ContentAddition.Unlockables.Select(u => u.cachedName)));
+        var model = R2API.ContentAddition.Survivors[0].bodyPrefab.GetComponent<ModelLocator>().modelTransform;
+        var skins = model.GetComponent<ModelSkinController>().skins;
+        for (int i = 0; i < skins.Length; i++)
+            s.AppendLine("skin " + i + ": " + skins[i].nameToken + " unlock " + (skins[i].unlockableDef ? skins[i].unlockableDef.cachedName : "none"));
+        foreach (var group in model.GetComponent<CharacterModel>().itemDisplayRuleSet.keyAssetRuleGroups)
+            foreach (var rule in group.displayRuleGroup.rules.Where(r => r.childName == "Head"))
+                s.AppendLine("item display: " + group.keyAsset.name + " on Head at " + rule.localPos + " angles " + rule.localAngles + " scale " + rule.localScale);
+        var crosshair = R2API.ContentAddition.Survivors[0].bodyPrefab.GetComponent<CharacterBody>().defaultCrosshairPrefab;
+        foreach (Transform part in crosshair.transform)
+        {
+            if (!part.gameObject.activeSelf) continue;
+            var rect = (RectTransform)part;
+            var graphic = part.GetComponents<UnityEngine.UI.Graphic>().FirstOrDefault(g => !(g is UnityEngine.UI.Image));
+            var mesh = graphic ? graphic.Rebuild() : null;
+            s.AppendLine("crosshair: " + part.name + " at " + rect.anchoredPosition + " size " + rect.sizeDelta + (mesh != null ? " " + mesh.currentVertCount + " vertices " + mesh.currentIndexCount / 3 + " triangles" : ""));
+        }
         foreach (var a in GameWorld.Achievements)
         {
             R2API.LanguageAPI.Tokens.TryGetValue(a.achievementDef.nameToken, out var name);

@@ -412,7 +412,18 @@ namespace TMPro
     [RequireComponent(typeof(RectTransform))]
     public class TextMeshPro : MonoBehaviour
     {
-        public string text { get; set; } = "";
+        private string _text = "";
+        /// <summary>A text in the world (not on a HUD skill icon) is recorded when it changes.</summary>
+        public string text
+        {
+            get => _text;
+            set
+            {
+                if (value != _text && !string.IsNullOrEmpty(value) && !GetComponentInParent<RoR2.UI.SkillIcon>())
+                    Host.Say("text: " + transform.root.name + " \"" + value + "\" at " + transform.position);
+                _text = value;
+            }
+        }
         public float fontSize { get; set; } = 36;
         public TextAlignmentOptions alignment { get; set; }
         public Color color { get; set; } = Color.white;

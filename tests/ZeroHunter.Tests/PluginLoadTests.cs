@@ -165,8 +165,19 @@ namespace ZeroHunter.Tests
             // Item display: the head rule moves down and back.
             var rules = ZeroHunter.Plugin.BodyPrefab.GetComponent<ModelLocator>().modelTransform.GetComponent<CharacterModel>().itemDisplayRuleSet.keyAssetRuleGroups[0].displayRuleGroup.rules;
             Assert.Equal(new Vector3(0f, .22f, -.07f), rules[0].localPos);
-            // Hook revocation: done once for the signed-in profile and written to the config.
-            Assert.Contains("RevokeHook01011 = True", File.ReadAllText(loaded.Plugin.Config.ConfigFilePath));
+            // Hook revocation: a profile holding the hook's unlock loses it at its first sign-in,
+            // with the flag written to the config, and keeps it at the next.
+            var name = "p" + System.Guid.NewGuid().ToString("N");
+            var hook = UnlockableCatalog.GetUnlockableDef(ZeroUnlocks.HookReward);
+            Program.Command("profile " + name);
+            Program.Command("unlock " + ZeroUnlocks.HookReward);
+            Program.Command("signin");
+            Assert.False(PluginLoader.User.userProfile.HasUnlockable(hook));
+            Assert.Contains(name + ".RevokeHook01011 = True", File.ReadAllText(loaded.Plugin.Config.ConfigFilePath));
+            Program.Command("unlock " + ZeroUnlocks.HookReward);
+            Program.Command("signin");
+            Assert.True(PluginLoader.User.userProfile.HasUnlockable(hook));
+            Program.Command("profile player");
 
             var body = loaded.Spawn();
             var zero = body.GetComponent<CharacterBody>();
