@@ -162,6 +162,7 @@ public static class GamePlay
     public static string Select(int slot, int variant)
     {
         var skill = Slot(slot);
+        if (!skill.skillFamily) return "no variants in slot " + slot;
         var v = skill.skillFamily.variants[variant];
         if (v.unlockableDef && !PluginLoader.User.userProfile.HasUnlockable(v.unlockableDef)) return "locked: " + v.unlockableDef.cachedName;
         skill.SetSkillOverride(skill, v.skillDef, 0);
@@ -198,7 +199,7 @@ public static class GamePlay
     public static string Hud()
     {
         var s = new System.Text.StringBuilder();
-        foreach (var icon in hud.Where(i => i))
+        foreach (var icon in hud.Where(i => i && i.targetSkill.skillDef))
         {
             var skill = icon.targetSkill;
             var sprite = icon.iconImage.sprite;

@@ -13,6 +13,7 @@ namespace Zero.Games.Engine
     {
         private readonly IKernel _kernel;
         private string _text = string.Empty;
+        private IComponentContainer _root;
         private long _time;
         private int _frames;
         private int _fps;
@@ -35,6 +36,7 @@ namespace Zero.Games.Engine
         public void Load() {
             IFontFactory fontFactory = _kernel.Get<IFontFactory>();
             _font = fontFactory.Create("arial", 28);
+            _root = _kernel.Get<IComponentContainer>();
             _kernel.Get<IBus>().Subcribe("render.overlay", canvas => _font.Draw((ICanvas)canvas, Vector2.Zero, _text, Color.White));
             _lastTime = DateTime.Now;
         }
@@ -61,7 +63,7 @@ namespace Zero.Games.Engine
             }
 
             _text = string.Format("Fps: {0}, Mem: {1}, AppMem: {2}, AppPeakMem: {3}", _fps, _totalMem, _appMem, _appPeakMem);
-            _kernel.Get<IComponentContainer>().Redraw();
+            _root.Redraw();
         }
     }
 }
