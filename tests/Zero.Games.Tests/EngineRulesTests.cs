@@ -58,9 +58,11 @@ namespace Zero.Games.Tests
     [Collection("engine")]
     public class EngineRulesTests
     {
+        private readonly EngineRun _run;
+
         public EngineRulesTests(EngineRun run)
         {
-            run.Enter();
+            _run = run.Enter();
         }
 
         [Fact]
@@ -74,6 +76,11 @@ namespace Zero.Games.Tests
                 var f = AnimationEasing.GetFunc(easing);
                 Assert.Equal((0f, 1f), ((float)Math.Round(f(0, 1, 0), 4), (float)Math.Round(f(0, 1, 1), 4)));
             }
+            // The int cast truncates, so the last value is exactly the target only if the curve is.
+            var last = -1;
+            var bounce = new object().Animate("v", Easing.BounceIn, v => last = v, 0, 100, 100);
+            _run.FramesUntil(() => bounce.IsCompleted);
+            Assert.Equal(100, last);
             Assert.Equal(0.5, XEasing.EaseInOutQuad(0, 2.5, 0, 1, 5), 4);
             Assert.Equal(0.5, XEasing.EaseInOutCubic(0, 0.5, 0, 1, 1), 4);
         }

@@ -47,8 +47,8 @@ namespace Zero.Games.Engine
                 t -= (0.5f);
                 return x + (a) * (0.25f - t * t * 9);
             }
-            t -= (2 / 3f);
-            return x + (a) * (t * t * 9);
+            t = 3 * t - 2;
+            return x + (a) * (t * t);
         }
 
         public static Single BounceOut(Single x, Single a, Single t)

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using Zero.Bus;
 using Zero.Core.Kernel;
 using Zero.Games.Engine.Components;
@@ -53,7 +54,11 @@ namespace Zero.Games.Engine
             if (time >= 1000) {
                 _fps = (int) (_frames * 1000.0f / time);
 
-                // The memory counters are divided down to megabytes each time a second passes.
+                // The memory counters are read and divided down to megabytes each time a second passes.
+                Process process = Process.GetCurrentProcess();
+                _totalMem = GC.GetTotalMemory(false);
+                _appMem = process.WorkingSet64;
+                _appPeakMem = process.PeakWorkingSet64;
                 _totalMem /= 1024 * 1024;
                 _appMem /= 1024 * 1024;
                 _appPeakMem /= 1024 * 1024;
