@@ -253,11 +253,11 @@ namespace Zero.Games.Tests
 
             // After a second the memory figures are read from the process.
             var monitor = _run.Kernel.GetAll<IEngineComponent>().OfType<MonitorComponent>().Single();
-            var text = typeof(MonitorComponent).GetField("_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
             var started = Stopwatch.StartNew();
             _run.FramesUntil(() => started.ElapsedMilliseconds > 1100, 1000);
-            var figures = System.Text.RegularExpressions.Regex.Match((string)text.GetValue(monitor), @"AppMem: (\d+), AppPeakMem: (\d+)");
-            Assert.True(int.Parse(figures.Groups[1].Value) > 0 && int.Parse(figures.Groups[2].Value) > 0, (string)text.GetValue(monitor));
+            var text = (string)typeof(MonitorComponent).GetField("_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(monitor);
+            var figures = System.Text.RegularExpressions.Regex.Match(text, @"AppMem: (\d+), AppPeakMem: (\d+)");
+            Assert.True(int.Parse(figures.Groups[1].Value) > 0 && int.Parse(figures.Groups[2].Value) > 0, text);
 
             var bus = _run.Kernel.Get<IBus>();
             _run.Device.Frame(70);

@@ -55,10 +55,11 @@ namespace Zero.Games.Engine
                 _fps = (int) (_frames * 1000.0f / time);
 
                 // The memory counters are read and divided down to megabytes each time a second passes.
-                Process process = Process.GetCurrentProcess();
                 _totalMem = GC.GetTotalMemory(false);
-                _appMem = process.WorkingSet64;
-                _appPeakMem = process.PeakWorkingSet64;
+                using (Process process = Process.GetCurrentProcess()) {
+                    _appMem = process.WorkingSet64;
+                    _appPeakMem = process.PeakWorkingSet64;
+                }
                 _totalMem /= 1024 * 1024;
                 _appMem /= 1024 * 1024;
                 _appPeakMem /= 1024 * 1024;
