@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using FormsHost;
@@ -70,23 +71,33 @@ namespace Zero.Tests
         [Fact]
         public void Bus_UpdateStoresTheSchedule_AndFiltersByPickersAndTimeWindow()
         {
-            using (var app = new AppSession())
+            // A culture whose decimal separator is a comma and whose group separator is a period.
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
             {
-                app.Do("tap " + app.Number("Continue as Guest"));
-                Assert.Contains("Update bus schedule before searching", app.Open("Bus Schedule"));
-                app.Do("tap 1", "pick 3 Weekday", "pick 4 Campus to City", "pick 5 Gate 1");
-                Assert.Equal(1, Application.Current.Properties["bussyncstatus"]);
+                using (var app = new AppSession())
+                {
+                    app.Do("tap " + app.Number("Continue as Guest"));
+                    Assert.Contains("Update bus schedule before searching", app.Open("Bus Schedule"));
+                    app.Do("tap 1", "pick 3 Weekday", "pick 4 Campus to City", "pick 5 Gate 1");
+                    Assert.Equal(1, Application.Current.Properties["bussyncstatus"]);
 
-                // 07:40 to 08:00 reaches back 30 minutes across the hour, to 07.10.
-                var screen = app.Do("type 6 07:40", "type 7 08:00");
-                Assert.Contains("0: 07.10 | B1 | Gate 1\n  1: 08.30 | B2 | Gate 1\n", screen.Replace("\r", ""));
-                Assert.DoesNotContain("06.40", screen);
+                    // 07:40 to 08:00 reaches back 30 minutes across the hour, to 07.10.
+                    var screen = app.Do("type 6 07:40", "type 7 08:00");
+                    Assert.Contains("0: 07.10 | B1 | Gate 1\n  1: 08.30 | B2 | Gate 1\n", screen.Replace("\r", ""));
+                    Assert.DoesNotContain("06.40", screen);
 
-                screen = app.Do("type 6 23:30", "type 7 00:45");
-                Assert.EndsWith("0: 23.40 | B3 | Gate 1\n  1: 00.20 | B3 | Gate 1\n", screen.Replace("\r", ""));
+                    screen = app.Do("type 6 23:30", "type 7 00:45");
+                    Assert.EndsWith("0: 23.40 | B3 | Gate 1\n  1: 00.20 | B3 | Gate 1\n", screen.Replace("\r", ""));
 
-                screen = app.Do("pick 4 City to Campus", "pick 5 Market", "type 6 17:00", "type 7 19:00");
-                Assert.Contains("0: 18.00 | B4 | Market", screen);
+                    screen = app.Do("pick 4 City to Campus", "pick 5 Market", "type 6 17:00", "type 7 19:00");
+                    Assert.Contains("0: 18.00 | B4 | Market", screen);
+                }
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
             }
         }
 
@@ -110,6 +121,11 @@ namespace Zero.Tests
                 Assert.Contains("South Hall Breakfast", screen);
                 Assert.Contains("South Hall Lunch", screen);
                 Assert.DoesNotContain("North Hall Lunch", screen);
+
+                // A row opens the feedback page each time it is tapped, and a picker's change opens none.
+                Assert.Contains("(Add Pic)", app.Do("select 6 0"));
+                Assert.Contains("(Add Pic)", app.Do("back", "select 6 0"));
+                Assert.DoesNotContain("(Add Pic)", app.Do("back", "pick 4 Lunch"));
             }
         }
 
@@ -255,6 +271,13 @@ namespace Zero.Tests
                 Assert.Contains("! upload: Finished: Your complaint has been registered successfully.", screens);
                 Assert.Contains("! upload: In Progress: Uploading image 1/1 Finished", screens);
                 Assert.Contains("! upload: In Progress: Uploading video 1/1 finished", screens);
+
+                // A file deleted after it was picked is skipped, and the complaint still goes.
+                Compose(app, picture);
+                File.Delete(picture);
+                app.Do("tap 1", "answer Send all");
+                Assert.True(CMSUploaderService.Running.Wait(TimeSpan.FromSeconds(30)));
+                Assert.Equal(2, app.PostedTo("cms").Length);
             }
         }
     

@@ -159,6 +159,11 @@ namespace Zero.Tests
             ZeroFileHelper.Staging(root, "orders", "second", (string m) => handled.Add(m));
             Assert.Equal(new[] { "second", "first" }, handled);
             Assert.Empty(Directory.GetFiles(Path.Combine(root, "orders")));
+
+            // A text stored without a handler is handled as it was given.
+            ZeroFileHelper.Staging(root, "orders", "third");
+            ZeroFileHelper.Staging(root, "orders", "fourth", (string m) => handled.Add(m));
+            Assert.Equal(new[] { "second", "first", "fourth", "third" }, handled);
         }
 
         [Fact]

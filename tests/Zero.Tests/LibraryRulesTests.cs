@@ -27,6 +27,8 @@ namespace Zero.Tests
             Assert.Equal("(Age != @p0)", Where(new ZeroDataFilter("Age", 3, FilterComparision.NotEqual)));
             Assert.Equal("(Age < @p0)", Where(new ZeroDataFilter("Age", "<5", "numeric", "")));
             Assert.Equal("(Age IN (1,2,3))", Where(new ZeroDataFilter("Age", "1,2,3", "numeric", "IN")));
+            Assert.Equal("(Price = @p0)", Where(new ZeroDataFilter("Price", "$100", "numeric", "")));
+            Assert.Equal("(Age IS NULL)", Where(new ZeroDataFilter("Age", null, "numeric", "=")));
             Assert.Equal("1.5", "x1.5".RemainNumeric());
         }
 
@@ -57,8 +59,9 @@ namespace Zero.Tests
         }
 
         [Fact]
-        public void DateFilters_ThreeOnOneFieldAreRefused()
+        public void DateFilters_NullIsNull_AndThreeOnOneFieldAreRefused()
         {
+            Assert.Equal("(Born IS NOT NULL)", Where(new ZeroDataFilter("Born", null, "date", "!=")));
             var d = new DateTime(2024, 1, 1);
             Assert.Throws<Exception>(() => Where(new ZeroDataFilter("G", d), new ZeroDataFilter("G", d), new ZeroDataFilter("G", d)));
         }
@@ -95,7 +98,7 @@ namespace Zero.Tests
         }
 
         [Fact]
-        public void Xsd_GivenWithoutADirectory_FollowsIncludes()
+        public void Xsd_GivenWithoutADirectory_FollowsIncludes_AndIncludesThatIncludeEachOther()
         {
             var before = Directory.GetCurrentDirectory();
             Directory.SetCurrentDirectory(Directory.CreateTempSubdirectory().FullName);
@@ -106,6 +109,9 @@ namespace Zero.Tests
                 var validator = new XmlSchemaValidator("root.xsd");
                 Assert.True(validator.IsValid("<N>2</N>"));
                 Assert.False(validator.IsValid("<N>0</N>"));
+
+                File.WriteAllText("types.xsd", File.ReadAllText("types.xsd").Replace("<xs:simpleType", "<xs:include schemaLocation=\"root.xsd\"/><xs:simpleType"));
+                Assert.True(new XmlSchemaValidator("root.xsd").IsValid("<N>2</N>"));
             }
             finally
             {
@@ -117,6 +123,23 @@ namespace Zero.Tests
         {
             public string Name { get; set; }
             public Node Other { get; set; }
+        }
+
+        public class Labels
+        {
+            public List<string> Tags { get; set; }
+            public List<string> Empty { get; set; }
+            public string[] Codes { get; set; }
+        }
+
+        [Fact]
+        public void Xml_WrittenInTheGivenEncoding_AndStringListsFilled()
+        {
+            Assert.Contains("<Name>é</Name>", SerializerHelper.XmlSerialize(new Node { Name = "é" }, Encoding.Unicode));
+            var xml = SerializerHelper.XmlSerializeIncludeNullValue(new Labels { Tags = new List<string> { "a" }, Codes = new[] { "c" } });
+            Assert.Contains("<string>a</string>", xml);
+            Assert.Contains("<string>c</string>", xml);
+            Assert.Contains("<Empty>\n    <string />", xml.Replace("\r", ""));
         }
 
         [Fact]
@@ -180,7 +203,7 @@ namespace Zero.Tests
         }
 
         [Fact]
-        public void Strings_CleanAndSplit()
+        public void Strings_CleanSplitAndParse()
         {
             Assert.Equal("a b, c", "  a \t b ,\n c ".CleanString());
             Assert.Equal("a  b\n", "a  b\n".CleanString(StringCleanerOption.RemoveTab));
@@ -189,6 +212,20 @@ namespace Zero.Tests
             Assert.Equal("dog", GuidExtension.ASCIIToString(GuidExtension.ToGuid("dog").Value));
             Assert.Equal("hi", GuidExtension.ASCIIToString(GuidExtension.ToGuid("hi").Value));
             Assert.Empty(" ".SplitByWorld(4));
+            Assert.Null("99999999999ab".TryGetInt());
+        }
+
+        private class Trickle : MemoryStream
+        {
+            public Trickle(byte[] bytes) : base(bytes) { }
+            public override int Read(byte[] buffer, int offset, int count) => base.Read(buffer, offset, Math.Min(count, 2));
+            public override int Read(Span<byte> buffer) => base.Read(buffer.Slice(0, Math.Min(buffer.Length, 2)));
+        }
+
+        [Fact]
+        public void Streams_ToBytesReadsUntilFull()
+        {
+            Assert.Equal(new byte[] { 1, 2, 3, 4, 5 }, new Trickle(new byte[] { 1, 2, 3, 4, 5 }).ToBytes());
         }
     }
 }

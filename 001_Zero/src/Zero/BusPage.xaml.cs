@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Collections.Generic;
 using Xamarin.Forms;
@@ -128,7 +129,7 @@ namespace zero
                 string condition2 = "No";
                 // If from is at or after to, the window is treated as crossing midnight, for
                 // example 23.30 to 00.45. Equal times count as crossing too.
-                if (float.Parse(sfrom) >= float.Parse(sto))
+                if (float.Parse(sfrom, CultureInfo.InvariantCulture) >= float.Parse(sto, CultureInfo.InvariantCulture))
                     condition2 = "Yes";
                 
                 if (vindexname != "" && condition2 == "No")
@@ -136,17 +137,17 @@ namespace zero
                     output = busMasterList.Where(x => x.Schedule == sindexname &&
                                                                              x.Route == rindexname &&
                                                                              x.Via == vindexname &&
-                                                                             float.Parse(x.Time) >= lower &&
-                                                                             float.Parse(x.Time) <= upper)
-                                                                            .OrderBy(x => float.Parse(x.Time));
+                                                                             float.Parse(x.Time, CultureInfo.InvariantCulture) >= lower &&
+                                                                             float.Parse(x.Time, CultureInfo.InvariantCulture) <= upper)
+                                                                            .OrderBy(x => float.Parse(x.Time, CultureInfo.InvariantCulture));
                 }
                 else if(vindexname == "" && condition2 == "No")
 		        {
                     output = busMasterList.Where(x => x.Schedule == sindexname &&
                                                                              x.Route == rindexname &&
-                                                                             float.Parse(x.Time) >= lower &&
-                                                                             float.Parse(x.Time) <= upper)
-                                                                            .OrderBy(x => float.Parse(x.Time));
+                                                                             float.Parse(x.Time, CultureInfo.InvariantCulture) >= lower &&
+                                                                             float.Parse(x.Time, CultureInfo.InvariantCulture) <= upper)
+                                                                            .OrderBy(x => float.Parse(x.Time, CultureInfo.InvariantCulture));
                 }
                 else if (vindexname != "" && condition2 == "Yes")
                 {
@@ -155,18 +156,18 @@ namespace zero
                     IOrderedEnumerable<Obus> listpart1 = busMasterList.Where(x => x.Schedule == sindexname &&
                                                                              x.Route == rindexname &&
                                                                              x.Via == vindexname &&
-                                                                             float.Parse(x.Time) >= lower &&
-                                                                             float.Parse(x.Time) <= 23.59)
-                                                                            .OrderBy(x => float.Parse(x.Time));
+                                                                             float.Parse(x.Time, CultureInfo.InvariantCulture) >= lower &&
+                                                                             float.Parse(x.Time, CultureInfo.InvariantCulture) <= 23.59)
+                                                                            .OrderBy(x => float.Parse(x.Time, CultureInfo.InvariantCulture));
 
                     // This is the part after midnight: from 0 up to to plus 30 minutes. For 23.30 to
                     // 00.45 it keeps 0 to 1.15.
                     IEnumerable<Obus> listpart2 = busMasterList.Where(x => x.Schedule == sindexname &&
                                                                              x.Route == rindexname &&
                                                                              x.Via == vindexname &&
-                                                                             float.Parse(x.Time) >= 0 &&
-                                                                             float.Parse(x.Time) <= upper)
-                                                                            .OrderBy(x => float.Parse(x.Time));
+                                                                             float.Parse(x.Time, CultureInfo.InvariantCulture) >= 0 &&
+                                                                             float.Parse(x.Time, CultureInfo.InvariantCulture) <= upper)
+                                                                            .OrderBy(x => float.Parse(x.Time, CultureInfo.InvariantCulture));
 
                     // Union yields the evening rows first and then the early-morning rows, so the
                     // list reads in travel order across midnight. It also drops an entry that
@@ -178,15 +179,15 @@ namespace zero
 
                     IOrderedEnumerable<Obus> listpart1 = busMasterList.Where(x => x.Schedule == sindexname &&
                                                                              x.Route == rindexname &&
-                                                                             float.Parse(x.Time) >= lower &&
-                                                                             float.Parse(x.Time) <= 23.59)
-                                                                            .OrderBy(x => float.Parse(x.Time));
+                                                                             float.Parse(x.Time, CultureInfo.InvariantCulture) >= lower &&
+                                                                             float.Parse(x.Time, CultureInfo.InvariantCulture) <= 23.59)
+                                                                            .OrderBy(x => float.Parse(x.Time, CultureInfo.InvariantCulture));
 
                     IEnumerable<Obus> listpart2 = busMasterList.Where(x => x.Schedule == sindexname &&
                                                                              x.Route == rindexname &&
-                                                                             float.Parse(x.Time) >= 0 &&
-                                                                             float.Parse(x.Time) <= upper)
-                                                                            .OrderBy(x => float.Parse(x.Time));
+                                                                             float.Parse(x.Time, CultureInfo.InvariantCulture) >= 0 &&
+                                                                             float.Parse(x.Time, CultureInfo.InvariantCulture) <= upper)
+                                                                            .OrderBy(x => float.Parse(x.Time, CultureInfo.InvariantCulture));
 
                     output = listpart1.Union(listpart2);
                 }
@@ -203,7 +204,7 @@ namespace zero
         {
             var parts = hhmm.Split('.');
             var total = Math.Max(0, Math.Min(23 * 60 + 59, int.Parse(parts[0]) * 60 + int.Parse(parts[1]) + minutes));
-            return float.Parse((total / 60).ToString("D2") + "." + (total % 60).ToString("D2"));
+            return float.Parse((total / 60).ToString("D2") + "." + (total % 60).ToString("D2"), CultureInfo.InvariantCulture);
         }
 
         async private void Bus_Update_Clicked(object sender, EventArgs e)

@@ -186,9 +186,17 @@ namespace zero
                                                         count++;
                                                         send_message("In Progress", "Uploading image " + (k + 1).ToString() + "/" + ocm.Images.Count + " Finished");
                                                     }
+                                                    catch (Exception e) when (e is FileNotFoundException || e is DirectoryNotFoundException)
+                                                    {
+                                                        // A file deleted since it was picked can never be sent, so it is skipped.
+                                                        send_message("In Progress", "Image " + (k + 1).ToString() + "/" + ocm.Images.Count + " is missing, skipped");
+                                                        count++;
+                                                    }
                                                     catch (Exception)
                                                     {
                                                         send_message("In Progress", " Error Uploading image " + (k + 1).ToString() + "/" + ocm.Images.Count + " trying again");
+                                                        // Waits 2.5 s before trying again, as the post does.
+                                                        System.Threading.Thread.Sleep(2500);
                                                     }
                                                 }
                                                 else
@@ -241,9 +249,15 @@ namespace zero
                                                         count++;
                                                         send_message("In Progress", "Uploading video " + (k + 1).ToString() + "/" + ocm.Videos.Count + " finished");
                                                     }
+                                                    catch (Exception e) when (e is FileNotFoundException || e is DirectoryNotFoundException)
+                                                    {
+                                                        send_message("In Progress", "Video " + (k + 1).ToString() + "/" + ocm.Videos.Count + " is missing, skipped");
+                                                        count++;
+                                                    }
                                                     catch (Exception)
                                                     {
                                                         send_message("In Progress", "Error in uploading video " + (k + 1).ToString() + "/" + ocm.Videos.Count + " trying again");
+                                                        System.Threading.Thread.Sleep(2500);
                                                     }
                                                 }
                                                 else
@@ -425,8 +439,8 @@ namespace zero
 
             FilesResource.CreateMediaUpload request;
 
-            // Throws if the local file is gone. The caller catches this and retries.
-            var stream = new System.IO.FileStream(filepath, System.IO.FileMode.Open);
+            // Throws if the local file is gone. The caller catches this and skips the file.
+            using var stream = new System.IO.FileStream(filepath, System.IO.FileMode.Open);
             if (type == "image")
             {
                 request = driveservice.Files.Create(fileMetadata, stream, "image/*");

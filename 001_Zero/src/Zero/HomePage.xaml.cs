@@ -1,5 +1,6 @@
 using Google.Apis.Gmail.v1;
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -52,7 +53,7 @@ namespace zero
                 // Encodes the clock as hours.minutes so it can be compared with each stored Time
                 // after the same float parse. For example, 14:05 becomes 14.05 and sorts before
                 // 14.30.
-                var fromt = float.Parse(now1.Hour.ToString("D2") + "." + now1.Minute.ToString("D2"));
+                var fromt = float.Parse(now1.Hour.ToString("D2") + "." + now1.Minute.ToString("D2"), CultureInfo.InvariantCulture);
                 notebus.IsVisible = false;
                 List<Obus> b = await getBus();
 
@@ -62,14 +63,14 @@ namespace zero
                     var g = new ObusGroup { LongName = scname, ShortName = scname };
                     // Only routes with a departure still ahead today are listed. A schedule with
                     // none gets a placeholder row instead of an empty group.
-                    var routes = b.Where(x => x.Schedule == scname && float.Parse(x.Time) > fromt).Select(x => x.Route).Distinct().ToList();
+                    var routes = b.Where(x => x.Schedule == scname && float.Parse(x.Time, CultureInfo.InvariantCulture) > fromt).Select(x => x.Route).Distinct().ToList();
                     if (routes.Count > 0)
                     {
                         foreach (string roname in routes)
                         {
                             // Takes the earliest remaining departure on this route, which is the
                             // next bus to show.
-                            var first = b.Where(t => t.Schedule == scname && t.Route == roname && float.Parse(t.Time) >= fromt).OrderBy(t => float.Parse(t.Time)).FirstOrDefault();
+                            var first = b.Where(t => t.Schedule == scname && t.Route == roname && float.Parse(t.Time, CultureInfo.InvariantCulture) >= fromt).OrderBy(t => float.Parse(t.Time, CultureInfo.InvariantCulture)).FirstOrDefault();
                             g.Add(first);
 
                         }

@@ -21,7 +21,7 @@ namespace zero
             mess_day.SelectedIndexChanged += new EventHandler(picker_Changed);
             mess_session.SelectedIndexChanged += new EventHandler(picker_Changed);
             mess_hall.SelectedIndexChanged += new EventHandler(picker_Changed);
-            mess_list_view.ItemSelected += new EventHandler<SelectedItemChangedEventArgs>(this.Mess_CMS_Clicked);
+            mess_list_view.ItemTapped += new EventHandler<ItemTappedEventArgs>(this.Mess_CMS_Clicked);
             // The flag is only set after a successful update, so a first launch shows the caution
             // label instead of reading a table that may not exist yet.
             if (!Application.Current.Properties.ContainsKey("messsyncstatus"))
@@ -156,7 +156,7 @@ namespace zero
             }
         }
         /// <summary>
-        /// This is wired to both the toolbar item and list selection, and it always opens the first
+        /// This is wired to both the toolbar item and a tapped row, and it always opens the first
         /// feedback category whatever item was tapped.
         /// </summary>
         void Mess_CMS_Clicked(object sender, System.EventArgs e)

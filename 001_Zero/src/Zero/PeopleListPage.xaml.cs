@@ -47,7 +47,7 @@ namespace zero
         {
             try
             {
-                string keyword = people_search_bar.Text.ToLower();
+                string keyword = (people_search_bar.Text ?? string.Empty).ToLower();
 
                 // Filters the full master list, not the current view, so deleting characters
                 // widens results again; an empty keyword matches everyone.

@@ -42,10 +42,11 @@ namespace Zero
 
         public bool IsValid(string xml)
         {
-            // Both lists are reset here so messages and schema files from a previous call never
-            // carry over.
+            // Both lists and the flag are reset here so messages and schema files from a previous
+            // call never carry over.
             _xsdFiles.Clear();
             _errors.Clear();
+            _processedAttributeErr = true;
             try
             {
                 if (xml == null)
@@ -99,6 +100,14 @@ namespace Zero
         /// <param name="xsdFile"></param>
         private void RecurseSchemaIncludes(string xsdFile)
         {
+            // A file already reached, through another include path or a cycle of includes, is not
+            // followed again.
+            xsdFile = Path.GetFullPath(xsdFile);
+            if (_xsdFiles.Contains(xsdFile))
+            {
+                return;
+            }
+            _xsdFiles.Add(xsdFile);
             var schemaSet = new XmlSchemaSet();
             // Compiling the file here also validates it as a schema; a missing or broken include
             // throws and ends up in the XmlException.
@@ -125,7 +134,8 @@ namespace Zero
                 }
             }
 
-            // The same file reached through two include paths is added twice.
+            // Moved last, after the files it includes.
+            _xsdFiles.Remove(xsdFile);
             _xsdFiles.Add(xsdFile);
         }
 
@@ -133,6 +143,7 @@ namespace Zero
         {
             _xsdFiles.Clear();
             _errors.Clear();
+            _processedAttributeErr = true;
             try
             {
                 // An empty or null stream counts as invalid rather than throwing; Length requires

@@ -78,10 +78,11 @@ namespace Zero
         {
             using (var stream = new MemoryStream())
             {
-                GetSerializer<T>().Serialize(stream, obj, namespaces);
-                // The encoding must match the bytes the serializer wrote, or non-ASCII text comes
-                // out garbled.
-                return encoding.GetString(stream.ToArray());
+                // The serializer writes in the given encoding, which the text is read back with
+                // (less any byte order mark).
+                using (var writer = new StreamWriter(stream, encoding))
+                    GetSerializer<T>().Serialize(writer, obj, namespaces);
+                return new StreamReader(new MemoryStream(stream.ToArray()), encoding).ReadToEnd();
             }
         }
 
@@ -96,9 +97,8 @@ namespace Zero
             using (var stream = new MemoryStream())
             {
                 GetSerializer<T>().Serialize(stream, obj, namespaces);
-                // On .NET Framework, Encoding.Default is the machine's active code page, so the
-                // decoded text depends on system settings.
-                return Encoding.Default.GetString(stream.ToArray());
+                // The serializer writes UTF-8.
+                return Encoding.UTF8.GetString(stream.ToArray());
             }
         }
 
@@ -129,6 +129,11 @@ namespace Zero
         /// </summary>
         private static void SetStringPropertiesToEmpty(object obj)
         {
+            // A basic value, such as a string in a list, has no members to fill.
+            if (obj == null || ZeroReflectionHelper.IsBasicClrType(obj.GetType()))
+            {
+                return;
+            }
             // 获取 obj 中的所有属性信息
             foreach (var pi in obj.GetType().GetProperties())
             {
@@ -228,12 +233,12 @@ namespace Zero
                         {
                             // An empty list is replaced by a new list rather than added to. The
                             // new list holds one default-constructed element of the first type
-                            // argument.
+                            // argument, or an empty string.
                             var instance = Activator.CreateInstance(propertyType) as IList;
                             if (instance != null)
                             {
                                 // 创建集合中的元素
-                                var o = Activator.CreateInstance(genericArguments[0]);
+                                var o = genericArguments[0] == typeof(string) ? string.Empty : Activator.CreateInstance(genericArguments[0]);
                                 instance.Add(o);
                                 pi.SetValue(obj, instance);
                                 SetStringPropertiesToEmpty(o);

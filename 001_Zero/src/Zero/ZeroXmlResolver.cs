@@ -93,7 +93,7 @@ namespace Zero
             if (encoding == null)
             {
                 if (string.IsNullOrWhiteSpace(xDoc.Declaration?.Encoding)
-                    || xDoc.Declaration.Encoding == Encoding.UTF8.BodyName)
+                    || string.Equals(xDoc.Declaration.Encoding, Encoding.UTF8.BodyName, StringComparison.OrdinalIgnoreCase))
                     encoding = new UTF8Encoding(false);
                 else
                     encoding = Encoding.GetEncoding(xDoc.Declaration.Encoding);

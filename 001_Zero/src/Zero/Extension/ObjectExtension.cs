@@ -55,9 +55,10 @@ namespace Zero.Extension
         /// <returns></returns>
         public static bool IsBaseOf(this Type objType, Type baseType)
         {
-            // Recursion stops at object. An interface or object itself as baseType therefore never
-            // matches, and a type passed in is counted as a base of itself.
-            if (objType == typeof(object))
+            // Recursion stops at object, or past an interface, which has no base type. An interface
+            // or object itself as baseType therefore never matches, and a type passed in is counted
+            // as a base of itself.
+            if (objType == null || objType == typeof(object))
                 return false;
 
             if (objType == baseType)

@@ -19,7 +19,7 @@ namespace Zero.Extension
             //设置当前流的位置为流的开始   
             if (source.CanSeek)
                 source.Seek(0, SeekOrigin.Begin);
-            source.Read(bytes, 0, bytes.Length);
+            source.ReadExactly(bytes, 0, bytes.Length);
             source.Seek(0, SeekOrigin.Begin);
             return bytes;
 

@@ -123,7 +123,7 @@ namespace Zero.Extension{
         public static int? ToInt(this string source){
             if (string.IsNullOrWhiteSpace(source))
                 return null;
-            if (source.Length > IntMaxValueLenght)
+            if (source.TrimStart('-').Length > IntMaxValueLenght)
                 return null;
 
             var success = int.TryParse(source, out var value);
@@ -132,7 +132,7 @@ namespace Zero.Extension{
         public static long? ToLong(this string source){
             if (string.IsNullOrWhiteSpace(source))
                 return null;
-            if (source.Length > LongMaxValueLenght)
+            if (source.TrimStart('-').Length > LongMaxValueLenght)
                 return null;
 
             var success = long.TryParse(source, out var value);
@@ -151,9 +151,8 @@ namespace Zero.Extension{
                 numsAry.Add(str[i]);
             }
 
-            // Takes only the leading digits, so "12ab" gives 12; a long digit run overflows
-            // Convert.ToInt32 and throws.
-            if (numsAry.Any()) return Convert.ToInt32(new string(numsAry.ToArray()));
+            // Takes only the leading digits, so "12ab" gives 12; a digit run beyond int gives null.
+            if (numsAry.Any() && int.TryParse(new string(numsAry.ToArray()), out var number)) return number;
             return null;
         }
         public static string CleanString(this string source, StringCleanerOption option = StringCleanerOption.RemoveMoreEmpty | StringCleanerOption.RemoveNewLine | StringCleanerOption.RemoveEmptyBeforePunctuation | StringCleanerOption.RemoveTab){

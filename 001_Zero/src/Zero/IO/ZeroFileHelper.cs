@@ -434,11 +434,11 @@ namespace Zero.IO {
         }
 
         /// <summary>
-        /// Name made from the time to the hundred-thousandth of a second; two saves within the same
-        /// tick would get the same name and the second would overwrite the first.
+        /// Name made from the time to the hundred-thousandth of a second and a new Guid, so two
+        /// saves within the same tick get names of their own.
         /// </summary>
         private static string GetRandomFileName() {
-            return $"{DateTime.Now:yyyyMMdd_HHmmss_fffff}.txt";
+            return $"{DateTime.Now:yyyyMMdd_HHmmss_fffff}_{Guid.NewGuid():N}.txt";
         }
 
         public static void Staging<TMessage>(string stagingRootPath, string identityPath, TMessage message, Action<TMessage> messageHandle) where TMessage : class {
@@ -450,7 +450,7 @@ namespace Zero.IO {
                 messageHandle(message);
             }
             catch (Exception) {
-                File.WriteAllText(Path.Combine(stagingPath, GetRandomFileName()), SerializerHelper.JsonSerialize(message, ZeroSerializeOption.Default));
+                SaveFailedMessages(stagingPath, message);
                 throw;
             }
 
@@ -460,7 +460,9 @@ namespace Zero.IO {
             foreach (var file in files) {
                 try {
                     var content = File.ReadAllText(file);
-                    var data = SerializerHelper.JsonDeserialize<TMessage>(content, ZeroDeserializeOption.Default);
+                    var data = typeof(TMessage) == typeof(string)
+                        ? content as TMessage
+                        : SerializerHelper.JsonDeserialize<TMessage>(content, ZeroDeserializeOption.Default);
                     if (data != null) {
                         messageHandle(data);
                         File.Delete(file);
@@ -558,8 +560,8 @@ namespace Zero.IO {
 
         private static void SaveFailedMessages<TMessage>(string stagingPath, TMessage message) {
             string ret;
-            // Strings are written as they are, everything else as JSON, matching the reader in
-            // StagingAsync.
+            // Strings are written as they are, everything else as JSON, matching the readers in
+            // Staging and StagingAsync.
             if (message is string reason)
                 ret = reason;
             else

@@ -8,7 +8,11 @@ namespace Zero.Query
 
         public DataFilterSQL Build(ZeroDataFilter df)
         {
-            var filter = new DataFilterSQL(df);
+            var filter = df.BuildNullValue();
+            if (filter.SQLStatement != null)
+            {
+                return filter;
+            }
             DateTime date;
             if (DateTime.TryParse(df.SValue, out date))
             {

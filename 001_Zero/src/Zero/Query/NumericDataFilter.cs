@@ -11,6 +11,11 @@ namespace Zero.Query
 
         public DataFilterSQL Build(ZeroDataFilter df)
         {
+            var nullFilter = df.BuildNullValue();
+            if (nullFilter.SQLStatement != null)
+            {
+                return nullFilter;
+            }
             var param = df.SValue.RemainNumeric();
             decimal dec;
             if (!decimal.TryParse(param, out dec))
@@ -62,6 +67,10 @@ namespace Zero.Query
                 else if (paramValue.StartsWith(">"))
                 {
                     filter.SQLStatement = string.Format("{0} > {1}", df.field, df.SQLParameterName);
+                }
+                else
+                {
+                    filter.SQLStatement = string.Format("{0} = {1}", df.field, df.SQLParameterName);
                 }
                 return filter;
             }

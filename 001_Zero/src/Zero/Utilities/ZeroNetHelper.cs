@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Net.Sockets;
 
 namespace Zero.Utilities
 {
@@ -17,15 +18,15 @@ namespace Zero.Utilities
 
               string gip4address = proper
               .GatewayAddresses
-              .Where(c=>!c.Address.IsIPv6LinkLocal)
+              .Where(c=>c.Address.AddressFamily == AddressFamily.InterNetwork)
               .Select(c=>c.Address.MapToIPv4().ToString()).FirstOrDefault();
 
               if(!string.IsNullOrWhiteSpace(gip4address))
                    {
-                          // First() throws if the interface has no non-link-local unicast address.
+                          // First() throws if the interface has no IPv4 unicast address.
                           return proper
                           .UnicastAddresses
-                          .Where(a=>!a.Address.IsIPv6LinkLocal)
+                          .Where(a=>a.Address.AddressFamily == AddressFamily.InterNetwork)
                           .Select(c=>c.Address.MapToIPv4().ToString()).First();
                       }
               
