@@ -72,6 +72,18 @@ namespace ZeroHunter.Tests
         }
 
         [Fact]
+        public void LoftCapsAreWoundTheWayItsWallsAre()
+        {
+            var loft = ZeroGeometry.Loft(Node("loft", null, Vector3.zero), "Tube", new[] { Vector3.zero, Vector3.up }, new[] { Vector2.one, Vector2.one }, 8, null);
+            var mesh = loft.GetComponent<MeshFilter>().sharedMesh;
+            Vector3[] v = mesh.vertices; int[] t = mesh.triangles;
+            // Each face's normal against the way from the tube's middle to the face: one sign for all.
+            var signs = Enumerable.Range(0, t.Length / 3).Select(f => System.Math.Sign(Vector3.Dot(Vector3.Cross(v[t[3 * f + 1]] - v[t[3 * f]], v[t[3 * f + 2]] - v[t[3 * f]]),
+                (v[t[3 * f]] + v[t[3 * f + 1]] + v[t[3 * f + 2]]) / 3f - new Vector3(0f, .5f, 0f))));
+            Assert.Single(signs.Distinct());
+        }
+
+        [Fact]
         public void CrossbowGeneratorBuildsTheNamedPartsTheAnimationsDrive()
         {
             var bow = ZeroCrossbow.Build(Node("hand", null, Vector3.zero), "ZeroCrossbowRight");

@@ -112,6 +112,15 @@ namespace ZeroHunter.Tests
             Assert.False(Zero.HasBuff(RoR2Content.Buffs.Cloak));
             Assert.True(Zero.HasBuff(HunterKit.DiveDamageBuff));
             Assert.Contains(reports, r => DamageAPI.HasModdedDamageType(r.damageInfo, ZeroHunter.Plugin.AmbushDamage));
+
+            // A cloak from another source counts once, and its end brings the post-cloak damage buff as the dive's does.
+            var control = Zero.GetComponent<ZeroController>();
+            int sequence = control.CloakSequence;
+            Zero.ClearTimedBuffs(HunterKit.DiveDamageBuff);
+            Zero.AddTimedBuff(RoR2Content.Buffs.Cloak, 0.5f);
+            Run("tick 60");
+            Assert.Equal(sequence + 1, control.CloakSequence);
+            Assert.True(Zero.HasBuff(HunterKit.DiveDamageBuff));
         }
 
         [Fact]

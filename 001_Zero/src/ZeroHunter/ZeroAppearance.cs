@@ -224,9 +224,9 @@ namespace ZeroHunter
                     // Each panel widens from its inner edge towards the hem.
                     float inner = back ? Mathf.Lerp(.012f, .045f, t) : Mathf.Lerp(.105f, .17f, t), outer = Mathf.Lerp(.18f, back ? .40f : .345f, t);
                     // The second component falls from -.025 at the waist row to the control height
-                    // at the hem. The left tail reads the controls mirrored, 12 - i, so the two
-                    // tails are mirror images.
-                    float z0 = Mathf.Lerp(-.025f, controls[side == 1 ? i : 12 - i], t);
+                    // at the hem. The left tail is mirrored by side alone, so both tails read the
+                    // controls at i and are mirror images.
+                    float z0 = Mathf.Lerp(-.025f, controls[i], t);
                     // Small asymmetric rolls give the cloth some body.
                     float roll = Mathf.Sin(ang * Mathf.PI * 3f + .3f) * .027f + Mathf.Sin(ang * Mathf.PI) * .018f;
                     // At the hem (t = 1), a front-sheet vertex runs from .17 to .345 across and

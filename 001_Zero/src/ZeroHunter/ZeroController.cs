@@ -173,7 +173,10 @@ namespace ZeroHunter
             // Catches cloak that arrives without Cloak(), and calls EndCloak when any cloak is
             // lost.
             if (cloaked && !wasCloaked)
+            {
                 CloakSequence++;
+                wasCloaked = true;
+            }
             if (wasCloaked && !cloaked)
                 EndCloak();
         }
@@ -350,10 +353,11 @@ namespace ZeroHunter
     {
         private bool fired;
         private int hand;
-        public override void OnEnter(){base.OnEnter();duration=0.26f/Mathf.Max(0.1f,attackSpeedStat);hand=control.NextHand++%2;control.Animate("Night",duration,hand);}
+        private bool receivedHand;
+        public override void OnEnter(){base.OnEnter();duration=0.26f/Mathf.Max(0.1f,attackSpeedStat);if(!receivedHand)hand=control.NextHand++%2;control.Animate("Night",duration,hand);}
         public override void FixedUpdate(){if(!fired&&fixedAge>=duration*0.2f){fired=true;Shoot(Plugin.Bolt,2.5f,hand,DamageSource.Secondary);}base.FixedUpdate();}
         public override void OnSerialize(NetworkWriter writer){base.OnSerialize(writer);writer.Write(hand);}
-        public override void OnDeserialize(NetworkReader reader){base.OnDeserialize(reader);hand=reader.ReadInt32();if(control)control.Animate("Night",duration,hand);}
+        public override void OnDeserialize(NetworkReader reader){base.OnDeserialize(reader);hand=reader.ReadInt32();receivedHand=true;if(control)control.Animate("Night",duration,hand);}
     }
 
     public sealed class Recall : ZeroAttack

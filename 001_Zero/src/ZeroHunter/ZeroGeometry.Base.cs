@@ -121,10 +121,10 @@ namespace ZeroHunter {
             // Both ends are capped with fans from their ring's first vertex, wound oppositely; 12
             // segments give 10 triangles per cap.
             for (int i = 1; i < segments - 1; i++) {
-                tris.AddRange(new int[] { 0, i + 1, i });
+                tris.AddRange(new int[] { 0, i, i + 1 });
                 // First vertex index of the last ring.
                 int last = (centers.Length - 1) * segments;
-                tris.AddRange(new int[] { last, last + i, last + i + 1 });
+                tris.AddRange(new int[] { last, last + i + 1, last + i });
             }
             return Mesh(parent, name, verts.ToArray(), tris.ToArray(), material);
         }
