@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
@@ -187,6 +188,39 @@ namespace Zero.Games.Tests
                 stream.Write(split, 3, split.Length - 3);
                 WaitFor(() => received.Count == 3);
                 Assert.Equal(new[] { 1, 2, 3 }, received.Select(w => w.Port));
+            }
+            listener.Stop();
+        }
+
+        [Fact]
+        public void Sending_APacketThatDoesNotFitAfterTheBatch_LeadsTheNext()
+        {
+            var serializer = _kernel.Get<CompactSerializer>();
+            new CoreMessages(serializer);
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            // Small buffers at both ends, so that packets queue while the peer does not read.
+            listener.Server.ReceiveBufferSize = 4096;
+            listener.Start();
+            var socket = new Socket(SocketType.Stream, ProtocolType.Tcp) { SendBufferSize = 4096 };
+            socket.Connect((IPEndPoint)listener.LocalEndpoint);
+            using (var peer = listener.AcceptTcpClient())
+            using (var connection = new NetworkConnection(socket, serializer, _bus))
+            {
+                // About 4 KB, then about 5 KB: the second does not fit in the 8 KB buffer after the first.
+                for (var i = 0; i < 40; i++)
+                    connection.Send(new Welcome2 { Address = new string(i % 2 == 0 ? 'a' : 'b', i % 2 == 0 ? 4000 : 5000), Port = i });
+                var stream = peer.GetStream();
+                stream.ReadTimeout = 10000;
+                var ports = new List<int>();
+                var length = new byte[4];
+                while (ports.Count < 40)
+                {
+                    stream.ReadExactly(length);
+                    var body = new byte[BitConverter.ToInt32(length)];
+                    stream.ReadExactly(body);
+                    ports.Add(((Welcome2)((MessagePacket)serializer.Read(new MemoryStream(body))).Message).Port);
+                }
+                Assert.Equal(Enumerable.Range(0, 40), ports);
             }
             listener.Stop();
         }

@@ -14,6 +14,7 @@ namespace Zero.Games.Tests
     public class NewShape { public int A { get; set; } public string Extra { get; set; } public int B { get; set; } }
     public class OldShape { public int A { get; set; } public int B { get; set; } }
     public class Small { public short S { get; set; } public ushort U { get; set; } }
+    public class Names { public List<string> List { get; set; } public string[] Array { get; set; } public string Long { get; set; } }
 
     /// <summary>The serializer job: schemas, and Write and Read of the bus's messages byte for byte.</summary>
     public class SerializerTests
@@ -82,6 +83,19 @@ namespace Zero.Games.Tests
             serializer.Add(new SchemaBuilder<Small>().Id(51).Add(m => m.S, 0).Add(m => m.U, 1).Done());
             var read = (Small)serializer.Read(new MemoryStream(Write(serializer, new Small { S = -300, U = 65000 })));
             Assert.Equal((-300, 65000), (read.S, read.U));
+        }
+
+        [Fact]
+        public void StringListsArraysAndStringsLongerThanTheBuffer_RoundTrip()
+        {
+            var serializer = new CompactSerializer(new ZMemoryStreamFactory(), new BufferAllocator());
+            serializer.Add(new SchemaBuilder<Names>().Id(52).Add(m => m.List, 0).Add(m => m.Array, 1).Add(m => m.Long, 2).Done());
+            // Surrogate pairs at even and at odd places, so a chunk boundary splits one.
+            var text = string.Concat(Enumerable.Repeat("\U0001F600", 1500)) + "a" + string.Concat(Enumerable.Repeat("\U0001F600", 1500));
+            var read = (Names)serializer.Read(new MemoryStream(Write(serializer, new Names { List = new List<string> { "x", "" }, Array = new[] { "y", "z" }, Long = text })));
+            Assert.Equal(new[] { "x", "" }, read.List);
+            Assert.Equal(new[] { "y", "z" }, read.Array);
+            Assert.Equal(text, read.Long);
         }
 
         [Fact]

@@ -34,8 +34,9 @@ namespace Zero.Bus
                 try
                 {
                     Debug.WriteLine("OnConnected: {0} {1}", endPoint, _status);
+                    // A failed connect is a connection error, not a success.
                     if (e.SocketError != SocketError.Success)
-                        Debug.WriteLine("Connect completed!");
+                        throw new SocketException((int) e.SocketError);
                     onSuccess();
                 }
                 catch (SocketException ex)
@@ -65,7 +66,7 @@ namespace Zero.Bus
             _socket = new Socket(SocketType.Stream, ProtocolType.Tcp);
             // NoDelay set to false leaves Nagle batching on.
             _socket.LingerState = new LingerOption(false, 0);
-            _socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.NoDelay, false);
+            _socket.SetSocketOption(SocketOptionLevel.Tcp, SocketOptionName.NoDelay, false);
             
 
             Debug.WriteLine("BeginConnect {0}", endPoint);

@@ -164,17 +164,19 @@ namespace Zero.Bus
                 }
 
                 int pending;
+                _writeIndex = 0;
                 lock (_sendQueue)
                 {
                     pending = _sendQueue.Count;
+                    // Cleared under the lock, so a Send that enqueues after this starts the next
+                    // send itself.
+                    if (pending == 0)
+                        _sending = false;
                 }
-                _writeIndex = 0;
                 if (pending > 0)
                 {
                     BeginSend();
-                    return;
                 }
-                _sending = false;
             }
             catch (Exception e)
             {
@@ -300,9 +302,19 @@ namespace Zero.Bus
                     if (packet != null)
                     {
                         var start = _writeIndex;
-                        // reserve room for the length prefix
-                        stream.Write(_writeBuffer, 0, 4);
-                        _serializer.Write(stream, packet);
+                        try
+                        {
+                            // reserve room for the length prefix
+                            stream.Write(_writeBuffer, 0, 4);
+                            _serializer.Write(stream, packet);
+                        }
+                        catch (NotSupportedException) when (start > 0)
+                        {
+                            // The packet does not fit after the ones before it: the batch ends
+                            // before it, and it stays queued to lead the next one.
+                            _writeIndex = start;
+                            break;
+                        }
                         _writeIndex = (int) stream.Position;
                         var length = BitConverter.GetBytes(_writeIndex - start - 4);
                         Array.Copy(length, 0, _writeBuffer, start, 4);
@@ -343,11 +355,15 @@ namespace Zero.Bus
             else
             {
                 // With nothing to send the flag is cleared under the lock, so a concurrent Send
-                // starts the next send itself.
+                // starts the next send itself; one that enqueued before the lock is sent here.
+                bool more;
                 lock (_sendQueue)
                 {
-                    _sending = false;
+                    more = _sendQueue.Count > 0;
+                    _sending = more;
                 }
+                if (more)
+                    BeginSend();
             }
         }
 

@@ -107,6 +107,8 @@ namespace Zero.Core.Kernel {
             var constructor = GetConstructor(type);
             if(constructor == null) {
                 Console.WriteLine(type);
+                // ResolveInternal refuses a type that has no constructor to call.
+                return new ActivationInfo();
             }
             info = new ActivationInfo {
                 ConstructorInfo = constructor,

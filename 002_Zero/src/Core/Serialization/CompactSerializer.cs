@@ -135,14 +135,14 @@ namespace Zero.Core.Serialization {
         }
 
         /// <summary>
-        /// Lists of compound elements store a header byte per item, which is skipped; primitive
-        /// lists store bare values with no headers.
+        /// Lists of string or compound elements store a header byte per item, which is skipped;
+        /// primitive lists store bare values with no headers.
         /// </summary>
         private  object ReadList(CompactReader reader, Type type) {            
             var elmType = type.GetGenericArguments()[0];
             var elmRawType = elmType.GetRawType();
             var count = ReadCount(reader);
-            if(elmRawType > RawDataType.String) {
+            if(elmRawType >= RawDataType.String) {
                 // Builds the declared list type through its constructor that takes an int
                 // capacity; a list type without one fails here.
                 var list = (IList) Activator.CreateInstance(type, 0);
@@ -204,7 +204,7 @@ namespace Zero.Core.Serialization {
             var elmRawType = elmType.GetRawType();
             // For compound elements the item count is read first. The values are gathered into a
             // list and then copied into a typed array of the element type.
-            if(elmRawType > RawDataType.String) {
+            if(elmRawType >= RawDataType.String) {
                 var length = ReadCount(reader);
                 var items = new List<object>();
                 for(var i = 0; i < length; i++) {
@@ -272,7 +272,7 @@ namespace Zero.Core.Serialization {
             var elmRawType = elmType.GetRawType();
             var list = (IList) obj;
             w.WriteVariant(list.Count);
-            if(elmRawType > RawDataType.String) {
+            if(elmRawType >= RawDataType.String) {
                 for(var i = 0; i < list.Count; i++) {
                     // Elements reuse the list's own hints, so each one gets the owning member's
                     // header and wire type.
@@ -320,7 +320,7 @@ namespace Zero.Core.Serialization {
         private void WriteArray(CompactWriter w, object obj, Type type, CompactHints hints) {
             var elmType = type.GetElementType();
             var elmRawType = elmType.GetRawType();
-            if(elmRawType > RawDataType.String) {
+            if(elmRawType >= RawDataType.String) {
                 var list = (IList) obj;
                 w.WriteVariant(list.Count);
                 for(var i = 0; i < list.Count; i++) {

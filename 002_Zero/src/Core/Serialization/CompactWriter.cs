@@ -124,11 +124,13 @@ namespace Zero.Core.Serialization {
             if(byteCount == 0) return;
             Demand(byteCount);
             // Strings larger than the buffer are encoded in chunks of Length/6 chars and flushed
-            // one by one. Each char takes at most 3 UTF-8 bytes, so a chunk always fits.
+            // one by one. Each char takes at most 3 UTF-8 bytes, so a chunk always fits; the
+            // encoder keeps a surrogate pair that a chunk boundary splits whole.
             if(byteCount > _buffer.Length) {
                 var segLength = _buffer.Length/6;
+                var encoder = encoding.GetEncoder();
                 for(var i = 0; i < value.Length; i+=segLength) {
-                    _index = encoding.GetBytes(value, i, Math.Min(segLength, value.Length - i), _buffer, 0);                    
+                    _index = encoder.GetBytes(value.AsSpan(i, Math.Min(segLength, value.Length - i)), _buffer, i + segLength >= value.Length);
                     Flush();
                 }
             }
