@@ -175,6 +175,15 @@ namespace Android.Graphics
         public enum TileMode { Clamp, Mirror, Repeat }
 
         internal SKShader Skia { get; set; }
+
+        public void SetLocalMatrix(Matrix matrix) => Skia = Skia.WithLocalMatrix(matrix.Skia);
+    }
+
+    public class Matrix : Java.Lang.Object
+    {
+        internal SKMatrix Skia = SKMatrix.Identity;
+
+        public void SetTranslate(float dx, float dy) => Skia = SKMatrix.CreateTranslation(dx, dy);
     }
 
     public class BitmapShader : Shader
@@ -314,6 +323,13 @@ namespace Android.Graphics
         public void DrawARGB(int a, int r, int g, int b)
         {
             _canvas.DrawColor(new SKColor((byte)r, (byte)g, (byte)b, (byte)a), SKBlendMode.SrcOver);
+            _canvas.Flush();
+        }
+
+        /// <summary>Fills the whole bitmap with the colour in the blend mode: Src and Clear replace what is there.</summary>
+        public void DrawColor(Color color, PorterDuff.Mode mode)
+        {
+            _canvas.DrawColor(color.ToSkia(), mode == PorterDuff.Mode.Clear ? SKBlendMode.Clear : mode == PorterDuff.Mode.Src ? SKBlendMode.Src : SKBlendMode.SrcOver);
             _canvas.Flush();
         }
 

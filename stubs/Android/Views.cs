@@ -21,7 +21,7 @@ namespace Android.Views
 
     public enum KeyEventActions { Down = 0, Up = 1 }
 
-    public enum MotionEventActions { Down = 0, Up = 1, Move = 2, Cancel = 3, Pointer1Down = 5, PointerUp = 6 }
+    public enum MotionEventActions { Down = 0, Up = 1, Move = 2, Cancel = 3, Pointer1Down = 5, PointerUp = 6, Mask = 0xff }
 
     [Flags]
     public enum MetaKeyStates { None = 0 }
@@ -100,6 +100,7 @@ namespace Android.Views
         }
 
         public MotionEventActions Action { get; }
+        public MotionEventActions ActionMasked => Action & MotionEventActions.Mask;
         public int ActionIndex { get; }
         public int PointerCount => _x.Length;
 

@@ -160,6 +160,17 @@ namespace Zero.Games.Tests
         }
 
         [Fact]
+        public void CanvasClear_FillsWithTheColour_AndATransparentOneEmptiesIt()
+        {
+            var bitmap = Android.Graphics.Bitmap.CreateBitmap(2, 2, Android.Graphics.Bitmap.Config.Argb8888);
+            var canvas = new Android.Graphics.Canvas(bitmap);
+            canvas.Clear(255, 0, 0, 255);
+            Assert.Equal(SkiaSharp.SKColors.Blue, bitmap.Skia.GetPixel(1, 1));
+            canvas.Clear(0, 0, 0, 0);
+            Assert.Equal(0, bitmap.Skia.GetPixel(1, 1).Alpha);
+        }
+
+        [Fact]
         public void Audio_PlaysThroughAPlayerAgainAfterItCompletes()
         {
             var player = _run.Kernel.Get<IMediaPlayer>();

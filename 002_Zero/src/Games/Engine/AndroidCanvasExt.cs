@@ -12,7 +12,8 @@ namespace Zero.Games.Engine {
     /// </summary>
     static class AndroidCanvasExt {
         public static void Clear(this Canvas c, int a, int r, int g, int b) {
-            c.DrawARGB(0, 0, 0, 0);
+            // Src replaces the pixels, so a transparent colour empties the canvas.
+            c.DrawColor(Android.Graphics.Color.Argb(a, r, g, b), PorterDuff.Mode.Src);
         }
 
         /// <summary>
@@ -26,22 +27,21 @@ namespace Zero.Games.Engine {
                     var bm = BitmapFactory.DecodeStream(stream);
                     var paint = new Paint { Color = Android.Graphics.Color.Aqua, Flags = PaintFlags.AntiAlias };
                     Rect r = new Rect(x, y, x + avatarWidth, y + avatarHeight);
-                    // The finally block frees the bitmap and paint and runs the callback even when
-                    // drawing throws. The callback is skipped only when decoding or the download
-                    // itself fails.
+                    // The finally block frees the bitmap and paint even when drawing throws.
                     try {
                         c.DrawBitmap(bm, new Rect(0, 0, bm.Width, bm.Height), r, paint);
                     }
                     finally {
                         bm.Dispose();
                         paint.Dispose();
-                        if (callback != null) callback();
                     }
                 }
                 catch (Exception) {
                     Log.Warn("DynamicTexture", "Unable to load Avatar {0}", url);
                 }
             });
+            // The callback runs once the download has ended, drawn or not.
+            if (callback != null) callback();
         }
 
         /// <summary>
@@ -55,19 +55,17 @@ namespace Zero.Games.Engine {
                     using (var bm = BitmapFactory.DecodeStream(stream))
                     using (var paint = new Paint {Color = Android.Graphics.Color.Aqua, AntiAlias = true, Dither = true, FilterBitmap = true}) {
                         // The shader samples the avatar from the top-left of the destination,
-                        // unscaled. Clamp mode repeats the edge pixels where the mask is larger
-                        // than the picture.
+                        // unscaled, its matrix moving the picture there. Clamp mode repeats the
+                        // edge pixels where the mask is larger than the picture.
                         using (var shader = bm.CreateShader()) {
+                            var matrix = new Matrix();
+                            matrix.SetTranslate(x, y);
+                            shader.SetLocalMatrix(matrix);
                             paint.SetShader(shader);
                             Rect r = new Rect(x, y, x + avatarWidth, y + avatarHeight);
-                            try {
-                                // The source rect assumes the mask is at least avatarWidth by
-                                // avatarHeight pixels.
-                                c.DrawBitmap(mask, new Rect(0, 0, avatarWidth, avatarHeight), r, paint);
-                            }
-                            finally {
-                                if (callback != null) callback();
-                            }
+                            // The source rect assumes the mask is at least avatarWidth by
+                            // avatarHeight pixels.
+                            c.DrawBitmap(mask, new Rect(0, 0, avatarWidth, avatarHeight), r, paint);
                         }
                     }
                 }
@@ -75,6 +73,7 @@ namespace Zero.Games.Engine {
                     Log.Info("DynamicTexture", "nable to load Avatar {0}", url);
                 }
             });
+            if (callback != null) callback();
         }
 
         /// <summary>

@@ -77,24 +77,26 @@ namespace Zero.Games.Engine
 			_imm.UpdateExtractedText(_view, _token, new ExtractedText
 			{
 				Text = new Java.Lang.String(_text),
-				SelectionStart = _text.Length - 1,
-				SelectionEnd = _text.Length - 1,
+				SelectionStart = _cursor,
+				SelectionEnd = _cursor,
 				Flags = ExtractedTextFlags.SingleLine
 			});
-			_imm.UpdateSelection(_view, _cursor - 1, _cursor - 1, _cursor - 1, _cursor - 1);
+			_imm.UpdateSelection(_view, _cursor, _cursor, _cursor, _cursor);
 		}
 
 		/// <summary>
-		/// Empty text returns at once. Otherwise the caret moves back by leftLength, clamped at 0,
-		/// and leftLength + rightLength characters are removed from there. Example: "abcd" with the
-		/// caret at 3 and leftLength 1 becomes "abd" with the caret at 2.
+		/// Empty text returns at once. Otherwise up to leftLength characters before the caret and
+		/// up to rightLength after it are removed, and the caret moves to the start of the gap.
+		/// Example: "abcd" with the caret at 3 and leftLength 1 becomes "abd" with the caret at 2.
 		/// </summary>
 		public override bool DeleteSurroundingText(int leftLength, int rightLength)
 		{
 			if (_text == "") return true;
+			var end = Math.Min(_text.Length, _cursor + rightLength);
 			_cursor -= leftLength;
 			if (_cursor < 0) _cursor = 0;
-			_text = _text.Remove(_cursor, leftLength + rightLength);
+			_currentCursor = _cursor;
+			_text = _text.Remove(_cursor, end - _cursor);
 			Update();
 			return true;
 		}
@@ -283,6 +285,7 @@ namespace Zero.Games.Engine
 
 		private ConcurrentQueue<TouchEvent> _touchQueue = new ConcurrentQueue<TouchEvent>();
 		private readonly IBus _bus;
+		private readonly Action _unsubscribe;
 		private readonly EngineContext _engineContext;
 
 		private long _lastUpdate;
@@ -427,7 +430,7 @@ namespace Zero.Games.Engine
 			_bus = bus;
 			_engineContext = engineContext;
 			// Swap requests published on the bus are served by this view.
-			_bus.Subcribe("render.swap_buffers", v => this.SwapBuffers());
+			_unsubscribe = _bus.Subcribe("render.swap_buffers", v => this.SwapBuffers());
 			Init();
 			Load += LoadEngine;
 			Platform._window = this;
@@ -505,7 +508,7 @@ namespace Zero.Games.Engine
 				Time = (int)_watch.ElapsedMilliseconds,
 				X = e.GetX(e.ActionIndex),
 				Y = e.GetY(e.ActionIndex),
-				State = ToTouchState(e.Action) 
+				State = ToTouchState(e.ActionMasked) 
 			});
 			return true;
 		}
@@ -515,6 +518,8 @@ namespace Zero.Games.Engine
 			Platform.Activity.RunOnUiThread(() =>
 			                                {
 			});
+			_unsubscribe();
+			base.Dispose(disposing);
 		}
 
 		protected override void CreateFrameBuffer()

@@ -70,6 +70,8 @@ namespace Zero.Games.Engine
             Loaded = false;
         }
 
+        private readonly Action _unsubscribe;
+
         public DynamicTexture(int width, int height)
         {
             _width = width;
@@ -80,10 +82,10 @@ namespace Zero.Games.Engine
             Size = new Vector2(_width, _height);
 
             var bus = Container.Instance.Get<IKernel>().Get<IBus>();
-            bus.Subcribe("font.saveTexture", obj => { Save(); });
+            _unsubscribe = bus.Subcribe("font.saveTexture", obj => { Save(); });
             // The bitmap is cleared on pause, so its content has to be drawn again afterwards.
             // A texture already disposed (its bitmap recycled) has nothing left to clear.
-            bus.Subcribe("platform.pause", obj => { if (!_bitmap.IsRecycled) _canvas.Clear(0, 0, 0, 0); });
+            _unsubscribe += bus.Subcribe("platform.pause", obj => { if (!_bitmap.IsRecycled) _canvas.Clear(0, 0, 0, 0); });
             // A reload always marks the texture modified first, so the bitmap is uploaded again
             // even if nothing was drawn.
             ReloadAction = t =>
@@ -110,6 +112,7 @@ namespace Zero.Games.Engine
         protected override void DoDispose()
         {
             base.DoDispose();
+            _unsubscribe();
             _bitmap.Recycle();
             _canvas.Dispose();
         }

@@ -65,7 +65,12 @@ namespace Zero.Games.Engine
                 if(!_connected) {
                     try {
                         var socket = new Socket(SocketType.Stream, ProtocolType.Tcp);
-                        socket.Connect(IPAddress.Parse(Address), Port);
+                        // The connect waits at most 100 ms, so an unreachable collector does not
+                        // stall the frame for seconds.
+                        if(!socket.ConnectAsync(IPAddress.Parse(Address), Port).Wait(100)) {
+                            socket.Dispose();
+                            throw new TimeoutException();
+                        }
                         // Short 20 ms timeouts keep a slow collector from stalling the frame for
                         // long.
                         socket.ReceiveTimeout = 20;

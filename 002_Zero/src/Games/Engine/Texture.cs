@@ -79,7 +79,8 @@ namespace Zero.Games.Engine
                 {
                     Reference = this,
                     Coord = quad,
-                    Size = new Vector2(quad.TopRight.X - quad.TopLeft.X, quad.BottomLeft.Y - quad.TopLeft.Y)
+                    // The quad is in 0..1 coordinates; the size is in pixels, as in the other overload.
+                    Size = new Vector2((quad.TopRight.X - quad.TopLeft.X) * Size.X, (quad.BottomLeft.Y - quad.TopLeft.Y) * Size.Y)
                 };
         }
 

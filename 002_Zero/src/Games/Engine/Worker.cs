@@ -29,11 +29,14 @@ namespace Zero.Games.Engine
             // Due records are copied first because a HashSet cannot be changed while it is being
             // enumerated.
             var list = new List<Record>();
-            foreach(var record in _records)
+            lock(_records)
             {
-                if(record.RunAt <= _time)
+                foreach(var record in _records)
                 {
-                    list.Add(record);
+                    if(record.RunAt <= _time)
+                    {
+                        list.Add(record);
+                    }
                 }
             }
 
@@ -41,7 +44,8 @@ namespace Zero.Games.Engine
             {
                 // A task leaves the set before it runs, so one that throws is not run again; it
                 // stops the loop, and the remaining due tasks run at the next update.
-                _records.Remove(record);
+                lock(_records)
+                    _records.Remove(record);
                 record.Action();
             }
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Android.Content;
 using Android.Content.Res;
 using Android.Media;
@@ -17,8 +18,8 @@ namespace Zero.Games.Engine
         {
             try {
                 MediaPlayer player;
-                // A new player is created for a song that is not in the dictionary.
-                if (!_songs.TryGetValue(media, out player)) player = TryAdd(media);
+                // A new player is created for a song that is not in the dictionary, and kept there.
+                if (!_songs.TryGetValue(media, out player)) _songs[media] = player = TryAdd(media);
 
                 if (player == null)
                 {
@@ -26,10 +27,11 @@ namespace Zero.Games.Engine
                     return;
                 }
 
-                // A song already playing is stopped before Start is called again.
+                // A song already playing is stopped and prepared again before Start is called again.
                 if (player.IsPlaying)
                 {
                     player.Stop();
+                    player.Prepare();
                 }
 
                 player.Start();
@@ -55,13 +57,16 @@ namespace Zero.Games.Engine
         }
 
         /// <summary>
-        /// A player is released when it completes, so it cannot be started again afterwards.
+        /// A player is released when it completes and leaves the dictionary, so the next Play of
+        /// its song makes a new one.
         /// </summary>
         private void OnCompleted(object sender, EventArgs e)
         {
             try {
                 var player = (MediaPlayer) sender;
                 player.Release();
+                foreach (var song in _songs.Where(s => s.Value == player).ToList())
+                    _songs.Remove(song.Key);
             }
             catch(Exception ex){
                 Android.Util.Log.Info("MediaPlayer", "Unable to release song Exception {0}", ex.Message);

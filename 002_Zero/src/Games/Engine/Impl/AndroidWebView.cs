@@ -194,9 +194,10 @@ namespace Zero.Games.Engine.Impl
 
         public void Hide()
         {
+            // Cleared here, not in the posted work, so a Load that follows keeps its callback.
+            _action = null;
             Platform.RunOnUIThread(() =>
             {
-                _action = null;
                 _view.StopLoading();
                 _view.ClearView();
                 _layout.Visibility = ViewStates.Invisible;

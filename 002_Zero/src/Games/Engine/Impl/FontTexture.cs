@@ -36,6 +36,7 @@ namespace Zero.Games.Engine.Impl
 		private DynamicTexture _texture;
 
 		private IBus _bus;
+		private readonly Action _unsubscribe;
 
 		protected readonly IList<Texture> Empty = new List<Texture>();
 
@@ -51,9 +52,9 @@ namespace Zero.Games.Engine.Impl
 			_height = height;
 		
 			_bus = Container.Instance.Get<IKernel>().Get<IBus>();
-			_bus.Subcribe("canvas.flush", OnFlush);
+			_unsubscribe = _bus.Subcribe("canvas.flush", OnFlush);
 			// Resets on pause, because the texture contents are lost with the GL context.
-			_bus.Subcribe("platform.pause", OnResume);
+			_unsubscribe += _bus.Subcribe("platform.pause", OnResume);
             
 			Reset();
 		}
@@ -70,6 +71,7 @@ namespace Zero.Games.Engine.Impl
 
 		public void Dispose()
 		{
+			_unsubscribe();
 			Clean();
 			_texture.Dispose();
 		}

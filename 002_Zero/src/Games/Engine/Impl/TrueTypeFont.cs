@@ -84,9 +84,8 @@ namespace Zero.Games.Engine.Impl
 
         protected override void ClearCanvas(DynamicTexture texture)
         {
-            // Fills with fully transparent black so the texture can be redrawn from an empty
-            // canvas.
-            texture.Canvas.DrawARGB(0, 0, 0, 0);
+            // Empties the canvas so the texture can be redrawn from an empty canvas.
+            texture.Canvas.Clear(0, 0, 0, 0);
         }
     }
 }

@@ -166,9 +166,9 @@ namespace Zero.Games.Engine.Tracking
                         {
                             postStream.Write(postData, 0, postData.Length);
                         }
-                        var rResult = request.BeginGetResponse(arx => EndGetResponse(data, request, arx), null);
-                        // A response that completes synchronously is handled here, as the callback
-                        // path does not handle it.
+                        var rResult = request.BeginGetResponse(arx => { if(!arx.CompletedSynchronously) EndGetResponse(data, request, arx); }, null);
+                        // A response that completes synchronously is handled here; the callback,
+                        // which runs for it too, leaves it alone.
                         if(rResult.CompletedSynchronously)
                         {
                             this.EndGetResponse(data, request, rResult);
