@@ -116,8 +116,17 @@ namespace Zero.Bus
                 if (ProcessReceive())
                 {
                     // The next receive is queued on the pool so synchronous completions do not
-                    // deepen the stack.
-                    ThreadPool.QueueUserWorkItem(x => BeginReceive());
+                    // deepen the stack; a connection disposed meanwhile stops receiving.
+                    ThreadPool.QueueUserWorkItem(x =>
+                    {
+                        try
+                        {
+                            BeginReceive();
+                        }
+                        catch (ObjectDisposedException)
+                        {
+                        }
+                    });
                 }
             }
             catch (ObjectDisposedException)
