@@ -172,20 +172,10 @@ namespace Zero.Bus
                     return;
                 }
 
-                int pending;
+                // The buffer has gone out: BeginSend packs the queued packets, or with none left
+                // clears the sending flag under the queue's lock.
                 _writeIndex = 0;
-                lock (_sendQueue)
-                {
-                    pending = _sendQueue.Count;
-                    // Cleared under the lock, so a Send that enqueues after this starts the next
-                    // send itself.
-                    if (pending == 0)
-                        _sending = false;
-                }
-                if (pending > 0)
-                {
-                    BeginSend();
-                }
+                BeginSend();
             }
             catch (Exception e)
             {
