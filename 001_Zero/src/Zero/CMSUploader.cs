@@ -140,7 +140,7 @@ namespace zero
                         for (int i = 0; i < cmsdb.Count; i++)
                         {
                             bool run_for_signle_complaint = true;
-                            // Each row is retried in place until it is posted (see 262 and 275),
+                            // Each row is retried in place until it is posted (see the post below),
                             // so later complaints wait for this one.
                             while (run_for_signle_complaint)
                             {
@@ -390,7 +390,7 @@ namespace zero
                   "<h1>Body Test </h1>";
 
                 Message g_message = new Message();
-                g_message.Raw = Base64UrlEncode(plainText.ToString());
+                g_message.Raw = Base64UrlEncode(plainText);
                 service.Users.Messages.Send(g_message, "me").Execute();
             }
             catch (Exception)

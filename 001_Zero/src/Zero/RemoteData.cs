@@ -99,8 +99,7 @@ namespace zero
             Uri uri = new Uri(url);
             var json = JsonConvert.SerializeObject(data);
             var content = new StringContent(json, Encoding.UTF8, "application/json");
-            HttpResponseMessage response = null;
-            response = await client.PostAsync(uri, content);
+            var response = await client.PostAsync(uri, content);
             if (response.IsSuccessStatusCode)
             {
                 return await response.Content.ReadAsStringAsync();
