@@ -30,11 +30,11 @@ namespace Zero.Tests
         public decimal? Weight { get; set; }
     }
 
-    /// <summary>One test for each job of the helper library, L1 to L11.</summary>
+    /// <summary>One test for each job of the helper library.</summary>
     public class LibraryJobsTests
     {
         [Fact]
-        public void L1_Serialization_RoundTripsJsonXmlAndBinary()
+        public void Serialization_RoundTripsJsonXmlAndBinary()
         {
             var parcel = new Parcel { Name = "box", Pieces = 2, Sent = new DateTime(2024, 3, 5, 8, 9, 10) };
 
@@ -52,7 +52,7 @@ namespace Zero.Tests
         }
 
         [Fact]
-        public void L2_XmlReading_ReadsElementsAttributesAndTypes()
+        public void XmlReading_ReadsElementsAttributesAndTypes()
         {
             var xml = "<?xml version=\"1.0\" encoding=\"utf-8\"?><Parcel><Name kind=\"b\">box</Name><Pieces>3</Pieces></Parcel>";
             using (var resolver = ZeroXmlResolver.ResolveXml(xml, "p.xml"))
@@ -66,7 +66,7 @@ namespace Zero.Tests
         }
 
         [Fact]
-        public void L3_XsdValidation_FollowsIncludes()
+        public void XsdValidation_FollowsIncludes()
         {
             var dir = Directory.CreateTempSubdirectory().FullName;
             File.WriteAllText(Path.Combine(dir, "types.xsd"),
@@ -81,7 +81,7 @@ namespace Zero.Tests
         }
 
         [Fact]
-        public void L4_SqlFilters_BuildTheWhereText()
+        public void SqlFilters_BuildTheWhereText()
         {
             var areas = new List<FilterRelationArea>
             {
@@ -96,7 +96,7 @@ namespace Zero.Tests
         }
 
         [Fact]
-        public void L5_ObjectMapping_CopiesMatchingProperties()
+        public void ObjectMapping_CopiesMatchingProperties()
         {
             var parcel = new Parcel { Name = "box", Pieces = 2, Weight = 1.5M };
 
@@ -111,7 +111,7 @@ namespace Zero.Tests
         }
 
         [Fact]
-        public void L6_CollectionsAndDictionaries()
+        public void CollectionsAndDictionaries()
         {
             var groups = Enumerable.Range(1, 5).SplitByCount(2);
             Assert.Equal(new[] { 2, 2, 1 }, groups.Values.Select(g => g.Count));
@@ -128,7 +128,7 @@ namespace Zero.Tests
         }
 
         [Fact]
-        public void L7_StringsGuidsDatesStreamsExceptions()
+        public void StringsGuidsDatesStreamsExceptions()
         {
             Assert.Equal(new[] { "one two", "three." }, "one\ttwo\r\n three .".SplitByWorld(8));
             Assert.Equal(12, "12ab".TryGetInt());
@@ -144,7 +144,7 @@ namespace Zero.Tests
         }
 
         [Fact]
-        public void L8_FileStoreAndStaging_RetryAfterTheNextSuccess()
+        public void FileStoreAndStaging_RetryAfterTheNextSuccess()
         {
             var root = Directory.CreateTempSubdirectory().FullName;
             var saved = ZeroFileHelper.SaveFileByDateHierarchy("hello", root, "a.txt");
@@ -167,7 +167,7 @@ namespace Zero.Tests
         }
 
         [Fact]
-        public void L9_AssemblyPathsFromTheProjectFolder()
+        public void AssemblyPathsFromTheProjectFolder()
         {
             var assembly = typeof(LibraryJobsTests).Assembly;
             var dir = assembly.GetAbsolutePath("bin");
@@ -176,7 +176,7 @@ namespace Zero.Tests
         }
 
         [Fact]
-        public void L10_UnitsHashesAndSimilarity()
+        public void UnitsHashesAndSimilarity()
         {
             Assert.Equal(22.0M, UnitConversionHelper.KG2LB(10M));
             Assert.Equal(1000M / 6, UnitConversionHelper.CalIATAVolumeWeightByCBM(1M).Value, 0);
@@ -188,7 +188,7 @@ namespace Zero.Tests
         }
 
         [Fact]
-        public void L11_ReturnMessageEnvelopes()
+        public void ReturnMessageEnvelopes()
         {
             var ok = ReturnMessage.OKData(5);
             Assert.True(ok.Status);
