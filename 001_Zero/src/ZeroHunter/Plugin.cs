@@ -18,7 +18,6 @@ using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using ZeroHunter;
 
 namespace ZeroHunter
 {
