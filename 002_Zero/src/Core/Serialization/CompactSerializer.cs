@@ -231,7 +231,7 @@ namespace Zero.Core.Serialization {
                     var read = 0;
                     while(read < count) {
                         if(read == byteList.Length)
-                            Array.Resize(ref byteList, (int) Math.Min((long) count, (long) byteList.Length * 2));
+                            Array.Resize(ref byteList, (int) Math.Min(count, (long) byteList.Length * 2));
                         // Reads up to the current capacity. After the first pass read equals the
                         // length, so each later pass runs right after a resize.
                         var chunk = Math.Min(count - read, byteList.Length - read);

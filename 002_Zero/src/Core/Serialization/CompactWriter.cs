@@ -172,7 +172,7 @@ namespace Zero.Core.Serialization {
                     WriteFixed64((ulong)(int) value);
                     break;
                 case RawDataType.UInt:
-                    WriteFixed64((ulong) (uint) value);
+                    WriteFixed64((uint) value);
                     break;
                 case RawDataType.Long:
                     WriteFixed64((ulong) (long) value);
@@ -184,7 +184,7 @@ namespace Zero.Core.Serialization {
                     WriteFixed64((ulong)(short) value);
                     break;
                 case RawDataType.UShort:
-                    WriteFixed64((ulong) (ushort) value);
+                    WriteFixed64((ushort) value);
                     break;
                 case RawDataType.Float:
                     // A float is widened to 64 bits through its 32-bit pattern, so the high half
@@ -208,7 +208,7 @@ namespace Zero.Core.Serialization {
                     WriteFixed32((byte)value);
                     break;
                 case RawDataType.SByte:
-                    WriteFixed32((int) (sbyte) value);
+                    WriteFixed32((sbyte) value);
                     break;
                 case RawDataType.Int:
                     WriteFixed32((int)value);
@@ -223,10 +223,10 @@ namespace Zero.Core.Serialization {
                     WriteFixed32((uint) (ulong) value);
                     break;
                 case RawDataType.Short:
-                    WriteFixed32((int)(short) value);
+                    WriteFixed32((short) value);
                     break;
                 case RawDataType.UShort:
-                    WriteFixed32((int)(ushort) value);
+                    WriteFixed32((ushort) value);
                     break;
                 case RawDataType.Float:
                     var u = BitConverter.ToUInt32(BitConverter.GetBytes((float)value), 0);
@@ -247,7 +247,7 @@ namespace Zero.Core.Serialization {
                     WriteVariant((bool)value?1:0);
                     break;
                 case RawDataType.SByte:
-                    WriteVariant((int) (sbyte) value);
+                    WriteVariant((sbyte) value);
                     break;
                 case RawDataType.Int:
                     WriteVariant((int)value);
@@ -262,7 +262,7 @@ namespace Zero.Core.Serialization {
                     WriteVariant((ulong) value);
                     break;
                 case RawDataType.Short:
-                    WriteVariant((int)(short) value);
+                    WriteVariant((short) value);
                     break;
                 case RawDataType.UShort:
                     WriteVariant((ushort)value);

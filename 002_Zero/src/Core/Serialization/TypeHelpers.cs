@@ -39,7 +39,7 @@ namespace Zero.Core.Serialization {
                 case RawDataType.UInt:
                     return value;
                 case RawDataType.DateTime:
-                    return new DateTime((long) value);
+                    return new DateTime(value);
                 case RawDataType.UShort:
                     return (ushort)value;
                 case RawDataType.Short:

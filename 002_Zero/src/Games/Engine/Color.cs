@@ -73,12 +73,10 @@ namespace Zero.Games.Engine
         /// </summary>
         public static uint Step(this uint x, uint y, int step)
         {
-            var a = A(x);
             var rx = R(x);
             var gx = G(x);
             var bx = B(x);
             
-            var ay = A(y);
             var ry = R(y);
             var gy = G(y);
             var by = B(y);

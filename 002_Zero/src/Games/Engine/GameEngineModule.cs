@@ -72,16 +72,16 @@ namespace Zero.Games.Engine
             // Several IEngineComponent bindings follow. Each provider returns the singleton, so
             // the worker, root container and animation master are the same objects as their
             // service bindings.
-            Bind<IEngineComponent> ().ToProvider (() => (IEngineComponent)Container.Get<IKernel>().Get<IWorker>());
+            Bind<IEngineComponent> ().ToProvider (() => Container.Get<IKernel>().Get<IWorker>());
             
             Bind<IComponentContainer, RootContainer>().InSingletonScope();
-            Bind<IEngineComponent>().ToProvider(() => (IEngineComponent)Container.Get<IKernel>().Get<IComponentContainer>());
+            Bind<IEngineComponent>().ToProvider(() => Container.Get<IKernel>().Get<IComponentContainer>());
 
             //场景管理优先组件加载个更新
             Bind<ISceneContainer>().ToProvider(() => Container.Get<IKernel>().Get<IComponentContainer>());
 
             Bind<IAnimationMaster, AnimationMaster>().InSingletonScope();
-            Bind<IEngineComponent>().ToProvider(() => (IEngineComponent)Container.Get<IKernel>().Get<IAnimationMaster>());
+            Bind<IEngineComponent>().ToProvider(() => Container.Get<IKernel>().Get<IAnimationMaster>());
 
             Bind<IEngineComponent, ConnectionComponent>().InSingletonScope();
             Bind<IEngineComponent, MonitorComponent>().InSingletonScope();

@@ -184,8 +184,6 @@ namespace Zero.Games.Engine.Impl
 
             _texture = new DynamicTexture(_width, _height);
 
-			var c = _texture.Canvas;
-			
 			ClearCanvas(_texture);
 
 			_texture.Modify();
