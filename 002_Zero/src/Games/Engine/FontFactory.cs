@@ -19,16 +19,16 @@ namespace Zero.Games.Engine {
             var fontId = new FontIdentify { Name = name, Size = size};
             // GetOrAdd can run the factory more than once under contention, but only one result is
             // stored.
-            return _map.GetOrAdd(fontId, fontId1 => CreateX(fontId1.Name, fontId1.Size, 1024, 256));
+            return _map.GetOrAdd(fontId, fontId1 => CreateFont(fontId1.Name, fontId1.Size, 1024, 256));
         }
 
-        IFont CreateX(string name, int size = 28, int width = 1024, int height = 256, bool bold = false) {
+        IFont CreateFont(string name, int size = 28, int width = 1024, int height = 256, bool bold = false) {
             // The file name is lowercased, but the cache key keeps the original case, so "Arial"
             // and "arial" are cached separately.
             name = name.ToLower();
             if (_tex == null)
                 _tex = new FontTexture(512, 1024);
-            var font = new XXXFont(_tex, "Fonts/"+name+".ttf", size);
+            var font = new GlyphFont(_tex, "Fonts/"+name+".ttf", size);
             return font;
         }
 

@@ -87,7 +87,7 @@ namespace Zero.Games.Engine.Impl {
     using System.Collections.Generic;
 
     interface IFontTexture : IDisposable {
-        IList<Texture> Get(Paintx paint, string c);
+        IList<Texture> Get(GlyphPainter paint, string c);
         event Action OnReset;
     }
 

@@ -7,7 +7,7 @@ using Zero.Core.Kernel;
 
 namespace Zero.Games.Engine.Impl
 {
-	internal class Paintx
+	internal class GlyphPainter
 	{
 		public IFontInfo Font { get; set; }
 		public void Draw(Canvas canvas, string c, uint color, float x, float y)
@@ -17,7 +17,7 @@ namespace Zero.Games.Engine.Impl
 	}
 
 	/// <summary>
-	/// Shelf-packs single glyphs on one shared texture, with one cache per Paintx.
+	/// Shelf-packs single glyphs on one shared texture, with one cache per GlyphPainter.
 	/// </summary>
 	internal class FontTexture : IFontTexture
 	{
@@ -44,7 +44,7 @@ namespace Zero.Games.Engine.Impl
 
 		private float _alocatedHeight = 0;
 		private readonly IList<Record> _alocateds = new List<Record>();
-		private readonly Dictionary<Paintx, IDictionary<string, Texture>> _paints = new Dictionary<Paintx, IDictionary<string, Texture>>();
+		private readonly Dictionary<GlyphPainter, IDictionary<string, Texture>> _paints = new Dictionary<GlyphPainter, IDictionary<string, Texture>>();
 
 		public FontTexture(int width, int height)
 		{
@@ -142,7 +142,7 @@ namespace Zero.Games.Engine.Impl
 			return false;
 		}
 
-		public void PrepareFor(Paintx p, string s)
+		public void PrepareFor(GlyphPainter p, string s)
 		{
 			// When less than 50 pixels of height remain, everything is reset, so any earlier
 			// returned textures become invalid.
@@ -156,7 +156,7 @@ namespace Zero.Games.Engine.Impl
 		/// One texture per character. If any character cannot be placed, the shared Empty list is
 		/// returned.
 		/// </summary>
-		public IList<Texture> Get(Paintx paint, string s)
+		public IList<Texture> Get(GlyphPainter paint, string s)
 		{
 			PrepareFor(paint, s);
 			var list = new List<Texture>();
@@ -182,7 +182,7 @@ namespace Zero.Games.Engine.Impl
 			return list;
 		}
 		
-		private Texture GetOrAdd(Paintx paint, string s, out bool changed)
+		private Texture GetOrAdd(GlyphPainter paint, string s, out bool changed)
 		{
 			var drawStr = s;
             changed = false;

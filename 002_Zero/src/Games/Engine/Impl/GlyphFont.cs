@@ -9,7 +9,7 @@ namespace Zero.Games.Engine.Impl
 	/// Caches the glyph list for each whole string. A string expires CacheTime ms after its last
 	/// use.
 	/// </summary>
-	internal class XXXFont : IFont
+	internal class GlyphFont : IFont
 	{
 		// Texture
 		class Record : List<DrawRecord>
@@ -49,9 +49,9 @@ namespace Zero.Games.Engine.Impl
 		private readonly string _name;
 		private readonly int _size;
 		private readonly IFontInfo _font;
-		private readonly Paintx _paint;
+		private readonly GlyphPainter _paint;
 
-		public XXXFont(IFontTexture fontTex, string name, int size)
+		public GlyphFont(IFontTexture fontTex, string name, int size)
 		{
 			_fontTex = fontTex;
 			// The font texture disposes all glyphs on reset, so the cached strings built from them
@@ -64,7 +64,7 @@ namespace Zero.Games.Engine.Impl
 			_name = name;
 			_size = size;
 			_font = new FontInfo(name, size);
-			_paint = new Paintx{Font = _font};
+			_paint = new GlyphPainter{Font = _font};
 		}
 		
 		private DateTime _nextClean = DateTime.Now.AddMilliseconds(CleanTime);
