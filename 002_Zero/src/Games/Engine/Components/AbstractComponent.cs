@@ -180,12 +180,12 @@ namespace Zero.Games.Engine.Components
             InternalUpdate(ms);
             AfterUpdate(ms);
 
-            // A cached component is marked dirty again once 10000 ms have passed since its last
-            // real draw, so its records are refreshed at least that often.
+            // A cached component is marked dirty again once DrawCacheDuration has passed since its
+            // last real draw, so its records are refreshed at least that often.
             if (_enableCache)
             {
                 var elapsed = _watch.ElapsedMilliseconds - _lastDraw;
-                if (elapsed >= 10000) Invalidate();
+                if (elapsed >= Policy.DrawCacheDuration) Invalidate();
             }
         }
 
