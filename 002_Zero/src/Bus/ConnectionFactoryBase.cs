@@ -254,7 +254,7 @@ namespace Zero.Bus
         /// <summary>
         /// Skips ids that are already current or pending, so repeated calls do not reconnect.
         /// </summary>
-        public void Connectx(int application)
+        public void ConnectIfChanged(int application)
         {
             if (_application == application || application == _futureApplication)
                 return;

@@ -41,7 +41,7 @@ namespace Zero.Games.Engine
 	/// box and the input method. _cursor is the committed caret; _currentCursor also counts pending
 	/// composing text.
 	/// </summary>
-	public class AnotherConnection : BaseInputConnection
+	public class TextBoxInputConnection : BaseInputConnection
 	{
 		public override bool ClearMetaKeyStates(Android.Views.MetaKeyStates states)
 		{
@@ -245,7 +245,7 @@ namespace Zero.Games.Engine
 		/// Requires a current text box, whose text and caret seed this connection and are pushed
 		/// back once.
 		/// </summary>
-		public AnotherConnection(AndroidGameWindow view) :
+		public TextBoxInputConnection(AndroidGameWindow view) :
 			base(view, true)
 		{
 			_view = view;

@@ -50,7 +50,7 @@ namespace Zero.Games.Engine.Components
         /// Walks up from this node; true if c is this node or one of its ancestors, in which case
         /// adding it would make a cycle.
         /// </summary>
-        internal virtual bool CicleDependencyDetected(IComponent c)
+        internal virtual bool CircularDependencyDetected(IComponent c)
         {
             for (ICompositeComponent p = this; p != null; p = p.Parent)
             {
@@ -62,7 +62,7 @@ namespace Zero.Games.Engine.Components
         public void Add(IComponent c)
         {
             Platform.CheckUIThread();
-            if (CicleDependencyDetected(c))
+            if (CircularDependencyDetected(c))
                 Console.WriteLine("Cicle dependency {0} add {1}", GetType().FullName, c.GetType().FullName);
 
             _components.Add(c);
