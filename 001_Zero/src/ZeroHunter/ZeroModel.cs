@@ -383,7 +383,7 @@ namespace ZeroHunter
                 aura.localPosition = armedBolt ? bow.InverseTransformPoint(armedBolt.TransformPoint(new Vector3(0f, 0f, 0.22f)))
                     : new Vector3(0f, 0.12f, 0.42f);
                 var spec = ZeroFx.DrawEnergy; spec.Local = true;
-                ParticleSystem wisps = ZeroFx.Attach(aura, "Wisps", Vector3.zero, spec);
+                ZeroFx.Attach(aura, "Wisps", Vector3.zero, spec);
                 var core = new GameObject("Core");
                 core.layer = bow.gameObject.layer;
                 core.transform.SetParent(aura, false);
