@@ -85,9 +85,8 @@ namespace zero
         {
             try
             {
-                // This local co is a database helper and hides the co field.
-                var co = new SqlDba();
-                co.DelteItem(cmsDBo);
+                var database = new SqlDba();
+                database.DelteItem(cmsDBo);
                 // Not awaited, so the page may still be closing when the method returns.
                 Navigation.PopModalAsync();
             }
@@ -123,20 +122,16 @@ namespace zero
             listview.ItemsSource = attach;
         }
 
-        /// <summary>
-        /// The parameter co is shadowed by the local RemoteData, so the message is reached through
-        /// this.co.
-        /// </summary>
         async Task<string> getcmsscopes(List<bool> cmsscopes,string version)
         {
             try
             {
-                var co = new RemoteData();
-                var recipients = await co.GetData<cmsemailids>(Constants.cmsemailids_url);
+                var remote = new RemoteData();
+                var recipients = await remote.GetData<cmsemailids>(Constants.cmsemailids_url);
                 var t = "";
-                if(this.co.Category!="none")
+                if(co.Category!="none")
                 {
-                    if (this.co.SubCategory != "none")
+                    if (co.SubCategory != "none")
                     {
                         for (int i = 0; i < cmsscopes.Count; i++)
                         {
@@ -147,8 +142,8 @@ namespace zero
                                 // "999".
                                 foreach (string c in recipients.Where(x => x.version == version
                                  && (x.Dcat == i.ToString() || x.Dcat == "999")
-                                  && (x.Mcat == CMScat.Category.IndexOf(this.co.Category).ToString() || x.Mcat == "999")
-                                   && (x.Scat == CMScat.SubCategory[this.co.Category].IndexOf(this.co.SubCategory).ToString() || x.Scat == "999")).Select(x => x.email))
+                                  && (x.Mcat == CMScat.Category.IndexOf(co.Category).ToString() || x.Mcat == "999")
+                                   && (x.Scat == CMScat.SubCategory[co.Category].IndexOf(co.SubCategory).ToString() || x.Scat == "999")).Select(x => x.email))
                                 {
                                     // Each address is prefixed with ", "; the leading one and the
                                     // repeats of an address matched by several scopes are dropped on
@@ -168,7 +163,7 @@ namespace zero
                             {
                                 foreach (string c in recipients.Where(x => x.version == version
                                  && (x.Dcat == i.ToString() || x.Dcat == "999")
-                                  && (x.Mcat == CMScat.Category.IndexOf(this.co.Category).ToString() || x.Mcat == "999")
+                                  && (x.Mcat == CMScat.Category.IndexOf(co.Category).ToString() || x.Mcat == "999")
                                    && (x.Scat == "999")).Select(x => x.email))
                                 {
                                     t = t + ", " + c;
@@ -200,9 +195,8 @@ namespace zero
                 // only after the fetch or the matching threw.
                 return string.Join(", ", t.Split(new[] { ", " }, StringSplitOptions.RemoveEmptyEntries).Distinct());
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                var t = e;
                 await DisplayAlert("Warning", "Something went wrong in fetching email address", "proceed");
             }
             return null;
@@ -251,7 +245,7 @@ namespace zero
                     { }
                     // Insert sets the new row's id, which is passed to the uploader as the
                     // single-message id; -1 asks it to process every pending message.
-                    var insertr = dba.Insert(cmsD);
+                    dba.Insert(cmsD);
                     if (await DisplayAlert("Confirm", "You want us to send this message only or send all pending messages!", "Send One", "Send all"))
                     {
                         DependencyService.Get<ICMSUploader>().Start(cmsD.ID);

@@ -143,7 +143,6 @@ namespace zero
         string getSession()
         {
             var now = DateTime.Now;
-            string day = now.DayOfWeek.ToString();
             string session = "";
             // Hours 0 to 10 and hour 23 map to Breakfast, 11 to 15 to Lunch, 16 to 18 to Snacks,
             // and 19 to 22 to Dinner. Every hour gets a session, so the string is never left
