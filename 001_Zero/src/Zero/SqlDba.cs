@@ -16,8 +16,7 @@ namespace zero
         public SqlDba()
         {
 
-            var path = "";
-            path = DependencyService.Get<IFileHelper>().GetLocalFilePath(Constants.DB_NAME);
+            var path = DependencyService.Get<IFileHelper>().GetLocalFilePath(Constants.DB_NAME);
 
             database = new SQLiteAsyncConnection(path,true);
             dbsync = new SQLiteConnection(path, true);
