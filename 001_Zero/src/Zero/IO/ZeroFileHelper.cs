@@ -460,9 +460,7 @@ namespace Zero.IO {
             foreach (var file in files) {
                 try {
                     var content = File.ReadAllText(file);
-                    var data = typeof(TMessage) == typeof(string)
-                        ? content as TMessage
-                        : SerializerHelper.JsonDeserialize<TMessage>(content, ZeroDeserializeOption.Default);
+                    var data = ReadStagedMessage<TMessage>(content);
                     if (data != null) {
                         messageHandle(data);
                         File.Delete(file);
@@ -548,20 +546,25 @@ namespace Zero.IO {
 
             await ProcessStagingFilesCoreAsync(
                 stagingPath,
-                content =>
-                    typeof(TMessage) == typeof(string)
-                        ? content as TMessage
-                        : SerializerHelper.JsonDeserialize<TMessage>(content, ZeroDeserializeOption.Default),
+                ReadStagedMessage<TMessage>,
                 messageHandle,
                 stagingRootPath,
                 identityPath
             );
         }
 
+        /// <summary>
+        /// Reads back a file written by SaveFailedMessages: a string as it is, anything else from JSON.
+        /// </summary>
+        private static TMessage ReadStagedMessage<TMessage>(string content) where TMessage : class {
+            return typeof(TMessage) == typeof(string)
+                ? content as TMessage
+                : SerializerHelper.JsonDeserialize<TMessage>(content, ZeroDeserializeOption.Default);
+        }
+
         private static void SaveFailedMessages<TMessage>(string stagingPath, TMessage message) {
             string ret;
-            // Strings are written as they are, everything else as JSON, matching the readers in
-            // Staging and StagingAsync.
+            // Strings are written as they are, everything else as JSON, matching ReadStagedMessage.
             if (message is string reason)
                 ret = reason;
             else
