@@ -123,7 +123,7 @@ namespace Zero
                         {
                             // Include locations are resolved relative to the including file's
                             // directory, the working directory for a file given without one.
-                            var fileDirName = Path.GetDirectoryName(Path.GetFullPath(xsdFile));
+                            var fileDirName = Path.GetDirectoryName(xsdFile);
                             if (!string.IsNullOrWhiteSpace(fileDirName))
                             {
                                 var includePath = Path.Combine(fileDirName, include.SchemaLocation);
